@@ -1,0 +1,10 @@
+namespace Api.Model.wingman
+{
+    /// <summary>
+    /// Has no members, so it serializes to an empty JSON object "{}".
+    /// </summary>
+    public class GetSaleSummaryMod
+    {
+        
+    }
+}
