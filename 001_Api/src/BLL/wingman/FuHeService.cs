@@ -1,4 +1,3 @@
-using Api.DAL.App;
 using Api.Helper;
 using Api.Helper.Exceptions;
 using Api.Model.wingman;
