@@ -274,7 +274,14 @@ namespace Api
 
             }
             object[] Thes = Check.CheckParameters(method.GetParameters(), pairs, method.GetCustomAttribute(typeof(NotNullAttribute)) != null);
-            method.Invoke(this, Thes);
+            try
+            {
+                method.Invoke(this, Thes);
+            }
+            catch (TargetInvocationException ex)
+            {
+                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(ex.InnerException).Throw();
+            }
         }
         #endregion
     }

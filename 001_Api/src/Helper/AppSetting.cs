@@ -18,6 +18,10 @@ namespace Api.Helper
         public static string Conn3 => ConfigurationManager.AppSettings["conn3"];
         public static string Send_url => ConfigurationManager.AppSettings["send_url"];
         public static string Wxsvr => ConfigurationManager.AppSettings["wxsvr"];
+        //微信接口地址（https://api.weixin.qq.com）
+        public static string Wx_api => ConfigurationManager.AppSettings["wx_api"];
+        //微信支付接口地址（https://api.mch.weixin.qq.com）
+        public static string Wxpay_api => ConfigurationManager.AppSettings["wxpay_api"];
         //微信支付回调地址
         public static string Pay_notify_url => ConfigurationManager.AppSettings["pay_notify_url"];
         //终端IP

@@ -61,7 +61,7 @@ namespace Api.BLL.b2b
                 string goodsSql = @"select min(a.goods_id)      as goods_id,
                                    min(a.goods_name)    as goods_name,
                                    min(a.small_img_url) as small_img_url,
-                                   min(b.prices)        as prices
+                                   min(b.prices)        as price
                             from goods a
                                      left join goods_std b on a.goods_id = b.goods_id
                             where a.goods_no in (" + goods_ids + ")" + @"

@@ -1579,7 +1579,7 @@ values ('{0}', '{1}', '{2}', {3}, {4}, {5}, {6}
                 apart.approve_man = "1001";
                 apart.approve_date = DateTime.Now;
 
-                Db.Update(apart, "sheet_no", "approve_flag,approve_man,apprve_date");
+                Db.Update(apart, "sheet_no", "approve_flag,approve_man,approve_date");
 
 
             }

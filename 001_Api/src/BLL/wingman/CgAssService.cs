@@ -729,7 +729,7 @@ ORDER BY create_time DESC";
         /// <param name="end_time"></param>
         /// <param name="key"></param>
         /// <returns></returns>
-        public DataTable GetCgOrderMain(DateTime start_time, DateTime end_time, string key, string row, string oper_id)
+        public DataTable GetCgOrderMain(DateTime start_time, DateTime end_time, string key, string row, string oper_id, string sale_way = "")
         {
             var sql =
                 @"select top (@row) a.sheet_no,
@@ -744,6 +744,7 @@ ORDER BY create_time DESC";
                                    or scan_flag is null
                                 group by sheet_no) as c on a.sheet_no = c.sheet_no
             where a.trans_no = 'P'
+              and (@sale_way = '' or a.sale_way = @sale_way)
               and a.sheet_no like '%' + @key + '%'
               and b.supcust_flag = 'S'
               and (EXISTS(select *
@@ -756,7 +757,7 @@ ORDER BY create_time DESC";
             order by a.oper_date desc";
             var dtt = Db.ExecuteToTable(sql, new[]
             {
-                Param("@row", ToTop(row)), Param("@key", key), Param("@oper_id", oper_id),
+                Param("@row", ToTop(row)), Param("@key", key), Param("@oper_id", oper_id), Param("@sale_way", sale_way),
                 Param("@start_time", ValueHelper.ToMinTime(start_time)), Param("@end_time", ValueHelper.ToMaxTime(end_time))
             });
             return dtt;
@@ -991,7 +992,7 @@ ORDER BY create_time DESC";
         /// 获取新单据号
         /// </summary>
         /// <returns></returns>
-        private string GetNewOrderCode(string sheet_id)
+        internal string GetNewOrderCode(string sheet_id)
         {
             var sql = "select sheet_value from sys_t_sheet_no  where sheet_id='" + sheet_id + "'";
             var obj = Db.ExecuteScalar(sql);

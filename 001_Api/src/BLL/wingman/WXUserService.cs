@@ -29,7 +29,7 @@ namespace Api.BLL.wingman
 
             // Exchanges the one-time js_code for an openid through the WeChat jscode2session
             // endpoint.
-            string url = "https://api.weixin.qq.com/sns/jscode2session?appid=" + appId + "&secret=" +
+            string url = Appsetting.Wx_api + "/sns/jscode2session?appid=" + appId + "&secret=" +
                          secret + "&js_code=" + js_code + "&grant_type=authorization_code";
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
             request.Method = "GET";

@@ -1,7 +1,7 @@
 using Api.Helper;
 using Api.Model.b2b;
 using Db;
-using MySql.Data.MySqlClient;
+using System.Data.SqlClient;
 using System;
 using System.Data;
 using System.Linq;
@@ -29,13 +29,13 @@ namespace Api.BLL.b2b.DAL_N
             // ends in the exception below.
             IDbDataParameter[] parameters = new IDbDataParameter[]
             {
-                new MySqlParameter("@goods_id", (object)goods_id ?? DBNull.Value)
+                new SqlParameter("@goods_id", (object)goods_id ?? DBNull.Value)
             };
             Model.b2b.goods model = Db.ExecuteToModel<Model.b2b.goods>(strSql, parameters);
             // Callers never get null here; a missing product always surfaces as RenritroException.
             if (model == null)
             {
-                throw new Exceptions.RenritroException("商品不存在！");
+                throw new Helper.Exceptions.RenritroException("商品不存在！");
             }
 
             return model;

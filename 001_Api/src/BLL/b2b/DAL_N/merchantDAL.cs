@@ -1,7 +1,7 @@
 using Api.Helper;
 using Api.Model.b2b;
 using Db;
-using MySql.Data.MySqlClient;
+using System.Data.SqlClient;
 using System.Data;
 using System.Linq;
 
@@ -28,7 +28,7 @@ namespace Api.BLL.b2b.DAL_N
             // A missing row raises RenritroException, so callers never receive null from this method.
             if (model == null)
             {
-                throw new Exceptions.RenritroException("商品不存在！");
+                throw new Helper.Exceptions.RenritroException("商品不存在！");
             }
 
             return model;

@@ -1,7 +1,7 @@
 using Api.Helper;
 using Api.Model.b2b;
 using Db;
-using MySql.Data.MySqlClient;
+using System.Data.SqlClient;
 using System.Data;
 using System.Linq;
 
@@ -29,7 +29,7 @@ namespace Api.BLL.b2b.DAL_N
             // No row raises RenritroException instead of returning null.
             if (model == null)
             {
-                throw new Exceptions.RenritroException("数据不存在！");
+                throw new Helper.Exceptions.RenritroException("数据不存在！");
             }
 
             return model;

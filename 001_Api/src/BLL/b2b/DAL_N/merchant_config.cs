@@ -1,7 +1,7 @@
 using Api.Helper;
 using Api.Model.b2b;
 using Db;
-using MySql.Data.MySqlClient;
+using System.Data.SqlClient;
 using System;
 using System.Data;
 using System.Linq;
@@ -22,7 +22,7 @@ namespace Api.BLL.b2b.DAL_N
             string strSql = "select cvalue from merchant_config where ckey=@ckey";
             IDbDataParameter[] parameters = new IDbDataParameter[]
             {
-                new MySqlParameter("@ckey", (object)cKey ?? DBNull.Value)
+                new SqlParameter("@ckey", (object)cKey ?? DBNull.Value)
             };
             object cvalue = Db.ExecuteScalar(strSql, parameters);
             // ExecuteScalar gives null when no row matches, and a NULL cvalue comes back as
@@ -39,7 +39,7 @@ namespace Api.BLL.b2b.DAL_N
             string strSql = "select count(*) from merchant_config where ckey=@ckey";
             IDbDataParameter[] countParameters = new IDbDataParameter[]
             {
-                new MySqlParameter("@ckey", (object)ckey ?? DBNull.Value)
+                new SqlParameter("@ckey", (object)ckey ?? DBNull.Value)
             };
 
             // count(*) comes back as a boxed integer, hence Convert.ToInt32; any existing row with
@@ -49,9 +49,9 @@ namespace Api.BLL.b2b.DAL_N
                 string sql1 = @"update merchant_config set cvalue=@cvalue where ckey=@ckey and mc_id = @mc_id";
                 IDbDataParameter[] updateParameters = new IDbDataParameter[]
                 {
-                    new MySqlParameter("@cvalue", (object)cvalue ?? DBNull.Value),
-                    new MySqlParameter("@ckey", (object)ckey ?? DBNull.Value),
-                    new MySqlParameter("@mc_id", MerId)
+                    new SqlParameter("@cvalue", (object)cvalue ?? DBNull.Value),
+                    new SqlParameter("@ckey", (object)ckey ?? DBNull.Value),
+                    new SqlParameter("@mc_id", MerId)
                 };
                 Db.ExecuteScalar(sql1, updateParameters);
             }
@@ -60,9 +60,9 @@ namespace Api.BLL.b2b.DAL_N
                 string sql2 = @"insert merchant_config(mc_id,ckey,cvalue)values(@mc_id,@ckey,@cvalue)";
                 IDbDataParameter[] insertParameters = new IDbDataParameter[]
                 {
-                    new MySqlParameter("@mc_id", MerId),
-                    new MySqlParameter("@ckey", (object)ckey ?? DBNull.Value),
-                    new MySqlParameter("@cvalue", (object)cvalue ?? DBNull.Value)
+                    new SqlParameter("@mc_id", MerId),
+                    new SqlParameter("@ckey", (object)ckey ?? DBNull.Value),
+                    new SqlParameter("@cvalue", (object)cvalue ?? DBNull.Value)
                 };
 
                 Db.ExecuteScalar(sql2, insertParameters);

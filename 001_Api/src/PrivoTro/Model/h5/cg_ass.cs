@@ -5,16 +5,11 @@ using Api.Helper.Attributes;
 using Api.BLL.wingman;
 using System;
 
-namespace PrivoTro.Model.h5
+namespace PrivoTro.SingOut.h5
 {
-    [MustLogin]
-    public class cg_ass : BaseService
+    public partial class cg_ass : BaseService
     {
         NewCgAssService bll;
-        public cg_ass()
-        {           
-            bll = new NewCgAssService(GetDBContext());
-        }
 
         /// <summary>
         /// 获取入库单列表
@@ -25,6 +20,7 @@ namespace PrivoTro.Model.h5
         /// <param name="type">采购类型</param>
         /// <param name="page">第几页</param>
         /// <param name="size">每页条数</param>
+        [MustLogin]
         [NotNull]
         public void GetCgOrderMain(DateTime begin,DateTime end,string key,string type,int page,int size)
         {
@@ -42,6 +38,7 @@ namespace PrivoTro.Model.h5
         /// </summary> 
         /// <param name="page">第几页</param>
         /// <param name="size">每页条数</param> 
+        [MustLogin]
         [NotNull]
         public void GetCgOrderDetail(string sheet_no, int page, int size)
         {
@@ -70,6 +67,7 @@ namespace PrivoTro.Model.h5
         /// <param name="key">查询关键字</param>
         /// <param name="page">第几页</param>
         /// <param name="size">每页条数</param>
+        [MustLogin]
         [NotNull]
         public void GetPutShelf(DateTime begin, DateTime end, string key,  int page, int size)
         {
@@ -85,6 +83,7 @@ namespace PrivoTro.Model.h5
         /// 获取上架单详情
         /// </summary>
         /// <param name="sheet_no">上架单单号</param>
+        [MustLogin]
         [NotNull]
         public void GetPutShelfDetail(string sheet_no)
         {
@@ -99,6 +98,7 @@ namespace PrivoTro.Model.h5
         /// <param name="key">查询关键字</param>
         /// <param name="page">第几页</param>
         /// <param name="size">每页条数</param>
+        [MustLogin]
         public void GetPutShelfs(DateTime begin, DateTime end, string key, int page, int size)
         {
             var Dt = bll.Get_PutShelfs(begin, end, key,_Oper.oper_id);

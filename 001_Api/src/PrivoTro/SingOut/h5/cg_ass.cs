@@ -10,12 +10,13 @@ using System.Web;
 
 namespace PrivoTro.SingOut.h5
 {
-    public class cg_ass : BaseService
+    public partial class cg_ass : BaseService
     {
-        OperService bll;
+        OperService operBll;
         public cg_ass()
         {
-            bll = new OperService(GetDBContext());
+            operBll = new OperService(GetDBContext());
+            bll = new NewCgAssService(_Db);
         }
 
         /// <summary>
@@ -26,7 +27,7 @@ namespace PrivoTro.SingOut.h5
         [NotNull]
         public void login(string oper_id, string pwd)
         {
-            var result = bll.Sup_Coordinate_Login(oper_id, pwd, out string token);
+            var result = operBll.Sup_Coordinate_Login(oper_id, pwd, out string token);
             Sing("oper_id", result.oper_id);
             Sing("oper_name", result.oper_name);
             Sing("ctoken", token);

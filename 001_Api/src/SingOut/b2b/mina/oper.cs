@@ -1,7 +1,6 @@
 using Api.BLL.b2b;
 using Api.Helper;
 using Api.Helper.Attributes;
-using Api.Helper.Excels;
 using Api.Helper.Exceptions;
 using Api.Model.b2b;
 using Db;

@@ -1,5 +1,4 @@
 using Api.Helper.Attributes;
-using Api.Helper.Database.Model;
 using Db;
 using Db.DbModels;
 

@@ -3,10 +3,8 @@ using Api.BLL.b2b;
 using Api.Helper;
 using Api.Model.b2b;
 using Db.DbModels;
-using Db.Enums;
 using Api.Helper.Attributes;
 using Db;
-using Api.Helper.SMS;
 
 namespace Api.SingOut.b2b.weixin
 {

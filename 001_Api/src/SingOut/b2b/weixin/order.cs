@@ -9,7 +9,6 @@ using Api.Helper.Exceptions;
 using Db.DbModels;
 using System.Data.SqlClient;
 using System.Data;
-using Db.SQL;
 
 namespace Api.SingOut.b2b.weixin
 {
@@ -131,7 +130,7 @@ namespace Api.SingOut.b2b.weixin
                 throw new RenritroException(RestType.RestError, "已停止下单!<br>下单时间 " + Appsetting.Start_shop_time + "至" + Appsetting.End_shop_time);
             }
             string outTradeNo, ord_id;
-            bll.CreateWXPay(open_id, out outTradeNo, out ord_id, goods_ids, ads_id, distribution_type, reach_time, cus_remark, cus_no, salesman_id, SessionHelper.oper_id, SessionHelper.wx_open_id, SessionHelper.MerId, _Oper.supcust_no,"WX");
+            bll.CreateWXPay(open_id, out outTradeNo, out ord_id, goods_ids, ads_id, distribution_type, reach_time, cus_remark, cus_no, salesman_id, SessionHelper.oper_id, SessionHelper.wx_open_id, SessionHelper.MerId, SessionHelper.supcust_no,"WX");
 
             Sing("task_no", outTradeNo);
             Sing("ord_id", ord_id);
@@ -150,7 +149,7 @@ namespace Api.SingOut.b2b.weixin
             }
             string prepay_id, code_url, ord_id;
             decimal amt;
-            bll.CreateWXQRCodePay(goods_ids, ads_id, distribution_type, reach_time, cus_remark, cus_no, salesman_id, out prepay_id, out code_url, out ord_id, out amt, SessionHelper.oper_id, SessionHelper.wx_open_id, SessionHelper.MerId, _Oper.supcust_no,"WX");
+            bll.CreateWXQRCodePay(goods_ids, ads_id, distribution_type, reach_time, cus_remark, cus_no, salesman_id, out prepay_id, out code_url, out ord_id, out amt, SessionHelper.oper_id, SessionHelper.wx_open_id, SessionHelper.MerId, SessionHelper.supcust_no,"WX");
 
             Sing("prepay_id", prepay_id);
             Sing("qrcode_url", code_url);

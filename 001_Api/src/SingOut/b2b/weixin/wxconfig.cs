@@ -1,7 +1,6 @@
 using Api.BLL.b2b;
 using Api.Helper;
 using Api.Helper.Attributes;
-using Api.Helper.Crypt;
 using Newtonsoft.Json;
 using System.Security.Cryptography;
 
