@@ -53,11 +53,11 @@ namespace Api.Helper
         }
 
         /// <summary>
-        /// 校验小程序令牌，返回登录用户：sa_t_mobile_oper 的用户及其在 sa_t_mobile_data_main 关联的客商（供应商优先）
+        /// 校验小程序令牌，返回登录用户：sa_t_mobile_oper 的用户（业务员只有编号）及其在 sa_t_mobile_data_main 关联的客商（供应商优先）
         /// </summary>
         public static LoginUser_Info VerToken(string token)
         {
-            string sql = @"select top 1 a.oper_id,
+            string sql = @"select top 1 t.oper_id,
                    a.oper_name,
                    a.oper_type,
                    a.open_id as wx_open_id,
@@ -67,8 +67,8 @@ namespace Api.Helper
                    c.is_branch,
                    c.supcust_group
             from sys_t_token as t
-                     inner join sa_t_mobile_oper as a on t.oper_id = a.oper_id
-                     left join sa_t_mobile_data_main as b on a.oper_id = b.oper_id
+                     left join sa_t_mobile_oper as a on t.oper_id = a.oper_id
+                     left join sa_t_mobile_data_main as b on t.oper_id = b.oper_id
                      left join bi_t_supcust_info as c on b.supcust_no = c.supcust_no
             where t.token = @token and t.oper_type = @oper_type and t.create_time >= @expire_time
             order by (case when c.supcust_flag = 'S' then 0 else 1 end), b.create_time desc";

@@ -34,6 +34,7 @@ namespace Api.SingOut.b2b.mina
             this.bll.RemoveBind(open_id, this._Oper.oper_id);
             this.Sing("card_id", this._Oper.oper_id);
         }
+        [MustLogin]
         [NotNull]
         public void set_cus_level(String cus_no, String cus_level)
         {
@@ -42,8 +43,10 @@ namespace Api.SingOut.b2b.mina
         [NotNull]
         public void login(String card_id, String vip_pass, String is_bind, String open_id)
         {
-            String token;
-            this.bll.Login(open_id, card_id, vip_pass, is_bind, out token);
+            String salesman_id;
+            this.bll.Login(open_id, card_id, vip_pass, is_bind, out salesman_id);
+            TokenHelper.AddToken(salesman_id, out String token);
+            this.Sing("token", token);
         }
         [NotNull]
         public void apply_customer(String cus_name, String cus_tel, String cus_mobile, String cus_idcard, String cus_area, String contact_addr, String detail_addr,
@@ -57,6 +60,7 @@ namespace Api.SingOut.b2b.mina
         {
             this.Sing("datas", this.bll.GetCusList(salesman_id));
         }
+        [MustLogin]
         [NotNull]
         public void change_pwd(String vip_pass, String new_vip_pass, String ver_code)
         {

@@ -42,7 +42,7 @@ namespace Api.SingOut.b2b.weixin
         [NotNull]
         public void add_remark(string shopcart_id, string remark)
         {
-            bll.UpdateItemRemark(Conv.ToDecimal(shopcart_id), SessionHelper.oper_id);
+            bll.UpdateItemRemark(Conv.ToDecimal(shopcart_id), remark);
         }
 
         /// <summary>

@@ -14,7 +14,7 @@ namespace Api.SingOut.wingman.mina
         [NotNull]
         public void GetTemplate(string id)
         {
-            bll.Get_Template(id);
+            Sing("datas", bll.Get_Template(id));
         }
 
     }

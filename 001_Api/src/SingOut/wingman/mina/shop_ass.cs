@@ -123,8 +123,8 @@ namespace Api.SingOut.wingman.mina
         [NotNull]
         public void ShopVer(string sheet_no, string barcode, int real_qty)
         {
-            var dt = bll.ShopVer(sheet_no, barcode);
-            var sale_qty = (int)dt.Rows[dt.Rows.Count - 1]["sale_qnty"];
+            var dt = bll.ShopVer(barcode, sheet_no);
+            var sale_qty = Convert.ToInt32(dt.Rows[dt.Rows.Count - 1]["sale_qnty"]);
             var difference = sale_qty - real_qty;
             Sing("sale_qty", difference);
             if (difference > 0) RenritroOK(difference > 0 ? "有差异" : "无差异");
