@@ -26,7 +26,7 @@ DB=$RUN/erp.db
 if [ $# -gt 0 ] || [ ! -f "$DB" ]; then
   set -- "$ROOT/002_Db/sql/schema.sql" "$@"
 fi
-dotnet "$RUN/sqlserver/SqlServer.dll" --db "$DB" "$@" >"$RUN/sqlserver.log" 2>&1 & pids+=($!)
+dotnet "$RUN/sqlserver/SqlServer.dll" --db "$DB" --port 14330 "$@" >"$RUN/sqlserver.log" 2>&1 & pids+=($!)
 if [ -d "$RUN/outside" ]; then
   dotnet "$RUN/outside/Outside.dll" --port 8091 --data "$ROOT/stubs/Outside/data" >"$RUN/outside.log" 2>&1 & pids+=($!)
 fi

@@ -1,5 +1,5 @@
 #!/usr/bin/env bash
-# Builds everything, starts it on a fresh database (schema.sql + tests/seed.sql), runs the xunit
+# Builds everything, starts it on a fresh database (schema.sql + tests/seed/*.sql), runs the xunit
 # tests under Mono, prints "N passed, N failed" and stops what it started.
 set -u
 ROOT=$(cd "$(dirname "$0")/.." && pwd)
@@ -8,7 +8,7 @@ mkdir -p "$RUN"
 export MONO_IOMAP=all DOTNET_CLI_TELEMETRY_OPTOUT=1 DOTNET_NOLOGO=1
 dotnet build "$ROOT/tests/Api.Tests/Api.Tests.csproj" -nologo -v q >"$RUN/test-build.log" 2>&1 || { cat "$RUN/test-build.log"; echo "0 passed, 1 failed"; exit 1; }
 
-setsid "$ROOT/scripts/start.sh" "$ROOT/tests/seed.sql" >"$RUN/start.log" 2>&1 &
+setsid "$ROOT/scripts/start.sh" "$ROOT"/tests/seed/*.sql >"$RUN/start.log" 2>&1 &
 START=$!
 trap 'kill -- -$START 2>/dev/null; wait $START 2>/dev/null' EXIT
 for i in $(seq 1 300); do

@@ -180,8 +180,10 @@ CREATE TABLE tr_address (
 )
 GO
 CREATE TABLE wx_user (
-    cus_id int NOT NULL PRIMARY KEY,
-    openid varchar(100)
+    cus_id     int NOT NULL PRIMARY KEY,
+    openid     varchar(100),
+    nickname   nvarchar(100),
+    headimgurl nvarchar(500)
 )
 GO
 
@@ -552,7 +554,9 @@ CREATE TABLE co_t_order_child (
 GO
 -- Purchase plan (ph_sheet_no: the plan; the latest plan is the current one).
 CREATE TABLE co_t_cg_order_detail (
+    flow_id     int IDENTITY(1, 1) NOT NULL PRIMARY KEY,
     ph_sheet_no varchar(30),
+    sup_no      varchar(50),
     item_no     varchar(50),
     item_name   nvarchar(200),
     unit_no     nvarchar(20),
