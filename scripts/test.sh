@@ -8,6 +8,8 @@ mkdir -p "$RUN"
 export MONO_IOMAP=all DOTNET_CLI_TELEMETRY_OPTOUT=1 DOTNET_NOLOGO=1
 dotnet build "$ROOT/tests/Api.Tests/Api.Tests.csproj" -nologo -v q >"$RUN/test-build.log" 2>&1 || { cat "$RUN/test-build.log"; echo "0 passed, 1 failed"; exit 1; }
 
+shopt -s nullglob
+rm -f "$RUN/erp.db"
 setsid "$ROOT/scripts/start.sh" "$ROOT"/tests/seed/*.sql >"$RUN/start.log" 2>&1 &
 START=$!
 trap 'kill -- -$START 2>/dev/null; wait $START 2>/dev/null' EXIT

@@ -257,6 +257,11 @@ public sealed class Session : IDisposable
             foreach (var st in Parse(sql)) Run(st, sql, vars, results);
         }
         catch (SqliteException e) { throw Map(e); }
+        catch (InvalidOperationException e) when (e.Message.StartsWith("Must add values for the following parameters: "))
+        {
+            string name = Regex.Matches(sql, @"(?<!@)@\w+").Select(m => m.Value).FirstOrDefault(n => !vars.ContainsKey(n));
+            throw new SqlError($"Must declare the scalar variable \"{name}\".", 137);
+        }
         catch (Exception e) when (e is not SqlError) { throw new SqlError(e.Message); }
         return results;
     }
@@ -495,6 +500,7 @@ static class Fn
     public static bool ParseDate(string s, out DateTime d)
     {
         s = s.Trim().Replace("上午", "AM").Replace("下午", "PM");
+        if (s.Length == 0) { d = new DateTime(1900, 1, 1); return true; }   // as T-SQL converts 
         return DateTime.TryParseExact(s, Formats, Inv, DateTimeStyles.AllowWhiteSpaces, out d)
                || DateTime.TryParse(s, Inv, DateTimeStyles.AllowWhiteSpaces, out d);
     }

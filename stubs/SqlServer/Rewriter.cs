@@ -110,8 +110,12 @@ sealed class Rewriter
             case ParameterlessCall p when p.ParameterlessCallType == ParameterlessCallType.CurrentTimestamp: return Now;
             case BinaryExpression b: return Binary(b);
             case BooleanComparisonExpression b:
-                return Splice(b, c => c == b.SecondExpression && IsDate(b.FirstExpression) && !IsDate(b.SecondExpression) ? Dt(c)
-                                    : c == b.FirstExpression && IsDate(b.SecondExpression) && !IsDate(b.FirstExpression) ? Dt(c) : null);
+                {   // T-SQL converts the string side to the other side's datetime or number
+                    char kl = Kind(TypeOf(b.FirstExpression)), kr = Kind(TypeOf(b.SecondExpression));
+                    string Side(TSqlFragment e, char k, ScalarExpression other, char ko) =>
+                        ko == 'D' && k != 'D' ? Dt(e) : ko == 'N' && k == 'S' && other is not ColumnReferenceExpression ? "CAST(" + R(e) + " AS NUMERIC)" : null;
+                    return Splice(b, c => c == b.FirstExpression ? Side(c, kl, b.SecondExpression, kr) : c == b.SecondExpression ? Side(c, kr, b.FirstExpression, kl) : null);
+                }
             case BooleanTernaryExpression t:
                 return Splice(t, c => c != t.FirstExpression && IsDate(t.FirstExpression) && !IsDate((ScalarExpression)c) ? Dt(c) : null);
             case InPredicate ip when ip.Subquery == null && IsDate(ip.Expression):
