@@ -80,7 +80,8 @@ public sealed class Engine
     {
         using var s = OpenSession();
         s.Begin();
-        s.Execute(sqlText, Array.Empty<Param>());   // ScriptDom splits the batches on GO itself
+        try { s.Execute(sqlText, Array.Empty<Param>()); }   // ScriptDom splits the batches on GO itself
+        catch (SqlError e) when (e.Number != 102) { throw new SqlError($"{e.Message} (statement at line {s.Line})", e.Number); }
         s.Commit();
     }
 
@@ -254,7 +255,11 @@ public sealed class Session : IDisposable
         var results = new List<Result>();
         try
         {
-            foreach (var st in Parse(sql)) Run(st, sql, vars, results);
+            foreach (var st in Parse(sql))
+            {
+                Line = st.StartLine;
+                Run(st, sql, vars, results);
+            }
         }
         catch (SqliteException e) { throw Map(e); }
         catch (InvalidOperationException e) when (e.Message.StartsWith("Must add values for the following parameters: "))
@@ -280,6 +285,8 @@ public sealed class Session : IDisposable
         if (errors.Count > 0) throw new SqlError($"Incorrect syntax: {errors[0].Message} (line {errors[0].Line}).", 102);
         return script.Batches.SelectMany(b => b.Statements);
     }
+
+    internal int Line;   // of the statement running, for LoadScript's errors
 
     void Run(TSqlStatement st, string src, Dictionary<string, Var> vars, List<Result> results)
     {
