@@ -69,7 +69,7 @@ namespace Api.BLL.b2b
             }
         }
 
-        public void Login(string oper_id, string pwd, string open_id, out B2B_Oper oper)
+        public void Login(string oper_id, string pwd, string open_id, string is_bind, out B2B_Oper oper)
         {
             string sql = @"select a.oper_id,
                    a.oper_name,
@@ -100,9 +100,9 @@ namespace Api.BLL.b2b
 
             if (oper.open_id != open_id)
             {
-                string updSql = @"update bi_t_supcust_info set open_id=@open_id
+                string updSql = @"update bi_t_supcust_info set open_id=@open_id,is_bind=@is_bind
             where supcust_no = @oper_id;";
-                Db.ExecuteScalar(updSql, new[] { Param("@open_id", open_id), Param("@oper_id", oper_id) });
+                Db.ExecuteScalar(updSql, new[] { Param("@open_id", open_id), Param("@is_bind", is_bind), Param("@oper_id", oper.oper_id) });
             }
         }
 

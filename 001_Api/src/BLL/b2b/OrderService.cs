@@ -570,6 +570,8 @@ namespace Api.BLL.b2b
                 ord.discount_amt = discount_amt;         //优惠
                 ord.cus_no = cus_no;
                 ord.salesman_id = salesman_id;
+                ord.reach_time = reach_time;
+                ord.cus_remark = cus_remark;
 
                 if (ord.distribution_type != "1")//外卖才计算
                 {
@@ -871,6 +873,8 @@ values ('{0}', '{1}', '{2}', {3}, {4}, {5}, {6}
                 ord.discount_amt = discount_amt;         //优惠
                 ord.cus_no = cus_no;
                 ord.salesman_id = salesman_id;
+                ord.reach_time = reach_time;
+                ord.cus_remark = cus_remark;
 
                 if (ord.distribution_type != "1")//外卖才计算
                 {
@@ -1055,6 +1059,8 @@ values ('{0}', '{1}', '{2}', {3}, {4}, {5}, {6}
                 ord.discount_amt = discount_amt;         //优惠
                 ord.cus_no = cus_no;
                 ord.salesman_id = salesman_id;
+                ord.reach_time = reach_time;
+                ord.cus_remark = cus_remark;
 
                 if (ord.distribution_type != "1")//外卖才计算
                 {

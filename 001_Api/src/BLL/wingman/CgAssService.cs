@@ -568,9 +568,9 @@ ORDER BY create_time DESC";
                   where ph_sheet_no = (SELECT MAX(ph_sheet_no) FROM Dbo.co_t_cg_order_detail)
                   group by item_name, item_no) as b on a.item_name = b.item_name and a.item_no = b.item_no
                      inner join bi_t_item_info as c on a.item_name = c.item_name and a.item_no = c.item_no
-            where c.item_clsno like @item_clsno + '%' and c.item_no like '%' + @key + '%'
+            where c.item_clsno like @item_clsno + '%' and (c.item_no like '%' + @key + '%'
                or c.item_name
-                like '%' + @key + '%'
+                like '%' + @key + '%')
             order by plan_qty desc";
             var dt = Db.ExecuteToTable(sql, new[] { Param("@item_clsno", item_clsno), Param("@key", key) });
             return dt;
@@ -1033,7 +1033,7 @@ ORDER BY create_time DESC";
                 int flow = GetFlow("ot_weighing");
                 var ord = new ot_weighing
                 {
-                    flow_id = flow,
+                    flow_id = flow + 1,
                     create_time = System.DateTime.Now,
                     task_flow_id = Conv.ToDecimal(dr["flow_id"]),
                     rec_code = dr["rec_code"].ToString(),

@@ -84,7 +84,7 @@ namespace Api.BLL.wingman
             order by a.create_time desc";
             supcust = Db.ExecuteToModel<bi_t_supcust_info>(sup_sql, new IDbDataParameter[]
             {
-                new SqlParameter("@oper_id", oper_id ?? "")
+                new SqlParameter("@oper_id", oper.oper_id ?? "")
             });
 
             if (openid != oper.open_id)

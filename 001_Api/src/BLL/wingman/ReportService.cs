@@ -119,7 +119,9 @@ namespace Api.BLL.wingman
             if (!Enum.TryParse(date_time, out DateFilter dateFilter))
                 throw new RenritroException("时间类型不存在");
 
-            string sql_detail = $@"select isnull(sum(sale_money), 0) AS cost_money
+            string sql_detail = $@"select isnull(sum(sale_money), 0) AS cost_money,
+                (select isnull(sum(sheet_amount) - sum(paid_amount), 0) from rp_t_accout_payrec_flow
+                where supcust_flag = 'C' and {sqlHelper.DateFilter(dateFilter, "oper_date")}) AS should_amount
                 from sm_t_salesheet a 
                 left join sm_t_salesheet_detail b on a.sheet_no = b.sheet_no 
                 where approve_flag = '1' and {sqlHelper.DateFilter(dateFilter, "a.oper_date")}";
@@ -139,7 +141,6 @@ namespace Api.BLL.wingman
                         GROUP BY a.cust_no, a.sheet_no) a
                             left join bi_t_supcust_info c on a.cust_no = c.supcust_no
                     where c.supcust_flag = 'C') as al
-                    LEFT JOIN (SELECT * FROM rp_t_accout_payrec_flow) as bl on al.cust_no = bl.supcust_no
             group by al.sup_name, al.cust_no
             order by cost_price_detail desc";
 

@@ -399,7 +399,7 @@ namespace Api.BLL.wingman
                     Db.Insert(sm_t_salesheet_recpay_main);
 
 
-                    var maxFlow = (decimal)Db.ExecuteScalar("select max(flow_id) from sm_t_salesheet_recpay_detail");
+                    decimal.TryParse(Db.ExecuteScalar("select max(flow_id) from sm_t_salesheet_recpay_detail")?.ToString(), out var maxFlow);
 
                     foreach (var swap in swapDetails)
                     {
@@ -499,8 +499,8 @@ namespace Api.BLL.wingman
 
                     // This path takes no flowIdLock, so concurrent calls can read the same
                     // max(flow_id).
-                    var maxFlow =
-                        (decimal)Db.ExecuteScalar("select max(flow_id) from sm_t_salesheet_recpay_detail");
+                    decimal.TryParse(
+                        Db.ExecuteScalar("select max(flow_id) from sm_t_salesheet_recpay_detail")?.ToString(), out var maxFlow);
 
                     foreach (var swap in swapDetails)
                     {

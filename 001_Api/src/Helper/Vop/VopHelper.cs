@@ -117,11 +117,11 @@ namespace Api.Helper.Vop
                 if (unit.Any(x => x == "两"))
                 {
                     unit = unit.Where(x => param.Substring(1, param.Length - 2).Contains(x)).ToList();
-                    var all = unit.Select(x => new w<int, string>(param.Substring(1, param.Length).IndexOf(x),
+                    var all = unit.Select(x => new w<int, string>(param.IndexOf(x, 1),
                         x)).OrderBy(x => x.index).ToList();
 
-                    num = param.Substring(0, param.IndexOf(all[0].value));
-                    name = param.Substring(all[0].index - 1, param.Length - all[0].index);
+                    num = param.Substring(0, all[0].index);
+                    name = param.Substring(all[0].index + all[0].value.Length);
                 }
                 else
                 {
@@ -129,7 +129,7 @@ namespace Api.Helper.Vop
                     // decides the split.
                     var all2 = unit.Select(x => new w<int, string>(param.IndexOf(x), x)).OrderBy(x => x.index).ToList();
                     num = param.Substring(0, param.IndexOf(all2[0].value));
-                    name = param.Substring(all2[0].index - 1, param.Length - all2[0].index);
+                    name = param.Substring(all2[0].index + all2[0].value.Length);
                 }
 
                 // The single-unit split below is never reached once several units matched.

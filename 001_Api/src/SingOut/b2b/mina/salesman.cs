@@ -45,7 +45,9 @@ namespace Api.SingOut.b2b.mina
         {
             String salesman_id;
             this.bll.Login(open_id, card_id, vip_pass, is_bind, out salesman_id);
-            TokenHelper.AddToken(salesman_id, out String token);
+            String token = "";
+            if (salesman_id != "")
+                TokenHelper.AddToken(salesman_id, out token);
             this.Sing("token", token);
         }
         [NotNull]
@@ -59,6 +61,11 @@ namespace Api.SingOut.b2b.mina
         public void get_cus_list(String salesman_id)
         {
             this.Sing("datas", this.bll.GetCusList(salesman_id));
+        }
+        [MustLogin]
+        public void send_ver_code()
+        {
+            this.bll.SendVerCode(this._Oper.oper_id);
         }
         [MustLogin]
         [NotNull]

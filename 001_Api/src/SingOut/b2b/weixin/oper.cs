@@ -36,6 +36,7 @@ namespace Api.SingOut.b2b.weixin
                 card_name = card_name.ToUpper();
 
                 SessionHelper.oper_id = card_id;
+                SessionHelper.supcust_no = card_id;
                 SessionHelper.wx_open_id = open_id;
                 SessionHelper.cus_level = cus_level;
                 SessionHelper.is_branch = is_branch;
@@ -73,10 +74,10 @@ namespace Api.SingOut.b2b.weixin
         public void login(string card_id, string vip_pass, string is_bind, string open_id)
         {
             B2B_Oper custinfo;
-            bll.Login(card_id, vip_pass.ToUpper(), open_id, out custinfo);
+            bll.Login(card_id, vip_pass.ToUpper(), open_id, is_bind, out custinfo);
 
             SessionHelper.wx_open_id = open_id;
-            SessionHelper.oper_id = card_id;
+            SessionHelper.oper_id = custinfo.oper_id;
 
             SessionHelper.cus_level = custinfo.cus_level;
             SessionHelper.is_branch = custinfo.is_branch;

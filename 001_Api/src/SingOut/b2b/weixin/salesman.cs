@@ -114,6 +114,15 @@ namespace Api.SingOut.b2b.weixin
         }
 
         /// <summary>
+        /// 发送验证码
+        /// </summary>
+        [MustLogin]
+        public void send_ver_code()
+        {
+            bll.SendVerCode(SessionHelper.oper_id);
+        }
+
+        /// <summary>
         /// 修改密码
         /// </summary>
         [NotNull]
