@@ -42,12 +42,13 @@ INSERT INTO pos_t_vip_pcash (start_cash, give_cash, start_date, end_date, is_sto
 INSERT INTO pos_t_vip_pcash (start_cash, give_cash, start_date, end_date, is_stop) VALUES (30000, 9999, '2020-01-01', '2099-12-31', '0')
 INSERT INTO pos_t_vip_pcash (start_cash, give_cash, start_date, end_date, is_stop) VALUES (30000, 7777, '2020-01-01', '2020-12-31', '1')
 GO
--- A recipe and a menu booking of C001 (orders from menu bookings).
-INSERT INTO bi_t_formula_main (formula_no, formula_name, price, display_flag, formula_type, supcust_no, oper_id, oper_date) VALUES ('CF01', N'醋溜白菜', 20, '1', N'热菜', 'C001', 'C001', '2026-01-01')
-INSERT INTO bi_t_formula_detail (formula_no, flow_id, item_no, qty, unit_no, price, unit_factor) VALUES ('CF01', 1, 'C0001', 2, N'斤', 4.5, 1)
-INSERT INTO bi_t_formula_detail (formula_no, flow_id, item_no, qty, unit_no, price, unit_factor) VALUES ('CF01', 2, 'C0002', 3, N'斤', 2.8, 1)
+-- A recipe and a menu booking of C001 (orders from menu bookings); recipe numbers are numeric, as
+-- FomulaService numbers new ones max + 1.
+INSERT INTO bi_t_formula_main (formula_no, formula_name, price, display_flag, formula_type, supcust_no, oper_id, oper_date) VALUES ('300001', N'醋溜白菜', 20, '1', N'热菜', 'C001', 'C001', '2026-01-01')
+INSERT INTO bi_t_formula_detail (formula_no, flow_id, item_no, qty, unit_no, price, unit_factor) VALUES ('300001', 1, 'C0001', 2, N'斤', 4.5, 1)
+INSERT INTO bi_t_formula_detail (formula_no, flow_id, item_no, qty, unit_no, price, unit_factor) VALUES ('300001', 2, 'C0002', 3, N'斤', 2.8, 1)
 INSERT INTO co_t_menu_order_main (sheet_no, supcust_no, display_flag, use_date1, use_date2, oper_id, oper_date) VALUES ('CM0001', 'C001', '1', '2026-12-20', '2026-12-20', 'C001', '2026-01-01')
-INSERT INTO co_t_menu_order_detail (sheet_no, flow_id, formula_no, qty, menu_type, use_type) VALUES ('CM0001', 1, 'CF01', 1, N'午餐', N'堂食')
+INSERT INTO co_t_menu_order_detail (sheet_no, flow_id, formula_no, qty, menu_type, use_type) VALUES ('CM0001', 1, '300001', 1, N'午餐', N'堂食')
 GO
 -- Orders already placed: C0000000001/2 of C001 delivered by sale sheets CSS0001 (approved) and
 -- CSS0002 (not approved yet), C0000000003 of C002 waiting for delivery, C0000000004 of C001 for
