@@ -130,13 +130,13 @@ namespace Api.Tests
             Ok(K(c, "add_remark", new { shopcart_id = (string)CartOf(c)["C0001"]["shopcart_id"], remark = "切丝" }));
             DateTime reach = DateTime.Today.AddDays(1);
             string ord_id = (string)Ok(Create(c, "C0001,C0002", "0", reach_time: reach.ToString("yyyy-MM-dd"), cus_remark: "早送"))["ord_id"];
-            var ord = Row($"select amount, take_fee, status, sheet_no from tr_order where ord_id = '{ord_id}'");
-            Assert.Equal(new object[] { 35.4m, Config("take_fee"), "1" }, ord.ItemArray.Take(3)); // below peisong_amt; autopass
-            var s = Row($"select * from co_t_order_main where sheet_no = '{ord[3]}'");
-            Assert.Equal(new object[] { "S", "C001", 35.4m, "早送", ord_id, reach }, new[] { s["trans_no"], s["sup_no"], s["total_amount"], s["memo"], s["other1"], ((DateTime)s["valid_date"]).Date });
-            var lines = Client.Sql($"select item_no, order_qnty, sub_amount, other1 from co_t_order_child where sheet_no = '{ord[3]}' order by sheet_sort");
+            var ord = Row($"select amount, take_fee, status, branch_no, sheet_no from tr_order where ord_id = '{ord_id}'");
+            Assert.Equal(new object[] { 35.4m, Config("take_fee"), "1", "0003" }, ord.ItemArray.Take(4)); // below peisong_amt; autopass; C001's branch
+            var s = Row($"select * from co_t_order_main where sheet_no = '{ord[4]}'");
+            Assert.Equal(new object[] { "S", "C001", "0003", 35.4m, "早送", ord_id, reach }, new[] { s["trans_no"], s["sup_no"], s["branch_no"], s["total_amount"], s["memo"], s["other1"], ((DateTime)s["valid_date"]).Date });
+            var lines = Client.Sql($"select item_no, order_qnty, sub_amount, other1 from co_t_order_child where sheet_no = '{ord[4]}' order by sheet_sort");
             Assert.Equal("C0001|6|27|切丝;C0002|3|8.4|", string.Join(";", lines.Rows.Cast<DataRow>().Select(r => $"{r[0]}|{(decimal)r[1]:0.##}|{(decimal)r[2]:0.##}|{r[3]}")));
-            var fee = Row($"select approve_flag, approve_date from rp_t_supcust_fy_master where old_no = '{ord[3]}'");
+            var fee = Row($"select approve_flag, approve_date from rp_t_supcust_fy_master where old_no = '{ord[4]}'");
             Assert.Equal(new object[] { "1", DateTime.Today }, new[] { fee[0], ((DateTime)fee[1]).Date });
             Assert.Equal("请先选择商品", Err(Create(c, "C0001,C0002")));
         }
@@ -184,12 +184,14 @@ namespace Api.Tests
             Add(c, "C0002", 2);
             var r = Ok(WxPay(c, "create_by_wxpay", "C0001"));
             string ord_id = (string)r["ord_id"];
-            Assert.Equal("", (string)r["task_no"]); // amt2 stays 0: no pay task
+            var task = Client.OutsideGet("/wxsvr/wx_pay?t=get_task&task_no=" + (string)r["task_no"]);
+            Assert.Equal(new[] { ord_id, ((18 + Config("take_fee")) * 100).ToString("0") }, new[] { (string)task["out_trade_no"], (string)task["total_fee"] });
+            Assert.Equal("0", Build(c, ord_id)); // unpaid until WeChat's callback
             var qr = Ok(WxPay(c, "pre_create_wxpay", "C0002"));
-            Assert.Equal("0.00", (string)qr["amt"]);
+            Assert.Equal((5.6m + Config("take_fee")).ToString("F2"), (string)qr["amt"]);
+            Assert.NotEqual("", (string)qr["qrcode_url"]);
             Ok(Notify((string)qr["ord_id"], "FAIL")); // a failed payment
             Assert.Equal("2", Build(c, (string)qr["ord_id"]));
-            Assert.Equal("1", Build(c, ord_id));
             Ok(O(c, "cancel_wxpay", new { ord_id }));
             Assert.Equal("2", Build(c, ord_id));
             Assert.Equal("签名验证失败", Err(Notify(ord_id, "SUCCESS", "notthemerchantkey")));
@@ -211,10 +213,12 @@ namespace Api.Tests
             string ord_id = MenuOrder(c, "1");
             var ord = Row($"select enable_amount, reach_time, take_fee, open_type from tr_order where ord_id = '{ord_id}'");
             Assert.Equal(new object[] { 17.4m, "2026-12-20", Config("take_fee"), "1" }, ord.ItemArray); // 2 x 4.5 + 3 x 2.8
-            object Upd(int qty) => new { ord_id, supcust_no = "C001", use_date1 = "2026-12-21", sname = "王二", mobile = "13920000009", json = new { datas = new[] { new { goods_id = "C0003", qty, price = 55 } } } };
+            object Upd(int qty) => new { ord_id, supcust_no = "C001", use_date1 = "2026-12-21", sname = "王二", mobile = "13920000009",
+                json = new { datas = new[] { new { goods_id = "C0003", qty, price = 55m }, new { goods_id = "C0001", qty = 1, price = 4.5m } } } };
             Ok(OP(c, "upd_order", Upd(2)));
             var row = Of(Datas(O(c, "get_cg_order_list", new { date1 = Today, date2 = Today })), ord_id);
-            Assert.Equal(new object[] { "王二", 110m, "2026-12-21" }, new object[] { (string)row["sname"], (decimal)row["enable_amount"], (string)row["reach_time"] });
+            Assert.Equal(new object[] { "王二", 114.5m, "2026-12-21" }, new object[] { (string)row["sname"], (decimal)row["enable_amount"], (string)row["reach_time"] });
+            Assert.Equal(new[] { 110m, 4.5m }, Ok(O(c, "get_order", new { ord_id }))["lines"].Select(l => (decimal)l["amount"])); // the old lines are gone
             Assert.Equal("信用余额不足", Err(OP(c, "upd_order", Upd(1000))));
             Ok(O(c, "del_order", new { ord_id }));
             Assert.DoesNotContain(ord_id, MenuOrders(c));

@@ -1,6 +1,6 @@
 -- Test data of B23-B31 (cart, orders, WeChat pay, delivery notes, recharge): keys with prefix C.
 -- Customers log in with sa_t_mobile_oper (oper_id = customer number, password stored as MD5):
--- C001 / c001pass (head office of group CG01, mina), C002 / c002pass (same group, weixin),
+-- C001 / c001pass (head office of group CG01, on branch 0003, mina), C002 / c002pass (same group, weixin),
 -- C003 / c003pass (no head office).
 INSERT INTO sa_t_mobile_oper (oper_id, oper_name, oper_pwd, login_no, open_id, oper_type, display_flag) VALUES ('C001', N'城东饭店', '7d4a65230cd42fc3accac2a8332074f9', '13920000001', 'oC001openid', '1', '1')
 INSERT INTO sa_t_mobile_oper (oper_id, oper_name, oper_pwd, login_no, open_id, oper_type, display_flag) VALUES ('C002', N'城西食堂', '4698afd0da9be5636cbd3f46216f16d8', '13920000002', 'oC002openid', '1', '1')
@@ -11,7 +11,7 @@ INSERT INTO sa_t_mobile_data_main (oper_id, supcust_no, create_time) VALUES ('C0
 INSERT INTO bi_t_supcust_info (supcust_no, supcust_flag, sup_name, sup_man, sup_addr, sup_tel, mobile, cust_level, is_branch, supcust_group, credit_amt, sale_man, open_id, is_bind) VALUES ('C001', 'C', N'城东饭店', N'王东', N'东街1号', '13920000001', '13920000001', '1', '1', 'CG01', 10000, 'CS01', 'oC001openid', '1')
 INSERT INTO bi_t_supcust_info (supcust_no, supcust_flag, sup_name, sup_man, sup_addr, sup_tel, mobile, cust_level, is_branch, supcust_group, credit_amt, sale_man, open_id, is_bind) VALUES ('C002', 'C', N'城西食堂', N'李西', N'西街2号', '13920000002', '13920000002', '2', '0', 'CG01', 10000, 'CS01', 'oC002openid', '1')
 INSERT INTO bi_t_supcust_info (supcust_no, supcust_flag, sup_name, sup_man, sup_addr, sup_tel, mobile, cust_level, is_branch, supcust_group, credit_amt, sale_man, open_id, is_bind) VALUES ('C003', 'C', N'城南面馆', N'赵南', N'南街3号', '13920000003', '13920000003', '1', '0', 'CG03', 0, 'CS01', 'oC003openid', '1')
-INSERT INTO bi_t_supcust_branch_rela (supcust_no, supcust_flag, branch_no, display_flag) VALUES ('C001', 'C', '0001', '1')
+INSERT INTO bi_t_supcust_branch_rela (supcust_no, supcust_flag, branch_no, display_flag) VALUES ('C001', 'C', '0003', '1')
 INSERT INTO tr_address (ads_id, cus_no, company, sname, mobile, address, is_default, create_time) VALUES (3001, 'C001', N'城东饭店', N'王东', '13920000001', N'东街1号后厨', '1', '2026-01-01')
 INSERT INTO tr_address (ads_id, cus_no, company, sname, mobile, address, is_default, create_time) VALUES (3002, 'C002', N'城西食堂', N'李西', '13920000002', N'西街2号仓库', '1', '2026-01-01')
 GO

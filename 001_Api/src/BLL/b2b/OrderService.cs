@@ -8,6 +8,7 @@ using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Data.SqlClient;
 using System.Security.Cryptography;
 
 namespace Api.BLL.b2b
@@ -370,6 +371,7 @@ namespace Api.BLL.b2b
                     throw new Exception("订单已审核");
                 }
 
+                Db.ExecuteScalar("delete from tr_order_item where ord_id = @ord_id", new IDbDataParameter[] { new SqlParameter("@ord_id", ord_id ?? "") });
                 //添加
                 int row_index = 0;
                 Decimal total_qty = 0;
@@ -544,7 +546,8 @@ namespace Api.BLL.b2b
                     total_amt += new_amount;
                 }
 
-                string cmBranch = "0001";
+                string cmBranch = Db.ExecuteScalar("select branch_no from bi_t_supcust_branch_rela where supcust_flag = 'C' and display_flag = '1' and supcust_no = @supcust_no",
+                    new IDbDataParameter[] { new SqlParameter("@supcust_no", supcust_no ?? "") })?.ToString() ?? "0001";
 
                 sendMsgStr = $"订单品项数:{num},商品合计数量:{all_qty:F2}";
 
@@ -867,7 +870,7 @@ values ('{0}', '{1}', '{2}', {3}, {4}, {5}, {6}
                 ord.ord_id = ord_id;
                 ord.pay_type = "0";     //支付类型
                 ord.status = "0";            //审核标识
-                ord.build_status = "1";      //支付标识
+                ord.build_status = "0";      //支付标识
                 ord.mc_id = merId;
                 ord.distribution_type = distribution_type;//配送方式
                 ord.discount_amt = discount_amt;         //优惠
@@ -886,6 +889,7 @@ values ('{0}', '{1}', '{2}', {3}, {4}, {5}, {6}
                         take_fee = wm_fee;
                     }
                 }
+                amt2 = ord.enable_amount - ord.discount_amt + take_fee;//应付金额
 
                 try
                 {
@@ -1053,7 +1057,7 @@ values ('{0}', '{1}', '{2}', {3}, {4}, {5}, {6}
                 ord.ord_id = ord_id;
                 ord.pay_type = "0";     //支付类型
                 ord.status = "0";            //审核标识
-                ord.build_status = "1";      //支付标识
+                ord.build_status = "0";      //支付标识
                 ord.mc_id = merId;
                 ord.distribution_type = distribution_type;//配送方式
                 ord.discount_amt = discount_amt;         //优惠
@@ -1072,6 +1076,7 @@ values ('{0}', '{1}', '{2}', {3}, {4}, {5}, {6}
                         take_fee = wm_fee;
                     }
                 }
+                amt2 = ord.enable_amount - ord.discount_amt + take_fee;//应付金额
 
                 try
                 {
