@@ -275,7 +275,8 @@ namespace Api.Tests
             Assert.Equal("10.0000", (string)Ok(c.Get(Goods, "get_goods_detail", new { goods_id = "A0004" }))["price"]);
 
             Assert.Equal(new[] { "A0006", "A0007" }, Ids(Datas(c.Get(Goods, "get_related_goods", new { goods_id = "A0001" }))));
-            Assert.Equal(new[] { "A0001", "A0007" }, Ids(Datas(c.Get(Goods, "get_related_goods", new { goods_id = "A0006" }))));
+            Ok(c.Get("b2b/mina/shopcart", "add", new { goods_id = "A0007", qty = 1 }));
+            Assert.Equal(new[] { "A0001" }, Ids(Datas(c.Get(Goods, "get_related_goods", new { goods_id = "A0006" })))); // A0007 is in the cart
             Assert.Empty(Datas(c.Get(Goods, "get_related_goods", new { goods_id = "A0002" })));
             Assert.Equal("商品不存在！", Error(c.Get(Goods, "get_goods_detail", new { goods_id = "A9999" })));
         }

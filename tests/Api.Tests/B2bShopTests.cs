@@ -265,7 +265,9 @@ namespace Api.Tests
             Assert.False(string.IsNullOrEmpty(c.Token));
             var bound = c.Get(Salesman, "verify_bind", new { open_id = "oBS01new" });
             Assert.Equal(("1", "BS01"), ((string)bound["login_status"], (string)bound["card_id"]));
-            Ok(c.Get(Salesman, "set_cus_level", new { cus_no = "B001", cus_level = "3" }));
+            Ok(c.Get(Salesman, "set_cus_level", new { cus_no = "B001", cus_level = "2" }));
+            Ok(c.Get("b2b/mina/shopcart", "scan_add", new { goods_no = "6910000000011", qty = 1 }));
+            Assert.Equal(2.5m, (decimal)c.Get("b2b/mina/shopcart", "get_all")["datas"].Single(g => (string)g["goods_id"] == "B0001")["price"]); // the level set, not level 1
 
             Assert.Equal("BS01", (string)c.Get(Salesman, "remove_bind", new { open_id = "oBS01new" })["card_id"]);
             Assert.Equal("0", (string)c.Get(Salesman, "verify_bind", new { open_id = "oBS01new" })["login_status"]);

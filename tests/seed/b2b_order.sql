@@ -2,9 +2,9 @@
 -- Customers log in with sa_t_mobile_oper (oper_id = customer number, password stored as MD5):
 -- C001 / c001pass (head office of group CG01, on branch 0003, mina), C002 / c002pass (same group, weixin),
 -- C003 / c003pass (no head office).
-INSERT INTO sa_t_mobile_oper (oper_id, oper_name, oper_pwd, login_no, open_id, oper_type, display_flag) VALUES ('C001', N'城东饭店', '7d4a65230cd42fc3accac2a8332074f9', '13920000001', 'oC001openid', '1', '1')
-INSERT INTO sa_t_mobile_oper (oper_id, oper_name, oper_pwd, login_no, open_id, oper_type, display_flag) VALUES ('C002', N'城西食堂', '4698afd0da9be5636cbd3f46216f16d8', '13920000002', 'oC002openid', '1', '1')
-INSERT INTO sa_t_mobile_oper (oper_id, oper_name, oper_pwd, login_no, open_id, oper_type, display_flag) VALUES ('C003', N'城南面馆', 'fe25001f05473b4d2f900eb6674d9e62', '13920000003', 'oC003openid', '1', '1')
+INSERT INTO sa_t_mobile_oper (oper_id, oper_name, oper_pwd, login_no, oper_type, display_flag) VALUES ('C001', N'城东饭店', '7d4a65230cd42fc3accac2a8332074f9', '13920000001', '1', '1')
+INSERT INTO sa_t_mobile_oper (oper_id, oper_name, oper_pwd, login_no, oper_type, display_flag) VALUES ('C002', N'城西食堂', '4698afd0da9be5636cbd3f46216f16d8', '13920000002', '1', '1')
+INSERT INTO sa_t_mobile_oper (oper_id, oper_name, oper_pwd, login_no, oper_type, display_flag) VALUES ('C003', N'城南面馆', 'fe25001f05473b4d2f900eb6674d9e62', '13920000003', '1', '1')
 INSERT INTO sa_t_mobile_data_main (oper_id, supcust_no, create_time) VALUES ('C001', 'C001', '2026-01-01')
 INSERT INTO sa_t_mobile_data_main (oper_id, supcust_no, create_time) VALUES ('C002', 'C002', '2026-01-01')
 INSERT INTO sa_t_mobile_data_main (oper_id, supcust_no, create_time) VALUES ('C003', 'C003', '2026-01-01')

@@ -7,7 +7,7 @@ INSERT INTO bi_t_supcust_info (supcust_no, supcust_flag, sup_name, sup_addr, mob
 VALUES ('B002', 'C', N'乙二食堂', N'乙市二路2号', '13910000102', '1', '0', 1000, 'BS01', 'oB002', '1')
 INSERT INTO bi_t_supcust_info (supcust_no, supcust_flag, sup_name, sup_addr, mobile, cust_level, is_branch, credit_amt, sale_man, open_id, is_bind)
 VALUES ('B003', 'C', N'乙三酒楼', N'乙市三路3号', '13910000103', '1', '0', 0, 'BS03', 'oB003', '1')
-INSERT INTO sa_t_mobile_oper (oper_id, oper_name, oper_pwd, login_no, open_id, display_flag) VALUES ('B001', N'乙一饭店', '4571c627e59fd87409f156cb5aea53d9', '13910000101', 'oB001', '1')
+INSERT INTO sa_t_mobile_oper (oper_id, oper_name, oper_pwd, login_no, display_flag) VALUES ('B001', N'乙一饭店', '4571c627e59fd87409f156cb5aea53d9', '13910000101', '1')
 INSERT INTO sa_t_mobile_data_main (oper_id, supcust_no, create_time) VALUES ('B001', 'B001', '2026-01-01')
 GO
 
@@ -37,7 +37,7 @@ INSERT INTO tr_order (ord_id, status, mc_id, qty, amount, enable_qty, enable_amo
 GO
 
 -- Goods and items (names start with 乙 so the voice lookup finds only these)
-INSERT INTO goods (goods_id, goods_no, goods_name, cls_id, unit_no, sale_price, small_img_url, status, is_show_mall) VALUES ('B0001', 'B0001', N'乙白菜', 'B1', N'斤', 3, 'b0001.jpg', '1', '1')
+INSERT INTO goods (goods_id, goods_no, goods_name, cls_id, barcode, unit_no, sale_price, small_img_url, status, is_show_mall) VALUES ('B0001', 'B0001', N'乙白菜', 'B1', '6910000000011', N'斤', 3, 'b0001.jpg', '1', '1')
 INSERT INTO goods (goods_id, goods_no, goods_name, cls_id, unit_no, sale_price, small_img_url, status, is_show_mall) VALUES ('B0002', 'B0002', N'乙包子', 'B1', N'个', 1.5, NULL, '1', '1')
 INSERT INTO goods (goods_id, goods_no, goods_name, cls_id, unit_no, sale_price, small_img_url, status, is_show_mall) VALUES ('B0003', 'B0003', N'乙牛肉', 'B2', N'公斤', 80, 'b0003.jpg', '1', '1')
 INSERT INTO goods (goods_id, goods_no, goods_name, cls_id, unit_no, sale_price, small_img_url, status, is_show_mall) VALUES ('B0004', 'B0004', N'乙包菜', 'B1', N'斤', 2, NULL, '1', '1')

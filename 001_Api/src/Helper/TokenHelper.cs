@@ -6,6 +6,8 @@ using PrivoTro.Model.h5;
 using System;
 using System.Data;
 using System.Data.SqlClient;
+using System.Web;
+using System.Web.Caching;
 
 namespace Api.Helper
 {
@@ -53,14 +55,15 @@ namespace Api.Helper
         }
 
         /// <summary>
-        /// 校验小程序令牌，返回登录用户：sa_t_mobile_oper 的用户（业务员只有编号）及其在 sa_t_mobile_data_main 关联的客商（供应商优先）
+        /// 校验小程序令牌，返回登录用户：sa_t_mobile_oper 的用户（业务员只有编号）及其在 sa_t_mobile_data_main 关联的客商（供应商优先）；
+        /// 微信 open_id 取 sa_t_mobile_oper 的，没有时取客户登录时记在 bi_t_supcust_info 的
         /// </summary>
         public static LoginUser_Info VerToken(string token)
         {
             string sql = @"select top 1 t.oper_id,
                    a.oper_name,
                    a.oper_type,
-                   a.open_id as wx_open_id,
+                   (case when isnull(a.open_id, '') = '' then c.open_id else a.open_id end) as wx_open_id,
                    a.display_flag,
                    b.supcust_no,
                    (case when isnull(c.cust_level, 1) = '' then '1' else isnull(c.cust_level, 1) end) as cus_level,
@@ -81,7 +84,8 @@ namespace Api.Helper
             if (oper == null)
                 throw new RenritroException(RestType.RestUnauthorized, "登录已失效");
             oper.MerId = MerId;
-            return oper;
+            // 同一令牌的登录用户在有效期内保持，如微信端的会话：业务员设置的客户等级对其后的调用有效
+            return HttpRuntime.Cache.Add("token_" + token, oper, null, DateTime.Now.AddHours(ExpireHours), Cache.NoSlidingExpiration, CacheItemPriority.Default, null) as LoginUser_Info ?? oper;
         }
 
         /// <summary>

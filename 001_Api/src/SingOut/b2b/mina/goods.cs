@@ -164,7 +164,7 @@ namespace Api.SingOut.b2b.mina
         [NotNull]
         public void get_related_goods(string goods_id)
         {
-            var dt = bll.GetRelatedGoodsList(goods_id, _Oper.wx_open_id,_Oper.MerId);
+            var dt = bll.GetRelatedGoodsList(goods_id, _Oper.oper_id,_Oper.MerId);
             Sing("datas", dt);
         }
 

@@ -198,7 +198,7 @@ namespace Api.SingOut.b2b.weixin
         [NotNull]
         public void get_related_goods(string goods_id)
         {
-            DataTable dt = bll.GetRelatedGoodsList(goods_id,SessionHelper.wx_open_id,SessionHelper.MerId);
+            DataTable dt = bll.GetRelatedGoodsList(goods_id,SessionHelper.oper_id,SessionHelper.MerId);
 
             Sing("datas", dt);
         }
