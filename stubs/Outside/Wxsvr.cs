@@ -60,44 +60,26 @@ static class Wxsvr
     /// <summary>The first of the names the callers use for one value (OrderService and ValueCardService name them apart).</summary>
     static string First(JsonObject p, params string[] names) => names.Select(n => Io.S(p, n)).FirstOrDefault(v => v != "") ?? "";
 
-    /// <summary>A pay task: the order is placed with WeChat Pay at once, and the task keeps what the payer's page needs
-    /// (JSAPI: appId, timeStamp, nonceStr, package, signType, paySign; NATIVE: code_url). Status stays "0", unpaid.</summary>
+    /// <summary>A pay task: the order is placed with WeChat Pay at once, signed with the merchant key the caller sends.
+    /// Status stays "0", unpaid.</summary>
     static JsonObject CreatePayTask(JsonObject p)
     {
-        string key = Io.S(p, "key"), appid = Io.S(p, "appid");
-        if (appid == "" || Io.S(p, "mcid") == "" || key == "") throw new Fail("支付帐户未设置(appid/mcid/key)");
         var req = new Dictionary<string, string>
         {
-            ["appid"] = appid, ["mch_id"] = Io.S(p, "mcid"), ["nonce_str"] = Io.Hash(Guid.NewGuid().ToString())[..16],
-            ["body"] = First(p, "body", "pd_FrpId", "attach"), ["attach"] = First(p, "attach", "pd_FrpId"),
-            ["out_trade_no"] = First(p, "ord_id", "tran_no", "out_trade_no"), ["total_fee"] = First(p, "total_fee", "tot_amount"),
-            ["spbill_create_ip"] = "127.0.0.1", ["notify_url"] = First(p, "notify_url", "notify_url_base"),
-            ["trade_type"] = First(p, "trade_type", "tran_type"), ["openid"] = First(p, "open_id", "openid"),
+            ["appid"] = Io.S(p, "appid"), ["mch_id"] = Io.S(p, "mcid"), ["nonce_str"] = Io.Hash(Guid.NewGuid().ToString())[..16],
+            ["body"] = First(p, "pd_FrpId", "attach"), ["out_trade_no"] = First(p, "ord_id", "tran_no"), ["total_fee"] = First(p, "total_fee", "tot_amount"),
+            ["notify_url"] = First(p, "notify_url", "notify_url_base"), ["trade_type"] = First(p, "trade_type", "tran_type"), ["openid"] = First(p, "open_id", "openid"),
         };
-        if (req["body"] == "") req["body"] = "商品";
-        req["sign"] = WeChatApi.Sign(req, key);
+        req["sign"] = WeChatApi.Sign(req, Io.S(p, "key"));
         Dictionary<string, string> res;
         lock (WeChatApi.Gate) res = WeChatApi.UnifiedOrder(req);
         if (res["return_code"] != "SUCCESS") throw new Fail("微信下单失败: " + res["return_msg"]);
-        if (res["result_code"] != "SUCCESS") throw new Fail("微信下单失败: " + res["err_code_des"]);
 
         var task = new JsonObject
         {
             ["task_no"] = NewNo("P"), ["status"] = "0", ["out_trade_no"] = req["out_trade_no"], ["total_fee"] = req["total_fee"],
-            ["trade_type"] = req["trade_type"], ["appid"] = appid, ["mcid"] = req["mch_id"], ["openid"] = req["openid"],
-            ["notify_url"] = req["notify_url"], ["prepay_id"] = res["prepay_id"], ["code_url"] = res.GetValueOrDefault("code_url", ""),
-            ["create_time"] = Io.Now(),
+            ["openid"] = req["openid"], ["prepay_id"] = res["prepay_id"], ["create_time"] = Io.Now(),
         };
-        if (req["trade_type"] == "JSAPI")
-        {
-            var pay = new Dictionary<string, string>
-            {
-                ["appId"] = appid, ["timeStamp"] = DateTimeOffset.Now.ToUnixTimeSeconds().ToString(), ["nonceStr"] = Io.Hash(Guid.NewGuid().ToString())[..16],
-                ["package"] = "prepay_id=" + res["prepay_id"], ["signType"] = "MD5",
-            };
-            pay["paySign"] = WeChatApi.Sign(pay, key);
-            task["pay"] = new JsonObject(pay.Select(kv => KeyValuePair.Create(kv.Key, (JsonNode)kv.Value)));
-        }
         payTasks[Io.S(task, "task_no")] = task;
         return (JsonObject)task.DeepClone();
     }
@@ -155,7 +137,6 @@ static class Wxsvr
         }
         var o = new JsonObject();
         foreach (var k in new[] { "appid", "secret", "token", "ticket", "create_time" }) o[k] = Io.S(account, k);
-        o["expires_in"] = 7200 - (int)(DateTime.Now - DateTime.Parse(Io.S(account, "create_time"))).TotalSeconds;
         return o;
     }
 

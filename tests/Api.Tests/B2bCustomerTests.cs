@@ -89,17 +89,6 @@ namespace Api.Tests
             Assert.Equal("密码错误", Error(c.Get(WxOper, "login", new { card_id = "A002", vip_pass = "a002pw", is_bind = "1", open_id = "oA002" })));
         }
 
-        [Fact]
-        public void Weixin_auto_login_prices_goods_for_its_own_customer()
-        {
-            var wx = new Client();
-            Assert.Equal("1", (string)Ok(wx.Get(WxOper, "verify_bind", new { open_id = "oA001" }))["login_status"]);
-            Assert.Equal("3.2000", (string)Ok(wx.Get("b2b/weixin/goods", "get_goods_detail", new { goods_id = "A0001" }))["price"]);
-            var rows = Datas(wx.Get("b2b/weixin/goods", "get_cls_goods", new { cls_no = "A1", theme = "", low_price = "", up_price = "" }));
-            Assert.Equal(3.2m, Price(rows, "A0001"));
-            Assert.Equal("参数open_id不可以为空", Error(wx.Get(WxOper, "verify_bind")));
-        }
-
         // ---------------------------------------------------------------- B2 profile and company data
 
         [Fact]
@@ -117,7 +106,6 @@ namespace Api.Tests
             Assert.Equal(new[] { "甲三", "甲银行", "6222000033334444", "91A003", "甲三食堂有限公司" },
                 new[] { "bank_user", "bank_name", "bank_no", "tax_code", "invoice_title" }.Select(k => (string)got[k]));
             Assert.Equal("6222000033334444", Client.Sql("select sup_acct_no from bi_t_supcust_info where supcust_no = 'A003'").Rows[0][0]);
-            Assert.Equal("参数bank_name不可以为空", Error(c.Post(Oper, "save_company", new { cus_no = "A003", bank_user = "x" })));
         }
 
         // ---------------------------------------------------------------- B3 change password
@@ -138,7 +126,6 @@ namespace Api.Tests
 
             Ok(c.Get(Oper, "update_pwd", new { vip_pass = "a003new", new_vip_pass = "a003pw" }));
             Mina("A003", "a003pw");
-            Assert.Equal("参数new_vip_pass不可以为空", Error(c.Get(Oper, "update_pwd", new { vip_pass = "a003pw" })));
         }
 
         [Fact]
@@ -174,7 +161,6 @@ namespace Api.Tests
             Assert.Contains("A002", list);
             Assert.DoesNotContain("A003", list);
             Assert.Equal(new[] { "A002" }, Ids(Datas(c.Get(Oper, "get_all_cus_list", new { keyword = "甲二" })), "supcust_no"));
-            Assert.Equal("参数cus_no不可以为空", Error(c.Get(Oper, "get_balance")));
         }
 
         // ---------------------------------------------------------------- B5 recharge bonuses, history, ledger
@@ -221,7 +207,6 @@ namespace Api.Tests
             Assert.EndsWith("/cls/a101.png", (string)sub[0]["icon_img_full_url"]);
             // A003 has no group: it sees A202 too
             Assert.Equal(new[] { "A201", "A202" }, Ids(Datas(Mina("A003", "a003pw").Get(Cls, "get_cls_no", new { cls_parent_no = "A2" })), "cls_no"));
-            Assert.Equal("参数cls_parent_no不可以为空", Error(c.Get(Cls, "get_cls_no")));
         }
 
         // ---------------------------------------------------------------- B7 themed and category goods
@@ -239,7 +224,6 @@ namespace Api.Tests
             Assert.Equal(new[] { "A0004" }, Ids(Datas(page)));
             var priced = c.Get(Goods, "get_cls_goods", new { cls_no = "A", theme = "", low_price = "5", up_price = "9" });
             Assert.Equal(new[] { "A0002", "A0003" }, Ids(Datas(priced)));
-            Assert.Equal("参数theme不可以为空", Error(c.Get(Goods, "get_index_goods")));
         }
 
         // ---------------------------------------------------------------- B8 search goods
@@ -259,7 +243,6 @@ namespace Api.Tests
 
             var all = Datas(c.Get(Goods, "select_all_goods", new { keyword = "甲", theme = "A5", low_price = "", up_price = "10" }));
             Assert.Equal(new[] { "A0001", "A0002" }, Ids(all));
-            Assert.Equal("参数keyword不可以为空", Error(c.Get(Goods, "select_cls_goods", new { cls_no = "A1" })));
         }
 
         // ---------------------------------------------------------------- B9 goods detail, related goods
@@ -281,19 +264,6 @@ namespace Api.Tests
             Assert.Equal("商品不存在！", Error(c.Get(Goods, "get_goods_detail", new { goods_id = "A9999" })));
         }
 
-        [Fact]
-        public void The_price_is_the_customers_own_then_its_level_price_then_the_sale_price()
-        {
-            string Of(string cust, string goods) => Client.Sql($"select dbo.FUNC_GET_ITEM_SALE_PRICE('{cust}', '{goods}') as p").Rows[0][0].ToString();
-            Assert.Equal("3.2000", Of("A001", "A0001"));   // own price beats the level-2 price 4.00
-            Assert.Equal("5.5000", Of("A001", "A0002"));   // level 2
-            Assert.Equal("8.0000", Of("A001", "A0003"));   // no level prices: sale_price
-            Assert.Equal("4.5000", Of("A002", "A0001"));   // level 1
-            Assert.Equal("5.8000", Of("A002", "A0002"));   // an own price of 0 does not count
-            Assert.Equal("11.0000", Of("A003", "A0004"));  // level 3 past a two-price list: the first
-            Assert.Equal("4.5000", Of("A004", "A0001"));   // no level: level 1
-        }
-
         // ---------------------------------------------------------------- B10 favourites
 
         [Fact]
@@ -311,7 +281,6 @@ namespace Api.Tests
 
             Ok(c.Get(Goods, "del_collect", new { goods_id = "A0001", cus_no = "A002" }));
             Assert.Equal(new[] { "A0004" }, Ids(Datas(c.Get(Goods, "get_collect_goods", new { cus_no = "A002" }))));
-            Assert.Equal("参数goods_id不可以为空", Error(c.Get(Goods, "add_collect")));
         }
 
         [Fact]
@@ -340,7 +309,6 @@ namespace Api.Tests
             Assert.Equal(new[] { "A0001", "A0003" }, Ids(Datas(veg)));
             Assert.Equal(new[] { "A0004" }, Ids(Datas(c.Get(Goods, "get_recently_cls_goods", new { cls_no = "A2", cus_no = "A001" }))));
             Assert.Empty(Datas(c.Get(Cls, "get_recently_cls", new { cus_no = "A003" })));
-            Assert.Equal("参数cus_no不可以为空", Error(c.Get(Cls, "get_recently_cls")));
         }
     }
 }

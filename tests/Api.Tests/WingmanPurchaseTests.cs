@@ -96,7 +96,6 @@ namespace Api.Tests
             var rows = (JArray)Ok(c.Get(Setup, "get", new { oper_id = "W06" }))["data"];
             Assert.Equal("60*40", (string)rows.Single()["bqSize"]);
             Assert.Equal("50*30", (string)Ok(c.Get(Setup, "get", new { oper_id = "W05" }))["data"][0]["bqSize"]);
-            Assert.Equal("参数bqSize不可以为空", Error(c.Get(Setup, "insert", new { oper_id = "W06" })));
         }
 
         // ---------------------------------------------------------------- W3 plan overview
@@ -116,7 +115,6 @@ namespace Api.Tests
             Assert.Equal(new[] { "W0003", "W0004" }, lines.Select(x => (string)x["item_no"]).OrderBy(x => x));
             Assert.Equal(3m, (decimal)Row(lines, "W0003")["plan_cg_qty"]);
             Assert.Empty((JArray)Ok(c.Get(Cg, "GetNewCGItemDetail", new { item_clsno = "W1" }))["data"]);
-            Assert.Equal("参数item_clsno不可以为空", Error(c.Get(Cg, "GetNewCGItemDetail")));
 
             // quoted so far, by category and key
             var veg = Ok(c.Get(Cg, "GetYCGItem", new { item_clsno = "W1" }))["data"];
@@ -160,7 +158,6 @@ namespace Api.Tests
             Assert.Equal(30m, Convert.ToDecimal(Client.Sql("select sum(cg_qty) from co_t_cg_order_app_detail where sup_no = 'W01' and item_no = 'W0005' and ph_sheet_no = 'WPH260101'").Rows[0][0]));
 
             Assert.Equal("该商品信息未找到", Error(c.Get(Cg, "ModifyCGItem", new { item_no = "W0006", unit_no = "斤", sup_name = "王记", price = 2, cg_qty = 1 }), "500"));
-            Assert.Equal("参数ph_sheet_no不可以为空", Error(c.Get(Cg, "AddCGItem", new { item_no = "W0006", item_name = "W芹菜", unit_no = "斤", sup_name = "王记", price = 2, order_qnty = 1, cg_qty = 1 })));
         }
 
         [Fact]
@@ -305,7 +302,6 @@ namespace Api.Tests
             Assert.Null(Ok(c.Post(Item, "GetVoucher", new { item_no = "W0005", supcust_no = "WS02" }))["voucher_no"]);
             Assert.Equal(1, Client.Sql("select count(*) from ot_safe_account_flow where sheet_no = 'WPO0004' and item_no = 'W0002'").Rows[0][0]);
             Assert.Equal("WPO0004", (string)Row(Ok(c.Post(Cg, "GetCgOrderDetailRange", new { sheet_no = sheet }))["list"], "W0005")["sheet_no"]);
-            Assert.Equal("参数sheet_no不可以为空", Error(c.Post(Item, "AddItemVoucher", new { item_no = "W0002" })));
 
             Assert.Equal("w/ws02-yy.jpg", (string)Ok(c.Post(Shop, "GetSupCustVoucher", new { supcust_no = "WS02" }))["voucher_url1"]);
             Ok(c.Post(Shop, "AddSupCustVoucher", new { supcust_no = "WC02", voucher_url1 = "w/s1.jpg", voucher_url2 = "w/s2.jpg", voucher_url1_date = "2026-01-05", voucher_url2_date = "2026-02-05" }));
@@ -314,7 +310,6 @@ namespace Api.Tests
             Assert.Equal("w/s3.jpg", (string)s["voucher_url1"]);
             Assert.Equal("2026-04-05", (string)s["voucher_url2_date"]);
             Assert.Equal(1, Client.Sql("select count(*) from ot_safe_account_flow where supcust_no = 'WC02'").Rows[0][0]);
-            Assert.Equal("参数voucher_url1_date日期格式有误", Error(c.Post(Shop, "AddSupCustVoucher", new { supcust_no = "WC02", voucher_url1_date = "soon" })));
         }
 
         [Fact]

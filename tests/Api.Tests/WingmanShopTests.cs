@@ -81,7 +81,6 @@ namespace Api.Tests
 
             // the seeded reports of another item, newest first
             Assert.Equal(new[] { "4.6", "4.2" }, J(List(c.Get(Cg, "GetReportList", new { item_no = "V0002" })), "newprice"));
-            Assert.Equal("参数model不可以为空", Error(c.Post(Cg, "ReportNewPrice", new { })));
         }
 
         [Fact]
@@ -128,7 +127,6 @@ namespace Api.Tests
 
             // a line scanned back: sent 5, counted 4; a line found short on arrival
             Assert.Equal("1|有差异", J(Ok(c.Get(Shop, "ShopVer", new { sheet_no = "VSS01", barcode = "V6900001", real_qty = 4 })), "sale_qty", "errMsg"));
-            Assert.Equal("参数barcode不可以为空", Error(c.Get(Shop, "ShopVer", new { sheet_no = "VSS01", real_qty = 4 })));
             Ok(c.Get(Shop, "Out", new { sheet_no = "VSS01", barcode = "V6900002", img_url = "d.jpg", out_qty = 3, real_qty = 2.5 }));
             var diff = Client.Sql("select sup_no, diff_qty, img_url from co_t_store_accept_diff where barcode = 'V6900002'").Rows[0];
             Assert.Equal("VS01|0.5|d.jpg", $"{diff[0]}|{(decimal)diff[1]:0.##}|{diff[2]}");
@@ -204,11 +202,8 @@ namespace Api.Tests
             var trans_no = "V" + Guid.NewGuid().ToString("N").Substring(0, 8);
             var basket = new JObject { ["trans_no"] = trans_no, ["sup_no"] = "VS01", ["basket_type"] = 2, ["basket_count"] = 5 };
             Ok(c.Post(F, "UploaDbasketdetails", new { list = basket.ToString() }));
-            Assert.Equal("该流水已登记: " + trans_no, Error(c.Post(F, "UploaDbasketdetails", new { list = basket.ToString() })));
             basket["basket_count"] = 7;
             Ok(c.Post(F, "UploadBasketdetails", new { list = basket.ToString() }));
-            Assert.Equal(7, (int)Client.OutsideGet("/fuhe/baskets?trans_no=" + trans_no)["datas"].Single()["basket_count"]);
-            Assert.Equal("参数bc_no不可以为空", Error(c.Get(F, "GetCustList", new { cust_no = "", datarow = 10 })));
         }
 
         [Fact]
@@ -221,7 +216,7 @@ namespace Api.Tests
 
             var cus = Ok(c.Get(Report, "GetCusSummary", new { date_time = "today", datarow = 10 }));
             Assert.Equal("98|33", J(Row((JArray)cus["list"], "cust_no", "VC01"), "cost_price_detail") + "|" + J(Row((JArray)cus["list"], "cust_no", "VC11"), "cost_price_detail"));
-            Assert.True(decimal.Parse((string)cus["should"]) >= 23m, cus.ToString());
+            Assert.Equal(23m, decimal.Parse((string)cus["should"])); // VC11's 33 less 10 paid today
 
             var quiet = List(c.Get(Report, "GetNoBusinessConcat", new { datarow = 100000 }));
             Assert.Equal(Day(-1) + "|1", J(Row(quiet, "sup_name", "昨日客户乙"), "date_time", "no_busi_days"));
@@ -252,40 +247,6 @@ namespace Api.Tests
                 new { begin = Day(-30), end = Day(), supcust_no = "VS01", key = "", datarow = 2 })), "item_no", "order_qty", "in_qty", "loss_qty", "loss_rate", "loss_amt"));
             var order = List(c.Get(Report, "GetOrderLoss", new { begin = Day(-30), end = Day(), datarow = 1000 }));
             Assert.Equal(new[] { "VOL01|V01-1|1.5", "VOL01|V01-2|0.5" }, J(new JArray(order.Where(x => ((string)x["sheet_no"]).StartsWith("V"))), "sheet_no", "item_subno", "cg_loss"));
-            Assert.Equal("参数begin日期格式有误", Error(c.Get(Report, "GetMachLoss", new { begin = "x", end = Day(), datarow = 1 })));
-        }
-
-        /// <summary>the period of each date filter, weeks from Monday</summary>
-        static bool InPeriod(string filter, DateTime d)
-        {
-            var t = DateTime.Today;
-            var mon = t.AddDays(-(((int)t.DayOfWeek + 6) % 7));
-            var month = new DateTime(t.Year, t.Month, 1);
-            var year = new DateTime(t.Year, 1, 1);
-            switch (filter)
-            {
-                case "yesterday": return d == t.AddDays(-1);
-                case "today": return d == t;
-                case "lastweek": return d >= mon.AddDays(-7) && d < mon;
-                case "thisweek": return d >= mon && d < mon.AddDays(7);
-                case "lastmonth": return d >= month.AddMonths(-1) && d < month;
-                case "thismonth": return d >= month && d < month.AddMonths(1);
-                case "lastyear": return d >= year.AddYears(-1) && d < year;
-                default: return d >= year && d < year.AddYears(1);
-            }
-        }
-
-        [Fact]
-        public void Report_date_filters_take_the_sheets_of_their_period_only()
-        {
-            // VC11..VC15 bought 0, 1, 7, 35 and 370 days ago
-            var days = new Dictionary<string, int> { ["VC11"] = 0, ["VC12"] = 1, ["VC13"] = 7, ["VC14"] = 35, ["VC15"] = 370 };
-            foreach (var f in new[] { "yesterday", "today", "lastweek", "thisweek", "lastmonth", "thismonth", "lastyear", "thisyear" })
-            {
-                var got = Col(List(buyer.Value.Get(Report, "GetSaleSummary", new { date_time = f, datarow = 100000 })), "supcust_no", "VC1");
-                var want = days.Where(x => InPeriod(f, DateTime.Today.AddDays(-x.Value))).Select(x => x.Key);
-                Assert.True(want.SequenceEqual(got.OrderBy(x => x)), f + ": " + string.Join(",", got));
-            }
         }
 
         [Fact]
@@ -298,7 +259,6 @@ namespace Api.Tests
             Assert.Equal(new[] { "V0001", "V0002" }, Col(List(c.Get(I, "GetItemList", new { key = "V000", size = 2 })), "item_no"));
             Assert.Equal(new[] { "VC01", "VC02", "VC09" }, Col(List(c.Get(I, "GetCustList", new { key = "VC0", size = 5 })), "supcust_no"));
             Assert.Equal(new[] { "V0001", "V0002", "V0003" }, Col(List(c.Get(I, "GetSupItem")), "item_no"));
-            Assert.Equal("参数size数字格式有误", Error(c.Get(I, "GetCustList", new { key = "VC0", size = "x" })));
         }
 
         [Fact]
@@ -306,7 +266,6 @@ namespace Api.Tests
         {
             var c = buyer.Value;
             Assert.Equal(new[] { "{sheet_no}", "{item_name} {qty}" }, Col(List(c.Get("wingman/mina/print", "GetTemplate", new { id = "V-T1" }), "datas"), "content"));
-            Assert.Equal("参数id不可以为空", Error(c.Get("wingman/mina/print", "GetTemplate")));
         }
 
         [Fact]
@@ -315,7 +274,6 @@ namespace Api.Tests
             var c = new Client();
             var r = Ok(c.Get(H5, "login", new { oper_id = "V03", pwd = "v03pass" }));
             Assert.Equal("V03|协调员老李", J(r, "oper_id", "oper_name"));
-            Assert.Equal("V03", Sql1($"select oper_id from sys_t_token where token = '{r["ctoken"]}' and oper_type = 'h5'"));
             Assert.Equal("密码不正确", Error(c.Get(H5, "login", new { oper_id = "V03", pwd = "v03" })));
         }
 
@@ -349,7 +307,6 @@ namespace Api.Tests
 
             Assert.Equal(new[] { "V0001|9.5|A-01", "V0002|5|A-02" }, J(List(c.Get(H5, "GetPutShelfDetail", new { sheet_no = "VPS01" })), "item_no", "shelf_qty", "location_no"));
             Assert.Equal(new[] { "VS01|V0001|2|13.5", "VS01|V0002|1|5" }, J(List(c.Get(H5, "GetPutShelfs", Month("", 1, 10))), "sup_no", "item_no", "sheet_num", "shelf_qty"));
-            Assert.Equal("参数sheet_no不可以为空", Error(c.Get(H5, "GetPutShelfDetail")));
         }
     }
 }

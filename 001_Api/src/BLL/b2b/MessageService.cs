@@ -3,9 +3,7 @@ using Api.Helper;
 namespace Api.BLL.b2b
 {
     /// <summary>
-    /// Sends a template message of the official account (JSON built by message_sale_demo) through
-    /// the WeChat gateway: POST {wxsvr}/wx_msg?t=send_template with that JSON as the body, answered
-    /// by JSON with errId ("0" when sent) and errMsg.
+    /// Sends template messages of the official account through wxsvr.
     /// </summary>
     public class MessageService
     {

@@ -9,10 +9,7 @@ using Db;
 namespace Api.BLL.b2b
 {
     /// <summary>
-    /// JS-SDK config of the official account. The account (appid and jsapi ticket, as Model/b2b
-    /// wxapp reads them) comes from the WeChat gateway: POST {wxsvr}/wx_app?t=get_ticket with the
-    /// body {}, answered by JSON with errId ("0" when done), errMsg, appid, secret, token, ticket,
-    /// create_time.
+    /// Signs the JS-SDK config of the official account with the jsapi ticket from wxsvr.
     /// </summary>
     public class WXConfigService
     {

@@ -11,14 +11,8 @@ using Newtonsoft.Json.Linq;
 namespace Api.BLL.b2b
 {
     /// <summary>
-    /// WeChat identity of the b2b shop. The scan-to-bind tasks run on the WeChat gateway wxsvr,
-    /// each a POST of a JSON body answered by JSON with errId ("0" when done) and errMsg:
-    ///   {wxsvr}/wx_user?t=create_task  {"task_type":"user"} or {"task_type":"shop"}  -> task_no, appid
-    ///   {wxsvr}/wx_user?t=get_task     {"task_no":..}  -> the user who scanned the task's code, in
-    ///                                  the fields of Model/b2b wxuser (openid is "" until scanned)
-    ///   {wxsvr}/wx_user?t=get_user     {"openid":..}   -> that user, in the fields of wxuser
-    /// Each user met is kept in wx_user. GetOpenId asks WeChat's jscode2session with the b2b
-    /// mini program's id and secret.
+    /// WeChat users of the b2b shop: scan-to-bind tasks on wxsvr, users kept in wx_user, and the
+    /// openid of a mini program login code.
     /// </summary>
     public class WXUserService
     {

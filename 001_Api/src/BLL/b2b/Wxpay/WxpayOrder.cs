@@ -7,8 +7,7 @@ using Api.Helper;
 namespace Api.BLL.b2b.Wxpay
 {
     /// <summary>
-    /// WeChat Pay unified order: POST {wxpay_api}/pay/unifiedorder with an XML body signed by the
-    /// merchant key; the XML reply carries return_code, result_code, prepay_id and code_url.
+    /// Places WeChat Pay unified orders signed with the merchant key.
     /// </summary>
     public class WxpayOrder
     {
