@@ -56,10 +56,10 @@ namespace Db
             if (tran != null && tran.Connection != null)
             {
                 tran.Commit();
-                // The tran field keeps the disposed object and is never set back to null. Later
-                // calls still see it as non-null.
                 tran.Dispose();
             }
+            // A finished transaction is let go, so the next BeginTran starts a new one.
+            tran = null;
             if (conn.State != ConnectionState.Closed)
             {
                 conn.Close();
@@ -88,6 +88,7 @@ namespace Db
                 tran.Rollback();
                 tran.Dispose();
             }
+            tran = null;
             if (conn.State != ConnectionState.Closed)
             {
                 conn.Close();
@@ -259,7 +260,8 @@ namespace Db
                     continue;
                 }
 
-                switch (p.PropertyType.FullName)
+                // A nullable property takes the case of its underlying type.
+                switch ((Nullable.GetUnderlyingType(p.PropertyType) ?? p.PropertyType).FullName)
                 {
                     case "System.String":
                         {
@@ -309,6 +311,30 @@ namespace Db
                                 p.SetValue(t, Conv.ToDateTime(row[field]), null);
                             break;
                         }
+                    case "System.Boolean":
+                        {
+                            if (row[field] != DBNull.Value && row[field] != null && !string.IsNullOrEmpty(row[field].ToString()))
+                                p.SetValue(t, Convert.ToBoolean(row[field]), null);
+                            break;
+                        }
+                    case "System.Byte":
+                        {
+                            if (row[field] != DBNull.Value && row[field] != null && !string.IsNullOrEmpty(row[field].ToString()))
+                                p.SetValue(t, Convert.ToByte(row[field]), null);
+                            break;
+                        }
+                    case "System.Char":
+                        {
+                            if (row[field] != DBNull.Value && row[field] != null && !string.IsNullOrEmpty(row[field].ToString()))
+                                p.SetValue(t, Conv.ToChar(row[field]), null);
+                            break;
+                        }
+                    case "System.Guid":
+                        {
+                            if (row[field] != DBNull.Value && row[field] != null && !string.IsNullOrEmpty(row[field].ToString()))
+                                p.SetValue(t, new Guid(row[field].ToString()), null);
+                            break;
+                        }
                 }
             }
 
@@ -336,7 +362,8 @@ namespace Db
         private static string AddParameter(List<IDbDataParameter> pars, object value)
         {
             string par_name = "@p" + pars.Count;
-            pars.Add(new SqlParameter(par_name, string.Format("{0}", value)));
+            // The value goes with its own type, so numbers and dates don't depend on the culture's text.
+            pars.Add(new SqlParameter(par_name, value is char ? value.ToString() : value ?? DBNull.Value));
             return par_name;
         }
 
@@ -384,10 +411,9 @@ namespace Db
                     if ((char)mp.GetValue(model) == '\0')
                         continue;
 
-                // Skips DateTime.MinValue by comparing its text. This match depends on the current
-                // culture's date format; under another format MinValue is inserted.
+                // Skips DateTime.MinValue, an unset date.
                 if (mp.PropertyType.Equals(typeof(DateTime)))
-                    if (mp.GetValue(model).ToString() == "0001/1/1 0:00:00")
+                    if ((DateTime)mp.GetValue(model) == DateTime.MinValue)
                         continue;
 
                 if (list.Any(x => x == mp.Name.ToLower()))
@@ -448,25 +474,25 @@ namespace Db
                 if (!list.Any(x => x == mp.Name.ToLower()))
                     continue;
 
-                string value = "";
+                object value = "";
 
                 if (mp.PropertyType.Equals(typeof(DateTime)))
                 {
-                    // Dates before the year 2000, including DateTime.MinValue, are written as
-                    // 2000-01-01 so they stay inside the SQL datetime range.
-                    if (((DateTime)mp.GetValue(model)).Year < 2000)
+                    // Dates before 1753, such as DateTime.MinValue, are written as 2000-01-01 so they
+                    // stay inside the SQL datetime range.
+                    if (((DateTime)mp.GetValue(model)).Year < 1753)
                     {
-                        value = "2000-1-1 00:00:00";
+                        value = new DateTime(2000, 1, 1);
                     }
                     else
                     {
-                        value = ((DateTime)mp.GetValue(model)).ToString("yyyy-MM-dd HH:mm:ss");
+                        value = mp.GetValue(model);
                     }
                 }
                 else
                 {
-                    // A null property is written as an empty string, not NULL.
-                    value = mp.GetValue(model)?.ToString() ?? "";
+                    // A null property is written as NULL.
+                    value = mp.GetValue(model);
                 }
 
                 string par_name = AddParameter(pars, value);
@@ -512,12 +538,12 @@ namespace Db
         }
 
         /// <summary>
-        /// Does not close or dispose the connection or transaction. Callers must call CommitTran,
-        /// RollBackTran or CloseConn.
+        /// Disposes the transaction, which rolls back one still open, and the connection.
         /// </summary>
         public void Dispose()
         {
-            GC.SuppressFinalize(conn);
+            tran?.Dispose();
+            conn.Dispose();
         }
     }
 }

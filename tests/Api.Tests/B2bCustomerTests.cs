@@ -82,6 +82,10 @@ namespace Api.Tests
             Assert.Equal("A001", (string)Ok(c.Get(Oper, "login", new { card_id = "A001", vip_pass = "a001PW", open_id = "oA001" }))["card_id"]);
             Assert.Equal("A002", (string)Ok(c.Get(Oper, "login", new { card_id = "13900000002", vip_pass = "a002pw", open_id = "oA002" }))["card_id"]);
             Assert.Equal("密码错误", Error(c.Get(Oper, "login", new { card_id = "A002", vip_pass = "a002", open_id = "oA002" })));
+            Assert.Equal("密码错误", Error(c.Get(Oper, "login", new { card_id = "A002", vip_pass = Md5("a002pw"), open_id = "oA002" }))); // not the stored MD5 itself
+            Client.Sql($"update sa_t_mobile_oper set oper_pwd = '{Md5("A003Pw")}' where oper_id = 'A003'");
+            try { Assert.Equal("A003", (string)Ok(c.Get(Oper, "login", new { card_id = "A003", vip_pass = "A003Pw", open_id = "oA003" }))["card_id"]); }
+            finally { Client.Sql("update sa_t_mobile_oper set oper_pwd = 'a003pw' where oper_id = 'A003'"); }
             Assert.Equal("用户不存在", Error(c.Get(Oper, "login", new { card_id = "A999", vip_pass = "x", open_id = "x" })));
             // weixin sends the MD5 of the typed password
             Assert.Equal("2", (string)Ok(c.Get(WxOper, "login", new { card_id = "A001", vip_pass = Md5("A001pw"), is_bind = "1", open_id = "oA001" }))["cus_level"]);
@@ -99,13 +103,18 @@ namespace Api.Tests
             Assert.Equal(new[] { "A001", "甲一超市", "13900000001", "110101199001011234", "2026-01-02 08:30:00" },
                 new[] { "cus_no", "cus_name", "mobile", "cus_idcard", "create_time" }.Select(k => (string)info[k]));
 
-            var company = new { cus_no = "A003", bank_user = "甲三", bank_name = "甲银行", bank_no = "6222000011112222", tax_code = "91A003", invoice_title = "甲三食堂有限公司" };
+            var company = new { cus_no = "A001", bank_user = "甲一", bank_name = "甲银行", bank_no = "6222000011112222", tax_code = "91A001", invoice_title = "甲一超市有限公司" };
             Ok(c.Post(Oper, "save_company", company));
             Ok(c.Post(Oper, "save_company", new { company.cus_no, company.bank_user, company.bank_name, bank_no = "6222000033334444", company.tax_code, company.invoice_title }));
-            var got = Ok(c.Get(Oper, "get_company", new { cus_no = "A003" }));
-            Assert.Equal(new[] { "甲三", "甲银行", "6222000033334444", "91A003", "甲三食堂有限公司" },
+            var got = Ok(c.Get(Oper, "get_company", new { cus_no = "A001" }));
+            Assert.Equal(new[] { "甲一", "甲银行", "6222000033334444", "91A001", "甲一超市有限公司" },
                 new[] { "bank_user", "bank_name", "bank_no", "tax_code", "invoice_title" }.Select(k => (string)got[k]));
-            Assert.Equal("6222000033334444", Client.Sql("select sup_acct_no from bi_t_supcust_info where supcust_no = 'A003'").Rows[0][0]);
+            Assert.Equal("6222000033334444", Client.Sql("select sup_acct_no from bi_t_supcust_info where supcust_no = 'A001'").Rows[0][0]);
+            // only the logged-in customer's own company data
+            Assert.Equal("没有权限", Error(c.Post(Oper, "save_company", new { cus_no = "A003", company.bank_user, company.bank_name, company.bank_no, company.tax_code, company.invoice_title })));
+            Assert.Equal("没有权限", Error(c.Get(Oper, "get_company", new { cus_no = "A003" })));
+            Assert.Equal("401", (string)new Client().Get(Oper, "get_company", new { cus_no = "A001" })["errId"]);
+            Assert.Equal("401", (string)new Client().Get(WxOper, "get_company", new { cus_no = "A001" })["errId"]);
         }
 
         // ---------------------------------------------------------------- B3 change password
@@ -149,13 +158,15 @@ namespace Api.Tests
         {
             var c = Mina("A001", "A001pw");
             var b1 = Ok(c.Get(Oper, "get_balance", new { cus_no = "A001" }));
-            var b2 = Ok(c.Get(Oper, "get_balance", new { cus_no = "A002" }));
+            var b2 = Ok(Mina("A002", "a002pw").Get(Oper, "get_balance", new { cus_no = "A002" }));
+            Assert.Equal("没有权限", Error(c.Get(Oper, "get_balance", new { cus_no = "A002" })));
             Assert.Equal(new[] { "-450.00", "5000.00", "-80.00", "1000.00" }, new[] { b1["balance"], b1["credit_amt"], b2["balance"], b2["credit_amt"] }.Select(x => (string)x));
 
             var group = Datas(c.Get(Oper, "get_group_balance", new { cus_no = "A001" }));
             Assert.Equal(-450m, (decimal)group.First(x => (string)x["supcust_no"] == "A001")["sum_money"]);
             Assert.Equal(-80m, (decimal)group.First(x => (string)x["supcust_no"] == "A002")["sum_money"]);
-            Assert.Equal("无总部权限", Error(c.Get(Oper, "get_group_balance", new { cus_no = "A002" })));
+            Assert.Equal("无总部权限", Error(Mina("A002", "a002pw").Get(Oper, "get_group_balance", new { cus_no = "A002" })));
+            Assert.Equal("没有权限", Error(Mina("A003", "a003pw").Get(Oper, "get_group_balance", new { cus_no = "A001" })));
 
             var list = Ids(Datas(c.Get(Oper, "get_cus_list", new { cus_no = "A001" })), "supcust_no");
             Assert.Contains("A002", list);
@@ -224,6 +235,9 @@ namespace Api.Tests
             Assert.Equal(new[] { "A0004" }, Ids(Datas(page)));
             var priced = c.Get(Goods, "get_cls_goods", new { cls_no = "A", theme = "", low_price = "5", up_price = "9" });
             Assert.Equal(new[] { "A0002", "A0003" }, Ids(Datas(priced)));
+            var pricedPage = c.Get(Goods, "get_cls_goods", new { cls_no = "A", theme = "", low_price = "5", up_price = "9", page_no = 2, page_size = 1 });
+            Assert.Equal("2:A0003", (int)pricedPage["total"] + ":" + string.Join(",", Ids(Datas(pricedPage))));
+            Assert.Empty(Datas(c.Get(Goods, "get_cls_goods", new { cls_no = "A", theme = "5", low_price = "", up_price = "" }))); // not theme A5
         }
 
         // ---------------------------------------------------------------- B8 search goods
@@ -243,6 +257,8 @@ namespace Api.Tests
 
             var all = Datas(c.Get(Goods, "select_all_goods", new { keyword = "甲", theme = "A5", low_price = "", up_price = "10" }));
             Assert.Equal(new[] { "A0001", "A0002" }, Ids(all));
+            Assert.Equal(new[] { "A0002" }, Ids(Datas(c.Get(Goods, "select_all_goods", new { keyword = "甲", theme = "A5", low_price = "", up_price = "10", page_no = 2, page_size = 1 }))));
+            Assert.Empty(Datas(c.Get(Goods, "select_all_goods", new { keyword = "甲", theme = "5", low_price = "", up_price = "" })));
         }
 
         // ---------------------------------------------------------------- B9 goods detail, related goods
@@ -279,6 +295,8 @@ namespace Api.Tests
             Assert.Equal(new[] { "A1", "A2" }, Ids(Datas(c.Get(Cls, "get_collect_cls", new { cus_no = "A002" })), "cls_no"));
             Assert.Equal(new[] { "A0004" }, Ids(Datas(c.Get(Goods, "get_collect_cls_goods", new { cls_no = "A2", cus_no = "A002" }))));
 
+            Assert.Equal("没有权限", Error(Mina("A001", "A001pw").Get(Goods, "del_collect", new { goods_id = "A0001", cus_no = "A002" })));
+            Assert.Equal("401", (string)new Client().Get("b2b/weixin/goods", "del_collect", new { goods_id = "A0001", cus_no = "A002" })["errId"]);
             Ok(c.Get(Goods, "del_collect", new { goods_id = "A0001", cus_no = "A002" }));
             Assert.Equal(new[] { "A0004" }, Ids(Datas(c.Get(Goods, "get_collect_goods", new { cus_no = "A002" }))));
         }
@@ -308,7 +326,8 @@ namespace Api.Tests
             Assert.Equal("2", (string)veg["total"]);
             Assert.Equal(new[] { "A0001", "A0003" }, Ids(Datas(veg)));
             Assert.Equal(new[] { "A0004" }, Ids(Datas(c.Get(Goods, "get_recently_cls_goods", new { cls_no = "A2", cus_no = "A001" }))));
-            Assert.Empty(Datas(c.Get(Cls, "get_recently_cls", new { cus_no = "A003" })));
+            Assert.Empty(Datas(Mina("A003", "a003pw").Get(Cls, "get_recently_cls", new { cus_no = "A003" })));
+            Assert.Equal("没有权限", Error(c.Get(Cls, "get_recently_cls", new { cus_no = "A003" })));
         }
     }
 }

@@ -49,6 +49,10 @@ namespace Api.Tests
             Assert.Equal(2.5m, (decimal)line["price"]);
 
             Error("400", "语音格式有误，未找到匹配的单位", c.Get(Goods, "vopGetItems", new { vop = "乙白菜" }));
+            // a short name with no goods of exactly that name: the goods whose name holds it, not all goods
+            var near = c.Get(Goods, "vopGetItems", new { vop = "2斤白菜" })["list"];
+            Assert.Contains("B0001", near.Select(g => (string)g["goods_id"]));
+            Assert.All(near, g => Assert.Contains("白菜", (string)g["goods_name"]));
         }
 
         [Fact]
@@ -59,6 +63,7 @@ namespace Api.Tests
             {
                 ("两斤乙白菜", "两", "2", "乙白菜"),
                 ("3斤乙包菜", "3", "3", "乙包菜"),
+                ("两两乙白菜", "2", "2", "乙白菜"),
             })
             {
                 var vop = new VopHelper(phrase);
@@ -80,8 +85,9 @@ namespace Api.Tests
         [Fact]
         public void B13_addresses_are_added_changed_read_and_deleted()
         {
-            var c = new Client();
-            string cus = "B1" + Tag();
+            Client.Sql("delete from tr_address where cus_no = 'B001'");
+            var c = Customer();
+            string cus = "B001";
             int first = AddAddress(c, cus, "王乙"), second = AddAddress(c, cus, "李乙");
             var all = c.Get(Address, "get_all", new { cus_no = cus })["datas"];
             Assert.Equal(new[] { "王乙", "李乙" }, all.Select(a => (string)a["sname"]));
@@ -94,16 +100,36 @@ namespace Api.Tests
             Error("400", "请填写地址！", c.Get(Address, "get_one", new { ads_id = second }));
             Error("400", "该地址已经不存在！", c.Post(Address, "change", new { ads_id = second, sname = "x", mobile = "1", address = "x", company = "x" }));
             Assert.Equal(first, (int)Assert.Single(c.Get(Address, "get_all", new { cus_no = cus })["datas"])["ads_id"]);
+
+            // only the logged-in customer's own addresses
+            var a = Other();
+            int foreign = AddAddress(a, "A001", "甲");
+            Error("301", "没有权限", c.Get(Address, "get_all", new { cus_no = "A001" }));
+            Error("301", "没有权限", c.Post(Address, "add", new { cus_no = "A001", sname = "x", mobile = "1", address = "x", company = "x" }));
+            Error("400", "地址不存在！", c.Get(Address, "get_one", new { ads_id = foreign }));
+            Error("400", "该地址已经不存在！", c.Post(Address, "change", new { ads_id = foreign, sname = "x", mobile = "1", address = "x", company = "x" }));
+            Ok(c.Get(Address, "delete", new { ads_id = foreign }));
+            Assert.Equal("甲", (string)a.Get(Address, "get_one", new { ads_id = foreign })["sname"]);
+            Error("401", "登录已失效", new Client().Get(Address, "get_all", new { cus_no = "A001" }));
+        }
+
+        /// <summary>customer A001 of the customer seed logged in on mina</summary>
+        static Client Other()
+        {
+            var c = new Client();
+            c.Token = (string)c.Get("b2b/mina/oper", "login", new { card_id = "A001", vip_pass = "A001pw", open_id = "oA001" })["token"];
+            return c;
         }
 
         [Fact]
         public void The_first_address_is_the_default_and_set_default_moves_it()
         {
-            var c = new Client();
-            string cus = "B1" + Tag(), other = "B1" + Tag();
+            Client.Sql("delete from tr_address where cus_no in ('B001', 'A001')");
+            var c = Customer();
+            string cus = "B001", other = "A001";
             Assert.Equal("0", (string)c.Get(Address, "get_default", new { cus_no = cus })["ads_id"]);
             int a1 = AddAddress(c, cus, "甲"), a2 = AddAddress(c, cus, "乙"), a3 = AddAddress(c, cus, "丙");
-            int foreign = AddAddress(c, other, "丁");
+            int foreign = AddAddress(Other(), other, "丁");
             Assert.Equal(a1.ToString(), (string)c.Get(Address, "get_default", new { cus_no = cus })["ads_id"]);
 
             Ok(c.Get(Address, "set_default", new { ads_id = a3, cus_no = cus }));
@@ -114,7 +140,7 @@ namespace Api.Tests
             // another customer's address is refused and the default stays
             Error("400", "地址不存在！", c.Get(Address, "set_default", new { ads_id = foreign, cus_no = cus }));
             Assert.Equal(a3.ToString(), (string)c.Get(Address, "get_default", new { cus_no = cus })["ads_id"]);
-            Assert.Equal(foreign.ToString(), (string)c.Get(Address, "get_default", new { cus_no = other })["ads_id"]);
+            Assert.Equal(foreign.ToString(), (string)Other().Get(Address, "get_default", new { cus_no = other })["ads_id"]);
         }
 
         // ---------------------------------------------------------------- B14 banners
@@ -134,6 +160,9 @@ namespace Api.Tests
             Assert.Equal("2.8,2.5", (string)goods[0]["prices"]);
             Assert.EndsWith("/From/Image/b0001.jpg", (string)goods[0]["small_img_full_url"]);
             Assert.Equal("78,76", (string)Assert.Single(c.Get("b2b/mina/ad", "select", new { ad_id = "B02" })["datas"])["prices"]);
+            string img = Client.Base + "/From/Image/";
+            Assert.Equal(img + "ad/b01d.jpg," + img + "ad/b01e.jpg", (string)ad["detail_img"]);
+            Error("400", "广告不存在！", c.Get("b2b/mina/ad", "select", new { ad_id = "B99" }));
 
         }
 
@@ -299,7 +328,9 @@ namespace Api.Tests
         {
             Ok(Apply("13910000121", "440304197706058892", "BS06"));
             Ok(Apply("13910000122", "110105900307123", "BS06"));
-            var list = new Client().Get(Salesman, "get_cus_list", new { salesman_id = "BS06" })["datas"].OrderBy(x => (string)x["cus_no"]).ToList();
+            var c = new Client();
+            c.Token = (string)SalesmanLogin(c, "BS06", "7f42b61751df9ef35b44baaf7725be98", "oBS06")["token"];
+            var list = c.Get(Salesman, "get_cus_list", new { salesman_id = "BS06" })["datas"].OrderBy(x => (string)x["cus_no"]).ToList();
             Assert.Equal(new[] { "13910000121", "13910000122" }, list.Select(x => (string)x["cus_no"]));
             Assert.Equal(("0", "乙区"), ((string)list[0]["status"], (string)list[0]["cus_area"])); // under review
         }
@@ -323,6 +354,10 @@ namespace Api.Tests
         public void B20_salesman_reports_cover_only_his_customers()
         {
             var c = new Client();
+            foreach (var t in new[] { "get_cus_list", "get_cus_sum", "get_cus_balance", "get_cur_order_sum", "get_all_order_sum", "get_last_order_time" })
+                Error("401", "登录已失效", c.Get(Salesman, t, new { salesman_id = "BS01" }));
+            c.Token = (string)SalesmanLogin(c, "BS01", "848c94c4ec1e684549868c5f042cef2a", "oBS01")["token"];
+            Error("301", "没有权限", c.Get(Salesman, "get_cus_sum", new { salesman_id = "BS03" }));
             JToken Report(string t) => c.Get(Salesman, t, new { salesman_id = "BS01" })["datas"];
 
             var sum = Report("get_cus_sum").ToDictionary(x => (string)x["cus_no"], x => (string)x["amount"]);

@@ -78,6 +78,7 @@ namespace Api.Tests
             Assert.Equal("账号已被禁用", Error(c.Get(Oper, "login", new { oper_id = "W02", oper_pwd = "w02pass", openid = "" })));
             Assert.Equal("账号没有任何模块权限", Error(c.Get(Oper, "login", new { oper_id = "W03", oper_pwd = "w03pass", openid = "" })));
             Assert.Equal("W07", (string)Ok(c.Get(Oper, "login", new { oper_id = "W07", oper_pwd = "w07pass", openid = "" }))["oper_id"]);
+            Assert.Equal("密码不正确", Error(c.Get(Oper, "login", new { oper_id = "W07", oper_pwd = "736793b6463a5b9ceeffa71a176701d9", openid = "" }))); // not the stored MD5 itself
             foreach (var id in new[] { "W01", "W01L" })
                 Assert.Equal("WS01", (string)Ok(c.Get(Oper, "login", new { oper_id = id, oper_pwd = "w01pass", openid = "" }))["supcust_no"]);
             Assert.Equal("401", (string)c.Get(Cg, "ChangePassword", new { oldpass = "a", newpass = "b" })["errId"]);
@@ -353,7 +354,7 @@ namespace Api.Tests
             var flow = Ok(c.Post(Bar, "GetFlow", new { batch_num = "WBAT05", stock_batch_no = "WSB05", pick_barcode = "WPK0105" }));
             Assert.Equal("WSS0001", (string)flow["sheet_no"]);
             Assert.Equal("WPO0003", (string)flow["Cg_Sheet_no"]);
-            Assert.Equal("WRK0001", (string)flow["Rk_Sheet_no"]);
+            Assert.Equal(("WRK0001", "魏经办"), ((string)flow["Rk_Sheet_no"], (string)flow["Rk_sup_man"]));
             Assert.EndsWith("/w/hg-wsb05.jpg", (string)flow["Pz_HG"]);
             Assert.EndsWith("/w/wf01-1.jpg", (string)flow["factory_url1"]);
             Assert.Equal("五二饭店", (string)flow["Fx_sup_name"]);

@@ -111,6 +111,14 @@ namespace Api.Tests
                 weighed.Cast<DataRow>().Select(r => $"{r[1]}|{(decimal)r[2]:0.##}|{r[3]}|{r[4]}|{r[5]}"));
             Assert.NotEqual(weighed[0][0], weighed[1][0]);
             Assert.Equal("条码异常", Error(c.Get(Cg, "ScanOrder", new { pick_barcode = "V-no-such" })));
+
+            // lines of two branches: each branch's sheets carry their own lines' total
+            var two = new JArray(
+                new JObject { ["branch_no"] = "VB1", ["item_no"] = "V0003", ["unit_no"] = "kg", ["unit_factor"] = 1, ["sale_price"] = 26, ["sale_qnty"] = 1 },
+                new JObject { ["branch_no"] = "VB2", ["item_no"] = "V0004", ["unit_no"] = "箱", ["unit_factor"] = 1, ["sale_price"] = 120, ["sale_qnty"] = 1 });
+            Ok(c.Post(Cg, "AddOrder", new { cust_no = "VC01", pay_way = "cash", trans_no = "VT2", inout_amount = 146, total_amount = 146, discount = 0, list = two.ToString() }));
+            Assert.Equal(new[] { "P|VB1|26", "P|VB2|120", "S|VB1|26", "S|VB2|120" }, Client.Sql("select trans_no, branch_no, total_amount from co_t_order_main where memo = '加单' and (sup_no = 'VC01' or total_amount in (26, 120)) order by trans_no, branch_no")
+                .Rows.Cast<DataRow>().Select(r => $"{r[0]}|{r[1]}|{(decimal)r[2]:0.##}"));
         }
 
         [Fact]
@@ -213,6 +221,9 @@ namespace Api.Tests
             Assert.Equal("33", J(Row(List(c.Get(Report, "GetSaleSummary", new { date_time = "today", datarow = 1000 })), "supcust_no", "VC11"), "cost_price_detail"));
             var best = Ok(c.Get(Report, "GetBestItemInfo", new { date_time = "today", datarow = 10, key = "胶州大白菜" }));
             Assert.Equal("40|100|40|100", J(best, "s_qty", "s_price") + "|" + J(best["list"].Single(), "s_qty", "s_price"));
+            // a shorter list holds the best sellers
+            var items = List(c.Get(Report, "GetBestItemInfo", new { date_time = "yesterday", datarow = 1000, key = "" }));
+            Assert.Equal(J(items[0], "item_name", "s_qty"), J(List(c.Get(Report, "GetBestItemInfo", new { date_time = "yesterday", datarow = 1, key = "" })).Single(), "item_name", "s_qty"));
 
             var cus = Ok(c.Get(Report, "GetCusSummary", new { date_time = "today", datarow = 10 }));
             Assert.Equal("98|33", J(Row((JArray)cus["list"], "cust_no", "VC01"), "cost_price_detail") + "|" + J(Row((JArray)cus["list"], "cust_no", "VC11"), "cost_price_detail"));
@@ -221,6 +232,10 @@ namespace Api.Tests
             var quiet = List(c.Get(Report, "GetNoBusinessConcat", new { datarow = 100000 }));
             Assert.Equal(Day(-1) + "|1", J(Row(quiet, "sup_name", "昨日客户乙"), "date_time", "no_busi_days"));
             Assert.Equal("370", (string)Row(quiet, "sup_name", "年前客户戊")["no_busi_days"]);
+            // a shorter list holds the customers longest without an order: those never served, then the oldest
+            int never = quiet.Count(x => (string)x["date_time"] == "-");
+            Assert.Equal(quiet.Select(x => (string)x["date_time"]).Where(x => x != "-").OrderBy(x => x, StringComparer.Ordinal).First(),
+                (string)List(c.Get(Report, "GetNoBusinessConcat", new { datarow = never + 1 })).Last()["date_time"]);
 
             var sheets = List(c.Get(Report, "GetSaleSheet", new { start_time = Day(-30), end_time = Day(), key = "VC1", datarow = 10 }));
             Assert.Equal(new[] { "VSR11", "VSR12", "VSR13" }, Col(sheets, "sheet_no").OrderBy(x => x));

@@ -12,11 +12,12 @@ INSERT INTO sa_t_mobile_data_main (oper_id, supcust_no, create_time) VALUES ('B0
 GO
 
 -- Salesmen (passwords stored as upper-case MD5 of bsNNpass): BS01 unbound, BS02 bound but disabled,
--- BS03 bound, BS04 changes its password in the tests.
+-- BS03 bound, BS04 changes its password in the tests, BS06 registers customers.
 INSERT INTO bi_t_people_info (oper_id, oper_name, pwd, mobile, status, is_bind, openid) VALUES ('BS01', N'乙业务一', '848C94C4EC1E684549868C5F042CEF2A', '13910000001', '1', '0', 'oBS01')
 INSERT INTO bi_t_people_info (oper_id, oper_name, pwd, mobile, status, is_bind, openid) VALUES ('BS02', N'乙业务二', 'B69ACC07D54F6857D869C179086133B0', '13910000002', '0', '1', 'oBS02')
 INSERT INTO bi_t_people_info (oper_id, oper_name, pwd, mobile, status, is_bind, openid) VALUES ('BS03', N'乙业务三', 'F26CD63ADC5DDFA24BB1A4A83D3F7674', '13910000003', '1', '1', 'oBS03')
 INSERT INTO bi_t_people_info (oper_id, oper_name, pwd, mobile, status, is_bind, openid) VALUES ('BS04', N'乙业务四', '63EE3C6ED7DFDA33118FC9E6C5E572C2', '13910000004', '1', '0', 'oBS04')
+INSERT INTO bi_t_people_info (oper_id, oper_name, pwd, mobile, status, is_bind, openid) VALUES ('BS06', N'乙业务六', '7F42B61751DF9EF35B44BAAF7725BE98', '13910000006', '1', '0', 'oBS06')
 -- registrations: one under review (blocks its mobile), one refused (status 2, replaced on a new apply)
 INSERT INTO tb_customer (cus_no, cus_name, mobile, cus_idcard, salesman_id, status, create_time) VALUES ('13910000091', N'乙审核中', '13910000091', '110105199003071239', 'BS05', '0', '2026-01-01')
 INSERT INTO tb_customer (cus_no, cus_name, mobile, cus_idcard, salesman_id, status, create_time) VALUES ('13910000092', N'乙已拒绝', '13910000092', '320102198512124568', 'BS05', '2', '2026-01-01')
@@ -61,7 +62,7 @@ INSERT INTO fl_relation_detail (flow_uuid, detail_uuid) VALUES ('BW04', 'BU03')
 GO
 
 -- Banners of type B: B01 with two goods, B02 with one, B03 switched off
-INSERT INTO ad (ad_id, ad_name, ad_text, ad_type, title_img, detail_img, goods_ids, status) VALUES ('B01', N'乙冬季蔬菜', N'白菜包子', 'B', 'ad/b01.jpg', 'ad/b01d.jpg', 'B0001,B0002', '1')
+INSERT INTO ad (ad_id, ad_name, ad_text, ad_type, title_img, detail_img, goods_ids, status) VALUES ('B01', N'乙冬季蔬菜', N'白菜包子', 'B', 'ad/b01.jpg', 'ad/b01d.jpg,ad/b01e.jpg', 'B0001,B0002', '1')
 INSERT INTO ad (ad_id, ad_name, ad_text, ad_type, title_img, detail_img, goods_ids, status) VALUES ('B02', N'乙牛肉节', NULL, 'B', 'ad/b02.jpg', 'ad/b02d.jpg', 'B0003', '1')
 INSERT INTO ad (ad_id, ad_name, ad_text, ad_type, title_img, detail_img, goods_ids, status) VALUES ('B03', N'乙已下线', NULL, 'B', 'ad/b03.jpg', NULL, 'B0004', '0')
 GO

@@ -1,4 +1,5 @@
 using Api.Helper;
+using Api.Helper.Exceptions;
 using Api.Model.b2b;
 using Db;
 using Db.DbModels;
@@ -38,13 +39,17 @@ namespace Api.BLL.b2b
         {
             var sql = "select * from ad where ad_id = @ad_id";
             var ad = Db.ExecuteToModel<ad>(sql, new[] { Param("@ad_id", ad_id) });
+            if (ad == null)
+            {
+                throw new RenritroException("广告不存在！");
+            }
 
             var goods_lst = new List<goods>();
 
             var goods_ids = "";
             var goods_params = new List<IDbDataParameter>();
 
-            var goods_nos = ad.goods_ids.Split(',', '，').ToList();
+            var goods_nos = (ad.goods_ids ?? "").Split(',', '，').ToList();
             if (goods_nos.Any())
             {
                 goods_nos.ForEach(item =>

@@ -56,8 +56,8 @@ namespace Api.BLL.b2b
 
         public void Change(tr_address address)
         {
-            string get_sql = @"select ads_id from tr_address where ads_id = @ads_id";
-            var dt = db.ExecuteToTable(get_sql, new[] { Param("@ads_id", address.ads_id) });
+            string get_sql = @"select ads_id from tr_address where ads_id = @ads_id and cus_no = @cus_no";
+            var dt = db.ExecuteToTable(get_sql, new[] { Param("@ads_id", address.ads_id), Param("@cus_no", address.cus_no) });
             if (!ValueHelper.Any(dt))
             {
                 throw new RenritroException("该地址已经不存在！");
@@ -76,10 +76,10 @@ namespace Api.BLL.b2b
         }
 
 
-        public void Delete(int ads_id)
+        public void Delete(int ads_id, string cus_no)
         {
-            string delete_sql = @"delete from tr_address where ads_id = @ads_id";
-            db.ExecuteScalar(delete_sql, new[] { Param("@ads_id", ads_id) });
+            string delete_sql = @"delete from tr_address where ads_id = @ads_id and cus_no = @cus_no";
+            db.ExecuteScalar(delete_sql, new[] { Param("@ads_id", ads_id), Param("@cus_no", cus_no) });
         }
 
 

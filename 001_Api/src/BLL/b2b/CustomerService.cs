@@ -167,8 +167,10 @@ namespace Api.BLL.b2b
                     throw new RenritroException(RestType.RestError, "用户不存在");
                 }
 
-                if ((oper.oper_pwd?.ToLower() ?? "") != MD5Helper.NewMd5(pwd.ToLower())
-                    && (oper.oper_pwd?.ToLower() ?? "") != pwd.ToLower())
+                // A stored MD5 (32 characters, as VerifyBind reads it) is matched by the typed password's
+                // MD5 only, never by the stored text itself
+                if ((oper.oper_pwd?.ToLower() ?? "") != MD5Helper.NewMd5(pwd)
+                    && ((oper.oper_pwd ?? "").Length == 32 || (oper.oper_pwd?.ToLower() ?? "") != pwd.ToLower()))
                 {
                     throw new RenritroException(RestType.RestError, "密码错误");
                 }

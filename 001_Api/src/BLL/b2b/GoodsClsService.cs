@@ -110,7 +110,7 @@ namespace Api.BLL.b2b
                             from goods_cls with(nolock) 
                             where isnull(is_show_mall, '0') = '1' and status = '1'
                             and cls_id in (select distinct substring(cls_id, 1, 2) from goods with(nolock) 
-                                           where goods_id in (select distinct goods_id from (select top 10 ord_id from tr_order with(nolock) where cus_no = @cus_no) a inner join tr_order_item b with(nolock) on a.ord_id = b.ord_id))
+                                           where goods_id in (select distinct goods_id from (select top 10 ord_id from tr_order with(nolock) where cus_no = @cus_no order by create_time desc) a inner join tr_order_item b with(nolock) on a.ord_id = b.ord_id))
                             order by cls_no ";
             return Db.ExecuteToTable(_sql, new IDbDataParameter[] { Param("@imgsvr", Appsetting.Imgsvr), Param("@cus_no", cus_no) });
         }

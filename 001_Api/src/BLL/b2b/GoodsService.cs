@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Web;
 using System.Data;
+using System.Data.SqlClient;
 using Api.Model.b2b;
 using Db;
 using Api.Helper;
@@ -80,7 +81,7 @@ namespace Api.BLL.b2b
                         }
                         else
                         {
-                            temp_sql += "','+a.themes like '%" + SafeSql(x) + ",%'";
+                            temp_sql += "','+a.themes like '%," + SafeSql(x) + ",%'";
                         }
                         if (i != arr.Count)
                         {
@@ -117,6 +118,9 @@ namespace Api.BLL.b2b
                 }
 
                 total = dt_item.Rows.Count;
+                // Only the requested page is returned, as in the query without a price range.
+                for (int i = total - 1; i >= 0; i--)
+                    if (i < (page_no - 1) * page_size || i >= page_no * page_size) dt_item.Rows.RemoveAt(i);
                 return dt_item;
             }
             else
@@ -304,7 +308,7 @@ namespace Api.BLL.b2b
                         }
                         else
                         {
-                            tmp_arr.Add("','+a.themes like '%" + SafeSql(theme_arr[i]) + ",%'");
+                            tmp_arr.Add("','+a.themes like '%," + SafeSql(theme_arr[i]) + ",%'");
                         }
                     }
                 }
@@ -365,6 +369,9 @@ namespace Api.BLL.b2b
                 }
 
                 total = dt_item.Rows.Count;
+                // Only the requested page is returned, as in the query without a price range.
+                for (int i = total - 1; i >= 0; i--)
+                    if (i < (page_no - 1) * page_size || i >= page_no * page_size) dt_item.Rows.RemoveAt(i);
                 return dt_item;
             }
             else
@@ -738,13 +745,18 @@ namespace Api.BLL.b2b
                         else where += " or a.goods_name like '%" + SafeSql(sb.Substring(i, 2)) + "%'";
                     }
                 }
+                else
+                {
+                    // A short name is looked for as a whole.
+                    where += " and ( a.goods_name like '%' + @name + '%'";
+                }
                 if (!string.IsNullOrWhiteSpace(where))
                 {
                     where += ")";
                 }
                 var sql2 = @"select a.goods_id, a.goods_name, a.unit_no, dbo.FUNC_GET_ITEM_SALE_PRICE('" + SafeSql(supcust_no) + @"',a.goods_id) as price 
                                 from goods as a where 1 = 1 " + where;
-                return Db.ExecuteToTable(sql2);
+                return Db.ExecuteToTable(sql2, new IDbDataParameter[] { new SqlParameter("@name", sb) });
             }
         }
     }

@@ -635,29 +635,37 @@ namespace Api.BLL.b2b
                 }
 
                 #region 发送消息推送
-                if (platform == "WX")
+                // The order has committed: a failed message is logged, not reported as a failed order.
+                try
                 {
-                    if (ord.openid != null && ord.openid.Length > 20)
+                    if (platform == "WX")
                     {
-                        merchantDAL mdal = new merchantDAL(Db);
-                        Model.b2b.merchant mch = mdal.SelectById(merId);
-                        goodsDAL gdal = new goodsDAL(Db);
-                        message_parsDAL pdal = new message_parsDAL(Db);
-                        int temp_id = 105;//订单成功
-                        Model.b2b.message_pars mpars = pdal.SelectById(merId, temp_id);
-                        if (mpars != null)
+                        if (ord.openid != null && ord.openid.Length > 20)
                         {
-                            message_sale_demo md = new message_sale_demo();
-                            string srt = Appsetting.Send_url + "/order_detail.html?order_id=" + ord.ord_id;
-                            string cost = (ord.amount + take_fee + refund_amt - discount_amt).ToString() + "元";
-                            string remark = "欢迎你下次购买";
-                            string json_str = md.get_order_success_demo(ord.openid, mpars.template_id.ToString(), srt,
-                                mpars.title, remark, mch.mc_name, ord.create_time.ToString(),
-                                sendMsgStr, cost);
-                            MessageService ms = new MessageService();
-                            string result = ms.Create(json_str);
+                            merchantDAL mdal = new merchantDAL(Db);
+                            Model.b2b.merchant mch = mdal.SelectById(merId);
+                            goodsDAL gdal = new goodsDAL(Db);
+                            message_parsDAL pdal = new message_parsDAL(Db);
+                            int temp_id = 105;//订单成功
+                            Model.b2b.message_pars mpars = pdal.SelectById(merId, temp_id);
+                            if (mpars != null)
+                            {
+                                message_sale_demo md = new message_sale_demo();
+                                string srt = Appsetting.Send_url + "/order_detail.html?order_id=" + ord.ord_id;
+                                string cost = (ord.amount + take_fee + refund_amt - discount_amt).ToString() + "元";
+                                string remark = "欢迎你下次购买";
+                                string json_str = md.get_order_success_demo(ord.openid, mpars.template_id.ToString(), srt,
+                                    mpars.title, remark, mch.mc_name, ord.create_time.ToString(),
+                                    sendMsgStr, cost);
+                                MessageService ms = new MessageService();
+                                string result = ms.Create(json_str);
+                            }
                         }
                     }
+                }
+                catch (Exception ex)
+                {
+                    LogHelper.WriteLog("OrderService->Create()", "下单成功发送消息推送", ex.ToString());
                 }
                 #endregion
 
@@ -1381,8 +1389,8 @@ values ('{0}', '{1}', '{2}', {3}, {4}, {5}, {6}
             string sql = $@"select *
             from tb_discount
             where status = '2'
-              and convert(varchar(10), start_time, 120) <= '{DateTime.Now.Date}'
-              and convert(varchar(10), end_time, 120) >= '{DateTime.Now.Date}'
+              and convert(varchar(10), start_time, 120) <= '{DateTime.Now:yyyy-MM-dd}'
+              and convert(varchar(10), end_time, 120) >= '{DateTime.Now:yyyy-MM-dd}'
             order by dis_amt desc ";
             DataTable dt = Db.ExecuteToTable(sql);
 

@@ -124,6 +124,10 @@ namespace Api.BLL.b2b
             {
                 throw new RenritroException("身份证号错误：" + cus_idcard);
             }
+            if ((cus_mobile ?? "").Length < 6)
+            {
+                throw new RenritroException("手机号错误：" + cus_mobile);
+            }
 
 
             try
@@ -138,10 +142,9 @@ namespace Api.BLL.b2b
                     new SqlParameter("@mobile", cus_mobile ?? ""),
                     new SqlParameter("@cus_idcard", cus_idcard)
                 });
-                // An existing mobile or ID card blocks registration unless that record has status
-                // "2"; such records are deleted and replaced.
-                if (ValueHelper.Any(dt) 
-                    && ValueHelper.FirstOrDefault(dt, "status") != "2")
+                // An existing mobile or ID card blocks registration unless every such record has
+                // status "2"; such records are deleted and replaced.
+                if (dt.Select("isnull(status, '') <> '2'").Length > 0)
                 {
                     throw new Exception("手机或者身份证已注册");
                 }

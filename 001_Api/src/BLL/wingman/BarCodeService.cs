@@ -52,8 +52,9 @@ namespace Api.BLL.wingman
             where (a.pick_barcode = @barcode or a.batch_num = @batch_num)
               and b.trans_no = 'P'";
 
+            // Without a batch number only the barcode matches, not every line with an empty batch.
             var scanInfo = Db.ExecuteToModel<GetVercherMod>(barcodeSql,
-                new[] { Param("@barcode", barcode), Param("@batch_num", batch_num) });
+                new[] { Param("@barcode", barcode), new SqlParameter("@batch_num", string.IsNullOrEmpty(batch_num) ? (object)System.DBNull.Value : batch_num) });
             return scanInfo;
         }
         
@@ -229,14 +230,13 @@ namespace Api.BLL.wingman
             // Stock-in documents may carry either the purchase batch or the stock batch, so both
             // are matched.
             var warehousingSql = @"select a.sheet_no,
-                       a.deal_man,
                        a.oper_date,
                        b.branch_man,
                        b.branch_name,
                        a.supcust_no,
                        a.approve_man,
                        d.oper_name,
-                       d.oper_name as deal_man
+                       e.oper_name as deal_man
                 from ic_t_inout_store_master as a
                          left join bi_t_branch_info as b on a.branch_no = b.branch_no
                          inner join ic_t_inout_store_detail as c on a.sheet_no = c.sheet_no
@@ -254,8 +254,7 @@ namespace Api.BLL.wingman
                     ValueHelper.ToDateTime(ValueHelper.FirstOrDefault(warehousingTable, "oper_date"));
                 barcodescanInfo.Rk_sup_name =
                     ValueHelper.FirstOrDefault(warehousingTable, "branch_name");
-                // The query aliases d.oper_name as deal_man as well, so the result holds two
-                // deal_man columns.
+                // deal_man is the handler's name from bi_t_people_info.
                 barcodescanInfo.Rk_sup_man =
                     ValueHelper.FirstOrDefault(warehousingTable, "deal_man");
             }

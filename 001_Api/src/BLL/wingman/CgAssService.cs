@@ -183,7 +183,7 @@ namespace Api.BLL.wingman
                               and not exists(select *
                                              from co_t_order_main as a1
                                                       INNER JOIN co_t_order_child as b1 on a1.sheet_no = b1.sheet_no
-                                             where a.trans_no = 'P'
+                                             where a1.trans_no = 'P'
                                                and a1.sheet_no = a.branch_no
                                                and b1.item_no = b.item_no)
                               AND (EXISTS(select *
@@ -312,7 +312,7 @@ namespace Api.BLL.wingman
         public DataTable GetSimpleInfo(string sup_no, string item_no)
         {
             var sql =
-                @" SELECT Top(1)
+                @" SELECT Top(1) *
             FROM Dbo.bi_t_item_info
             WHERE  item_no=@item_no AND sup_no=@sup_no";
 
@@ -908,7 +908,7 @@ ORDER BY create_time DESC";
                     {
                         Param("@sheet_no", sheet_no), Param("@sup_no", model.cust_no), Param("@oper_id", model.oper_id),
                         Param("@oper_date", DateTime.Now), Param("@valid_date", DateTime.Now),
-                        Param("@total_amount", model.total_amount), Param("@branch_no", v.Key),
+                        Param("@total_amount", v.Sum(x => x.sale_price * x.sale_qnty)), Param("@branch_no", v.Key),
                         Param("@approve_man", model.oper_id), Param("@approve_date", DateTime.Now),
                         Param("@ph_sheet_no", temp)
                     }));
@@ -944,7 +944,7 @@ ORDER BY create_time DESC";
                     {
                         Param("@sheet_no", sheet_no_p), Param("@p_sheet_no", temp), Param("@sup_no", supcust_no),
                         Param("@oper_id", model.oper_id), Param("@oper_date", DateTime.Now),
-                        Param("@valid_date", DateTime.Now), Param("@total_amount", model.total_amount),
+                        Param("@valid_date", DateTime.Now), Param("@total_amount", v.Sum(x => x.sale_price * x.sale_qnty)),
                         Param("@branch_no", v.Key), Param("@approve_man", model.oper_id),
                         Param("@approve_date", DateTime.Now), Param("@ph_sheet_no", temp)
                     }));

@@ -26,10 +26,10 @@ namespace Api.BLL.wingman
             string datas = (json["datas"] ?? "").ToString();
             if (string.IsNullOrWhiteSpace(datas) || datas == "[]")
                 return new DataTable(); 
-            // CopyToDataTable throws if Take yields no rows, so a datarow of "0" fails here even
-            // though the service returned data; int.Parse also throws on a non-numeric or empty
-            // datarow.
-            DataTable dt = JsonConvert.DeserializeObject<DataTable>(datas).AsEnumerable().Take(int.Parse(datarow)).CopyToDataTable();
+            // The rows are copied into the table's clone, so a datarow of "0" gives an empty table;
+            // int.Parse throws on a non-numeric or empty datarow.
+            DataTable all = JsonConvert.DeserializeObject<DataTable>(datas), dt = all.Clone();
+            all.AsEnumerable().Take(int.Parse(datarow)).CopyToDataTable(dt, LoadOption.OverwriteChanges);
             foreach (DataRow item in dt.Rows)
             {
                 item.BeginEdit();
@@ -55,7 +55,8 @@ namespace Api.BLL.wingman
                 return new DataTable(); 
             // Only the first datarow rows are kept, in the order the service returned them; a
             // value above the row count just returns all rows.
-            DataTable dt = JsonConvert.DeserializeObject<DataTable>(datas).AsEnumerable().Take(int.Parse(datarow)).CopyToDataTable();
+            DataTable all = JsonConvert.DeserializeObject<DataTable>(datas), dt = all.Clone();
+            all.AsEnumerable().Take(int.Parse(datarow)).CopyToDataTable(dt, LoadOption.OverwriteChanges);
             return dt;
         }
         public DataTable GetIteminCust(string bc_no, string cust_no)

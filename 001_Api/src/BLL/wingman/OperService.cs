@@ -33,7 +33,8 @@ namespace Api.BLL.wingman
             });
             if (oper == null)
                 throw new RenritroException("用户不存在");
-            if ((oper.oper_pwd ?? "") != pwd && MD5Helper.NewMd5(pwd ?? "") != oper.oper_pwd)
+            // A stored MD5 (32 characters) is matched by the MD5 of the typed password only
+            if (((oper.oper_pwd ?? "").Length == 32 || (oper.oper_pwd ?? "") != pwd) && MD5Helper.NewMd5(pwd ?? "") != oper.oper_pwd)
                 throw new RenritroException("密码不正确");
             if (oper.display_flag != "1")
                 throw new RenritroException("账号已被禁用");
@@ -46,7 +47,7 @@ namespace Api.BLL.wingman
             where oper_id = @oper_id";
             string supcust_no = Db.ExecuteScalar(sup_sql, new IDbDataParameter[]
             {
-                new SqlParameter("@oper_id", oper_id ?? "")
+                new SqlParameter("@oper_id", oper.oper_id ?? "")
             })?.ToString();
 
             TokenHelper.Sup_Coordinate_AddToken(oper.oper_id, supcust_no, out string token);
@@ -71,7 +72,7 @@ namespace Api.BLL.wingman
             });
             if (oper == null)
                 throw new RenritroException("用户不存在");
-            if ((oper.oper_pwd ?? "") != pwd && MD5Helper.NewMd5(pwd ?? "") != oper.oper_pwd)
+            if (((oper.oper_pwd ?? "").Length == 32 || (oper.oper_pwd ?? "") != pwd) && MD5Helper.NewMd5(pwd ?? "") != oper.oper_pwd)
                 throw new RenritroException("密码不正确");
             if (oper.display_flag != "1")
                 throw new RenritroException("账号已被禁用");

@@ -85,10 +85,12 @@ namespace Api.BLL.wingman
         public string FlowId(ot_qc_flow dto)
         {
 
-            string sql = @"select flow_id from ot_qc_flow where oper_date=@oper_date";
+            // The operator's own newest row for that time, as another may share the timestamp.
+            string sql = @"select flow_id from ot_qc_flow where oper_date=@oper_date and oper_id=@oper_id order by flow_id desc";
             DataTable dt1 = Db.ExecuteToTable(sql, new IDbDataParameter[]
             {
-                new SqlParameter("@oper_date", (object)dto.oper_date ?? "")
+                new SqlParameter("@oper_date", (object)dto.oper_date ?? ""),
+                new SqlParameter("@oper_id", (object)dto.oper_id ?? "")
             });
             return dt1.FirstOrDefault("flow_id");
         }

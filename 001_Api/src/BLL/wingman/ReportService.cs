@@ -87,7 +87,8 @@ namespace Api.BLL.wingman
                            inner join sm_t_salesheet as c on a.sheet_no = c.sheet_no
                   where b.item_name like '%' + @key + '%' 
                   and {sqlHelper.DateFilter(dateFilter, "c.oper_date")}
-                  GROUP BY a.item_no, b.item_name, b.unit_no) as a
+                  GROUP BY a.item_no, b.item_name, b.unit_no
+                  ORDER BY s_qty desc, s_price DESC) as a
             ORDER BY s_qty desc, s_price DESC";
             DataTable dt_detail = Db.ExecuteToTable(sql_detail, new IDbDataParameter[]
             {
@@ -230,10 +231,10 @@ namespace Api.BLL.wingman
         /// </summary>
         public DataTable GetNoBusinessConcat(string datarow)
         {
-            string sql = $@"select a.sup_name,
+            string sql = $@"select top(@datarow) a.sup_name,
                    isnull(CONVERT(varchar(100), date_time, 20), '-') date_time,
                    isnull(CONVERT(varchar(100), no_busi_days), '-')  no_busi_days
-            from (select top(@datarow) supcust_no, sup_name
+            from (select supcust_no, sup_name
                   from bi_t_supcust_info
                   where supcust_flag = 'C') as a
                      left join (select cust_no,
@@ -242,7 +243,7 @@ namespace Api.BLL.wingman
                                 from sm_t_salesheet
                                 where approve_flag = '1'
                                 GROUP BY cust_no) as b on a.supcust_no = b.cust_no
-            order by date_time desc";
+            order by date_time";
             return Db.ExecuteToTable(sql, new IDbDataParameter[]
             {
                 new SqlParameter("@datarow", SqlDbType.Int) { Value = datarow ?? "" }

@@ -40,7 +40,7 @@ namespace Api.BLL.wingman
                 new IDbDataParameter[] { new SqlParameter("@oper_id", param.oper_id ?? "") });
 
             // 如果存在，更新其中的信息
-            if (m != null && !string.IsNullOrWhiteSpace(m.oper_id))
+            if (m != null)
             {
                 // Skips the write when the size is unchanged, so repeated saves of the same value
                 // touch nothing.

@@ -463,136 +463,139 @@ namespace Api.BLL.wingman
         /// </summary>
         public void ModifItemQtyRange2(List<string> sheet_no, List<sm_t_salesheet_detail> detail, string img_url)
         {
-            // Sheets are signed in one transaction; any failure rolls back every sheet.
-            Db.BeginTran();
-
-            var swapDetails = new List<sm_t_salesheet_detail>();
-            var sms_t_salesheet = new List<sm_t_salesheet>();
-
-            try
+            lock (flowIdLock)
             {
-                var sheetParameters = new List<IDbDataParameter>();
-                string sheet_nos = "";
-                sheet_no.ForEach(x =>
-                {
-                    var name = "@sheet_no" + sheetParameters.Count;
-                    sheetParameters.Add(Param(name, x));
-                    sheet_nos += name + ",";
-                });
-                string sql = "select * from sm_t_salesheet WHERE sheet_no in (" +
-                             sheet_nos.Substring(0, sheet_nos.Length - 1) + ")";
-                sms_t_salesheet = Db.ExecuteToList<sm_t_salesheet>(sql, sheetParameters.ToArray());
+                // Sheets are signed in one transaction; any failure rolls back every sheet.
+                Db.BeginTran();
 
-                if (detail.Any())
+                var swapDetails = new List<sm_t_salesheet_detail>();
+                var sms_t_salesheet = new List<sm_t_salesheet>();
+
+                try
                 {
-                    var flowParameters = new List<IDbDataParameter>();
-                    string flow_id = "";
-                    detail.ForEach(x =>
+                    var sheetParameters = new List<IDbDataParameter>();
+                    string sheet_nos = "";
+                    sheet_no.ForEach(x =>
                     {
-                        var name = "@flow_id" + flowParameters.Count;
-                        flowParameters.Add(Param(name, x.flow_id));
-                        flow_id += name + ",";
+                        var name = "@sheet_no" + sheetParameters.Count;
+                        sheetParameters.Add(Param(name, x));
+                        sheet_nos += name + ",";
                     });
-                    sql = "select * from sm_t_salesheet_detail WHERE flow_id in (" +
-                          flow_id.Substring(0, flow_id.Length - 1) + ")";
-                    swapDetails = Db.ExecuteToList<sm_t_salesheet_detail>(sql, flowParameters.ToArray());
+                    string sql = "select * from sm_t_salesheet WHERE sheet_no in (" +
+                                 sheet_nos.Substring(0, sheet_nos.Length - 1) + ")";
+                    sms_t_salesheet = Db.ExecuteToList<sm_t_salesheet>(sql, sheetParameters.ToArray());
 
-                    // This path takes no flowIdLock, so concurrent calls can read the same
-                    // max(flow_id).
-                    decimal.TryParse(
-                        Db.ExecuteScalar("select max(flow_id) from sm_t_salesheet_recpay_detail")?.ToString(), out var maxFlow);
-
-                    foreach (var swap in swapDetails)
+                    if (detail.Any())
                     {
-                        sm_t_salesheet_detail fy = detail.FirstOrDefault(x => x.flow_id == swap.flow_id);
-                        var sm_t_salesheet_recpay_detail = new sm_t_salesheet_recpay_detail()
+                        var flowParameters = new List<IDbDataParameter>();
+                        string flow_id = "";
+                        detail.ForEach(x =>
                         {
-                            flow_id = ++maxFlow,
-                            sheet_no = swap.sheet_no,
-                            sheet_sort = swap.sheet_sort,
-                            voucher_no = swap.voucher_no ?? "",
-                            task_flow_id = swap.flow_id,
-                            item_no = swap.item_no,
-                            real_qnty = fy.ret_qnty,
-                            other1 = swap.other1,
-                            other2 = swap.other2,
-                            other3 = swap.other3,
-                            other4 = swap.other4,
-                            num1 = swap.num1,
-                            num2 = swap.num2,
-                            num3 = swap.num3,
-                            num4 = swap.num4,
-                            batch_num = swap.batch_num,
-                        };
-                        Db.Insert(sm_t_salesheet_recpay_detail);
+                            var name = "@flow_id" + flowParameters.Count;
+                            flowParameters.Add(Param(name, x.flow_id));
+                            flow_id += name + ",";
+                        });
+                        sql = "select * from sm_t_salesheet_detail WHERE flow_id in (" +
+                              flow_id.Substring(0, flow_id.Length - 1) + ")";
+                        swapDetails = Db.ExecuteToList<sm_t_salesheet_detail>(sql, flowParameters.ToArray());
+
+                        // Read under flowIdLock, like the other quantity-saving methods, so concurrent
+                        // calls don't read the same max(flow_id).
+                        decimal.TryParse(
+                            Db.ExecuteScalar("select max(flow_id) from sm_t_salesheet_recpay_detail")?.ToString(), out var maxFlow);
+
+                        foreach (var swap in swapDetails)
+                        {
+                            sm_t_salesheet_detail fy = detail.FirstOrDefault(x => x.flow_id == swap.flow_id);
+                            var sm_t_salesheet_recpay_detail = new sm_t_salesheet_recpay_detail()
+                            {
+                                flow_id = ++maxFlow,
+                                sheet_no = swap.sheet_no,
+                                sheet_sort = swap.sheet_sort,
+                                voucher_no = swap.voucher_no ?? "",
+                                task_flow_id = swap.flow_id,
+                                item_no = swap.item_no,
+                                real_qnty = fy.ret_qnty,
+                                other1 = swap.other1,
+                                other2 = swap.other2,
+                                other3 = swap.other3,
+                                other4 = swap.other4,
+                                num1 = swap.num1,
+                                num2 = swap.num2,
+                                num3 = swap.num3,
+                                num4 = swap.num4,
+                                batch_num = swap.batch_num,
+                            };
+                            Db.Insert(sm_t_salesheet_recpay_detail);
+                        }
+
+                        // Writes one header per sheet that has detail lines; sheets with no lines get
+                        // only the image and the receive row.
+                        var groups = detail.GroupBy(x => x.sheet_no).ToList();
+
+                        foreach (var item in groups)
+                        {
+                            sm_t_salesheet ss = sms_t_salesheet.FirstOrDefault(x => x.sheet_no == item.Key);
+                            var sm_t_salesheet_recpay_main = new sm_t_salesheet_recpay_main()
+                            {
+                                sheet_no = item.Key,
+                                voucher_no = "",
+                                branch_no = ss.branch_no,
+                                cust_no = ss.cust_no,
+                                oper_id = ss.oper_id,
+                                oper_date = ss.oper_date,
+                                memo = "",
+                                approve_man = "",
+                                approve_flag = '0',
+                                num1 = ss.num1,
+                                num2 = ss.num2,
+                                num3 = ss.num3,
+                                create_time = System.DateTime.Now,
+                                update_time = System.DateTime.Now
+                            };
+                            Db.Insert(sm_t_salesheet_recpay_main);
+                        }
                     }
 
-                    // Writes one header per sheet that has detail lines; sheets with no lines get
-                    // only the image and the receive row.
-                    var groups = detail.GroupBy(x => x.sheet_no).ToList();
+                    #region add by erp
 
-                    foreach (var item in groups)
+                    string sign = "";
+                    var signParameters = new List<IDbDataParameter>();
+                    int index = 0;
+                    foreach (var item in sms_t_salesheet)
                     {
-                        sm_t_salesheet ss = sms_t_salesheet.FirstOrDefault(x => x.sheet_no == item.Key);
-                        var sm_t_salesheet_recpay_main = new sm_t_salesheet_recpay_main()
+                        sm_t_salesheet_recpay_img img = new sm_t_salesheet_recpay_img()
                         {
-                            sheet_no = item.Key,
-                            voucher_no = "",
-                            branch_no = ss.branch_no,
-                            cust_no = ss.cust_no,
-                            oper_id = ss.oper_id,
-                            oper_date = ss.oper_date,
-                            memo = "",
-                            approve_man = "",
-                            approve_flag = '0',
-                            num1 = ss.num1,
-                            num2 = ss.num2,
-                            num3 = ss.num3,
-                            create_time = System.DateTime.Now,
-                            update_time = System.DateTime.Now
+                            sheet_no = item.sheet_no,
+                            img_url = img_url
                         };
-                        Db.Insert(sm_t_salesheet_recpay_main);
+                        Db.Insert(img, "id");
+
+                        // All receive inserts go as one batch, with parameter names indexed per sheet.
+                        sign +=
+                            $"INSERT INTO sm_t_salesheet_receive (sheet_no,cust_no,open_id,oper_date,remark) VALUES (@sheet_no{index},@cust_no{index},@open_id{index},@oper_date{index},'1');";
+                        signParameters.Add(Param("@sheet_no" + index, item.sheet_no));
+                        signParameters.Add(Param("@cust_no" + index, item.cust_no));
+                        signParameters.Add(Param("@open_id" + index, item.oper_id));
+                        signParameters.Add(Param("@oper_date" + index, item.oper_date));
+                        index++;
                     }
+
+                    Db.ExecuteScalar(sign, signParameters.ToArray());
+
+                    #endregion
+
+                    Db.CommitTran();
                 }
-
-                #region add by erp
-
-                string sign = "";
-                var signParameters = new List<IDbDataParameter>();
-                int index = 0;
-                foreach (var item in sms_t_salesheet)
+                catch (Exception ex)
                 {
-                    sm_t_salesheet_recpay_img img = new sm_t_salesheet_recpay_img()
-                    {
-                        sheet_no = item.sheet_no,
-                        img_url = img_url
-                    };
-                    Db.Insert(img, "id");
-
-                    // All receive inserts go as one batch, with parameter names indexed per sheet.
-                    sign +=
-                        $"INSERT INTO sm_t_salesheet_receive (sheet_no,cust_no,open_id,oper_date,remark) VALUES (@sheet_no{index},@cust_no{index},@open_id{index},@oper_date{index},'1');";
-                    signParameters.Add(Param("@sheet_no" + index, item.sheet_no));
-                    signParameters.Add(Param("@cust_no" + index, item.cust_no));
-                    signParameters.Add(Param("@open_id" + index, item.oper_id));
-                    signParameters.Add(Param("@oper_date" + index, item.oper_date));
-                    index++;
+                    Db.RollBackTran();
+                    throw;
                 }
-
-                Db.ExecuteScalar(sign, signParameters.ToArray());
-
-                #endregion
-
-                Db.CommitTran();
-            }
-            catch (Exception ex)
-            {
-                Db.RollBackTran();
-                throw;
-            }
-            finally
-            {
-                Db.CloseConn();
+                finally
+                {
+                    Db.CloseConn();
+                }
             }
         }
 

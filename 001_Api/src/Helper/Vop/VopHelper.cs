@@ -81,14 +81,15 @@ namespace Api.Helper.Vop
             // positions found below index the cleaned phrase.
             param = param.Replace(",", "").Replace("，", "").Replace("。", "");
 
-            // "两" is both a unit and the numeral two, so a doubled "两两" is checked first for a
-            // leading numeral.
+            // "两" is both a unit and the numeral two, so a phrase opening with "两两" is two of the
+            // unit 两 and the rest is the name.
             if (param.Contains("两两"))
             {
-                if (GetNumber(param).IndexOf("两") == 0)
+                if (param.IndexOf("两两") == 0)
                 {
                     num = "2";
                     name = param.Substring(2, param.Length - 2);
+                    return;
                 }
             }
 

@@ -46,9 +46,12 @@ namespace Api.BLL.b2b.DAL_N
                 #region UPDATE recharge_flow
                 {
                     // Status is flipped to '1' before the read below, because that read only
-                    // accepts rows with status '1'.
-                    string sql = "update tb_recharge_flow set status = '1' where flow_no = @flow_no ";
-                    Db.ExecuteScalar(sql, new IDbDataParameter[] { new SqlParameter("@flow_no", flow_no ?? "") });
+                    // accepts rows with status '1'. A flow already at '1' has been credited: a
+                    // repeated notification changes no row and posts nothing again.
+                    string sql = "update tb_recharge_flow set status = '1' where flow_no = @flow_no and isnull(status, '') <> '1'; select @@rowcount";
+                    if (Conv.ToInt(Db.ExecuteScalar(sql, new IDbDataParameter[] { new SqlParameter("@flow_no", flow_no ?? "") })) == 0
+                        && SelectByNo(flow_no) != null)
+                        throw new Helper.Exceptions.RenritroException("该充值已确认支付");
                 }
                 #endregion
 
@@ -122,7 +125,8 @@ namespace Api.BLL.b2b.DAL_N
         /// </summary>
         private string GetNewOrderCode()
         {
-            string sql = "select sheet_value from sys_t_sheet_no  where sheet_id='HM'";
+            // The row stays locked until the transaction ends, so two confirmations don't read the same value.
+            string sql = "select sheet_value from sys_t_sheet_no with(updlock) where sheet_id='HM'";
             object objec = Db.ExecuteScalar(sql);
             // With no HM row, an empty sheet number is returned and the counter is left untouched.
             if (objec == null || objec == DBNull.Value) return "";

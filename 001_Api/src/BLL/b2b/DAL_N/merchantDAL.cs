@@ -23,8 +23,8 @@ namespace Api.BLL.b2b.DAL_N
         /// <returns></returns>
         public Model.b2b.merchant SelectById(int mc_id)
         {
-            string strSql = "select * from merchant ";
-            Model.b2b.merchant model = Db.ExecuteToModel<Model.b2b.merchant>(strSql, (IDbDataParameter[])null);
+            string strSql = "select * from merchant where mc_id = @mc_id";
+            Model.b2b.merchant model = Db.ExecuteToModel<Model.b2b.merchant>(strSql, new IDbDataParameter[] { new SqlParameter("@mc_id", mc_id) });
             // A missing row raises RenritroException, so callers never receive null from this method.
             if (model == null)
             {

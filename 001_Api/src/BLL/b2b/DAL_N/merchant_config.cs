@@ -36,14 +36,15 @@ namespace Api.BLL.b2b.DAL_N
         /// </summary>
         public void SaveValue(string ckey, string cvalue,int MerId)
         {
-            string strSql = "select count(*) from merchant_config where ckey=@ckey";
+            string strSql = "select count(*) from merchant_config where ckey=@ckey and mc_id = @mc_id";
             IDbDataParameter[] countParameters = new IDbDataParameter[]
             {
-                new SqlParameter("@ckey", (object)ckey ?? DBNull.Value)
+                new SqlParameter("@ckey", (object)ckey ?? DBNull.Value),
+                new SqlParameter("@mc_id", MerId)
             };
 
-            // count(*) comes back as a boxed integer, hence Convert.ToInt32; any existing row with
-            // this key takes the update branch.
+            // count(*) comes back as a boxed integer, hence Convert.ToInt32; an existing row with
+            // this key for this merchant takes the update branch.
             if (Convert.ToInt32(Db.ExecuteScalar(strSql, countParameters)) != 0)
             {
                 string sql1 = @"update merchant_config set cvalue=@cvalue where ckey=@ckey and mc_id = @mc_id";

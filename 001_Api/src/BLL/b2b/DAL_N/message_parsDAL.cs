@@ -19,13 +19,14 @@ namespace Api.BLL.b2b.DAL_N
         }
 
         /// <summary>
-        /// Merchant-specific rows and the shared merid 0 rows both match, so which row comes back
-        /// depends on how ExecuteToModel picks among several results.
+        /// Merchant-specific rows and the shared merid 0 rows both match; the merchant's own row comes
+        /// first.
         /// </summary>
         public message_pars SelectById(int merid, int message_id)
         {
             string sql = string.Format(@"select * from message_pars 
-            where (merid = '{0}' or merid = 0) and message_id = '{1}' "
+            where (merid = '{0}' or merid = 0) and message_id = '{1}' 
+            order by merid desc"
                     , merid, message_id);
             var result = Db.ExecuteToModel<message_pars>(sql);
             return result;

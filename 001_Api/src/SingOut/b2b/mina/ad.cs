@@ -52,7 +52,7 @@ namespace Api.SingOut.b2b.mina
             Sing("ad_id", ad.ad_id);
             Sing("ad_name", ad.ad_name);
             Sing("title_img", Appsetting.B2B_Imgsvr + ad.title_img);
-            Sing("detail_img", Appsetting.B2B_Imgsvr + "," + ad.detail_img);
+            Sing("detail_img", Appsetting.B2B_Imgsvr + (ad.detail_img ?? "").Replace(",", "," + Appsetting.B2B_Imgsvr));
             Sing("ad_text", ad.ad_text);
             Sing("datas", table);
         }

@@ -1,11 +1,13 @@
 using Api.BLL.b2b;
 using Api.Helper;
 using Api.Helper.Attributes;
+using Api.Helper.Exceptions;
 using Db;
 using Db.DbModels;
 
 namespace Api.SingOut.b2b.mina
 {
+    [MustLogin]
     public class address : BaseService
     {
         private readonly AddressService bll;
@@ -21,6 +23,7 @@ namespace Api.SingOut.b2b.mina
         [NotNull]
         public void add(string cus_no, string sname, string mobile, string address, string company)
         {
+            if (cus_no != _Oper.oper_id) RenritroCant();
             var model = new tr_address
             {
                 cus_no = cus_no,
@@ -43,6 +46,7 @@ namespace Api.SingOut.b2b.mina
             var model = new tr_address
             {
                 ads_id=ads_id,
+                cus_no = _Oper.oper_id,
                 sname = sname,
                 mobile = mobile,
                 address = address,
@@ -57,7 +61,7 @@ namespace Api.SingOut.b2b.mina
         [NotNull]
         public void delete(int ads_id)
         {
-            bll.Delete(ads_id);
+            bll.Delete(ads_id, _Oper.oper_id);
         }
 
         /// <summary>
@@ -66,6 +70,7 @@ namespace Api.SingOut.b2b.mina
         [NotNull]
         public void get_all([NotNull]string cus_no)
         {
+            if (cus_no != _Oper.oper_id) RenritroCant();
             Sing("datas", bll.GetAll(cus_no));
         }
 
@@ -77,6 +82,7 @@ namespace Api.SingOut.b2b.mina
         public void get_one(int ads_id)
         {
             tr_address ad = bll.SelectById(ads_id);
+            if (ad.cus_no != _Oper.oper_id) throw new RenritroException("地址不存在！");
             Sing("ads_id", ad.ads_id);
             Sing("cus_no", ad.cus_no);
             Sing("sname", ad.sname);
@@ -94,6 +100,7 @@ namespace Api.SingOut.b2b.mina
         [NotNull]
         public void get_default(string cus_no)
         {
+            if (cus_no != _Oper.oper_id) RenritroCant();
             tr_address ad = bll.GetDefault(cus_no);
             if (ad == null)
             {
@@ -127,6 +134,7 @@ namespace Api.SingOut.b2b.mina
         [NotNull]
         public void set_default(int ads_id, string cus_no)
         {
+            if (cus_no != _Oper.oper_id) RenritroCant();
             bll.SetDefault(ads_id, cus_no);
         }
     }

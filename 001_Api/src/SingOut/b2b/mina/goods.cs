@@ -115,9 +115,11 @@ namespace Api.SingOut.b2b.mina
         /// 取消收藏夹
         /// </summary>
         /// <param name="goods_id"></param>
+        [MustLogin]
         [NotNull]
         public void del_collect(string goods_id, string cus_no)
         {
+            if (cus_no != _Oper.oper_id) RenritroCant();
             bll.DelCollect(goods_id, cus_no);
         }
         /// <summary>
@@ -127,6 +129,7 @@ namespace Api.SingOut.b2b.mina
         [NotNull]
         public void get_collect_goods(string cus_no)
         {
+            if (cus_no != _Oper.oper_id) RenritroCant();
             var dt = bll.GetMyCollectGoods(cus_no, _Oper.supcust_group, _Oper.oper_id);
             Sing("datas", dt);
         }
@@ -136,6 +139,7 @@ namespace Api.SingOut.b2b.mina
         [MustLogin]
         public void get_collect_cls_goods([NotNull]string cls_no, [NotNull]string cus_no, int page_no, int page_size)
         {
+            if (cus_no != _Oper.oper_id) RenritroCant();
             if (page_no == 0) page_no = 1;
             if (page_size == 0) page_size = 300;
             int total;
@@ -149,6 +153,7 @@ namespace Api.SingOut.b2b.mina
         [MustLogin]
         public void get_recently_cls_goods([NotNull]string cls_no, [NotNull]string cus_no,  int page_no, int page_size)
         {
+            if (cus_no != _Oper.oper_id) RenritroCant();
             if (page_no == 0) page_no = 1;
             if (page_size == 0) page_size = 300;
             int total;

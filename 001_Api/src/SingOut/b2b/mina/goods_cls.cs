@@ -49,15 +49,18 @@ namespace Api.SingOut.b2b.mina
         [NotNull]
         public void get_collect_cls(string cus_no)
         {
+            if (cus_no != _Oper.oper_id) RenritroCant();
             Sing("datas", bll.GetAllCollectCls(cus_no));
         }
 
         /// <summary>
         /// 最近购买（分类）
         /// </summary>
+        [MustLogin]
         [NotNull]
         public void get_recently_cls(string cus_no)
         {
+            if (cus_no != _Oper.oper_id) RenritroCant();
             Sing("datas", bll.GetRecentlyCls(cus_no));
         }
 

@@ -51,19 +51,20 @@ namespace Api.SingOut.b2b.mina
             if (height <= 0)
                 throw new Exception("图片指定高度不正确");
             Stream sm = this._Context.Request.Files[0].InputStream;
-            System.Drawing.Image image2 = System.Drawing.Image.FromStream(sm);
-            System.Drawing.Bitmap bitmap = new Bitmap(width, height);
-            System.Drawing.Graphics graphics = System.Drawing.Graphics.FromImage(bitmap);
+            using (System.Drawing.Image image2 = System.Drawing.Image.FromStream(sm))
+            using (System.Drawing.Bitmap bitmap = new Bitmap(width, height))
+            using (System.Drawing.Graphics graphics = System.Drawing.Graphics.FromImage(bitmap))
+            {
+                graphics.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;//设置高质量插值法  
 
-            graphics.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;//设置高质量插值法  
+                graphics.DrawImage(image2, new System.Drawing.Rectangle(0, 0, width, height));
 
-            graphics.DrawImage(image2, new System.Drawing.Rectangle(0, 0, width, height));
-
-            UploadImage image = new UploadImage();
-            string img_path;
-            image.Upload(bitmap, img_type, out img_path);
-            this.Sing("img_url", Appsetting.Imgsvr + img_path);
-            this.Sing("img_path", img_path);
+                UploadImage image = new UploadImage();
+                string img_path;
+                image.Upload(bitmap, img_type, out img_path);
+                this.Sing("img_url", Appsetting.Imgsvr + img_path);
+                this.Sing("img_path", img_path);
+            }
         }
     }
 }

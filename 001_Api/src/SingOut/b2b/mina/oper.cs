@@ -42,13 +42,17 @@ namespace Api.SingOut.b2b.mina
                 throw new RenritroException("登录失败");
             }
         }
+        [MustLogin]
         [NotNull]
         public void save_company(String cus_no, String bank_user, String bank_name, String bank_no, String tax_code, string invoice_title)
         {
+            if (cus_no != this._Oper.oper_id) RenritroCant();
             this.bll.SaveCompany(cus_no, bank_user, bank_name, bank_no, tax_code, invoice_title);
         }
+        [MustLogin]
         public void get_company(String cus_no)
         {
+            if (cus_no != this._Oper.oper_id) RenritroCant();
             String bank_user;
             String bank_name;
             String bank_no;
@@ -109,6 +113,7 @@ namespace Api.SingOut.b2b.mina
         [NotNull]
         public void get_balance(String cus_no)
         {
+            if (cus_no != this._Oper.oper_id) RenritroCant();
             decimal balance, credit_amt;
             this.bll.GetCusBalance(cus_no, out balance, out credit_amt);
             this.Sing("balance", balance.ToString("F2"));
@@ -118,12 +123,14 @@ namespace Api.SingOut.b2b.mina
         [NotNull]
         public void get_group_balance(string cus_no)
         {
+            if (cus_no != this._Oper.oper_id) RenritroCant();
             this.Sing("datas", this.bll.GetGroupCusBalance(cus_no));
         }
         [MustLogin]
         [NotNull]
         public void get_cus_list(String cus_no)
         {
+            if (cus_no != this._Oper.oper_id) RenritroCant();
             this.Sing("datas", this.bll.GetCusList(cus_no));
         }
         [MustLogin]

@@ -57,9 +57,11 @@ namespace Api.SingOut.b2b.mina
             bll.CreateCustomer(cus_name, cus_tel, cus_mobile, cus_idcard, cus_area, contact_addr, detail_addr,
                 cus_email, remark, attach_img, salesman_id);
         }
+        [MustLogin]
         [NotNull]
         public void get_cus_list(String salesman_id)
         {
+            if (salesman_id != this._Oper.oper_id) RenritroCant();
             this.Sing("datas", this.bll.GetCusList(salesman_id));
         }
         [MustLogin]
@@ -77,31 +79,42 @@ namespace Api.SingOut.b2b.mina
             this.bll.UpdatePwd(this._Oper.oper_id, new_vip_pass);
             this.Sing("card_id", this._Oper.oper_id);
         }
+        [MustLogin]
         [NotNull]
         public void get_cus_sum(String salesman_id)
         {
+            if (salesman_id != this._Oper.oper_id) RenritroCant();
             this.Sing("datas", rep.GetCusSum_BySaleMan(salesman_id));
         }
+        [MustLogin]
         [NotNull]
         public void get_cus_balance(String salesman_id)
         {
+            if (salesman_id != this._Oper.oper_id) RenritroCant();
             this.Sing("datas", rep.GetCusBalance_BySaleMan(salesman_id));
         }
+        [MustLogin]
         [NotNull]
         public void get_cur_order_sum(String salesman_id)
         {
+            if (salesman_id != this._Oper.oper_id) RenritroCant();
             this.Sing("datas", rep.GetCurOrderSum_BySaleMan(salesman_id));
         }
+        [MustLogin]
         [NotNull]
         public void get_all_order_sum(String salesman_id)
         {
+            if (salesman_id != this._Oper.oper_id) RenritroCant();
             this.Sing("datas", rep.GetAllOrderSum_BySaleMan(salesman_id));
         }
+        [MustLogin]
         [NotNull]
         public void get_last_order_time(String salesman_id)
         {
+            if (salesman_id != this._Oper.oper_id) RenritroCant();
             this.Sing("datas", rep.GetLastOrderTime_BySaleMan(salesman_id));
         }
+        [MustLogin]
         [NotNull]
         public void get_no_stock(DateTime start_time, DateTime end_time, String supcust_no, String key)
         {

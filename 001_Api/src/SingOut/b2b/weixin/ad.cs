@@ -41,7 +41,7 @@ namespace Api.SingOut.b2b.weixin
             Sing("ad_id", model.ad_id);
             Sing("ad_name",model.ad_name );
             Sing("title_img", Appsetting.Imgsvr + model.title_img );
-            Sing("detail_img", Appsetting.Imgsvr + "," + model.detail_img );
+            Sing("detail_img", Appsetting.Imgsvr + (model.detail_img ?? "").Replace(",", "," + Appsetting.Imgsvr));
             Sing("ad_text", model.ad_text);
         }
         public class select_model

@@ -119,9 +119,11 @@ namespace Api.SingOut.b2b.weixin
         /// </summary>
         /// <param name="goods_id"></param>
         /// <param name="cus_no"></param>
+        [MustLogin]
         [NotNull]
         public void add_collect(string goods_id, string open_id, string cus_no)
         {
+            if (cus_no != SessionHelper.oper_id || open_id != SessionHelper.wx_open_id) RenritroCant();
             string card_name = bll.AddCollect(goods_id, open_id, cus_no);
 
             Sing("data", card_name);
@@ -132,9 +134,11 @@ namespace Api.SingOut.b2b.weixin
         /// </summary>
         /// <param name="goods_id"></param>
         /// <param name="cus_no"></param>
+        [MustLogin]
         [NotNull]
         public void del_collect(string goods_id, string cus_no)
         {
+            if (cus_no != SessionHelper.oper_id) RenritroCant();
             bll.DelCollect(goods_id, cus_no);
         }
 
@@ -146,6 +150,7 @@ namespace Api.SingOut.b2b.weixin
         [NotNull]
         public void get_collect_goods(string cus_no)
         {
+            if (cus_no != SessionHelper.oper_id) RenritroCant();
             DataTable dt = bll.GetMyCollectGoods(cus_no, SessionHelper.supcust_group,SessionHelper.oper_id);
 
             Sing("datas", dt);
@@ -161,6 +166,7 @@ namespace Api.SingOut.b2b.weixin
         [MustLogin]
         public void get_collect_cls_goods([NotNull] string cls_no, [NotNull] string cus_no, int page_no, int page_size)
         {
+            if (cus_no != SessionHelper.oper_id) RenritroCant();
             if (page_no == 0) page_no = 1;
             if (page_size == 0) page_size = 9999;
             int total;
@@ -180,6 +186,7 @@ namespace Api.SingOut.b2b.weixin
         [MustLogin]
         public void get_recently_cls_goods([NotNull] string cls_no, [NotNull] string cus_no, int page_no, int page_size)
         {
+            if (cus_no != SessionHelper.oper_id) RenritroCant();
             if (page_no == 0) page_no = 1;
             if (page_size == 0) page_size = 9999;
             int total;

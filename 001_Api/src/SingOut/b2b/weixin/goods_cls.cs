@@ -57,6 +57,7 @@ namespace Api.SingOut.b2b.weixin
         [NotNull]
         public void get_collect_cls(string cus_no)
         {
+            if (cus_no != SessionHelper.oper_id) RenritroCant();
             Sing("datas", bll.GetAllCollectCls(cus_no));
         }
 
@@ -66,9 +67,11 @@ namespace Api.SingOut.b2b.weixin
         /// <summary>
         /// 获取我最近浏览的分类列表
         /// </summary>
+        [MustLogin]
         [NotNull]
         public void get_recently_cls(string cus_no)
         {
+            if (cus_no != SessionHelper.oper_id) RenritroCant();
             Sing("datas", bll.GetRecentlyCls(cus_no));
         }
 

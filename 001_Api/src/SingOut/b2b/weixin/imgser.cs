@@ -52,18 +52,19 @@ namespace Api.SingOut.b2b.weixin
             if (targetHeight <= 0) throw new Exception("图片指定高度不正确");
 
             System.IO.Stream stream = _Context.Request.Files[0].InputStream;
-            Image originalImage = Image.FromStream(stream);
+            using (Image originalImage = Image.FromStream(stream))
+            using (Bitmap target = new Bitmap(targetWidth, targetHeight))
+            using (Graphics g = Graphics.FromImage(target))
+            {
+                g.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
+                g.DrawImage(originalImage, new Rectangle(0, 0, targetWidth, targetHeight));
 
-            Bitmap target = new Bitmap(targetWidth, targetHeight);
-            Graphics g = Graphics.FromImage(target);
-            g.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
-            g.DrawImage(originalImage, new Rectangle(0, 0, targetWidth, targetHeight));
-
-            UploadImage uploadImage = new UploadImage();
-            string area;
-            uploadImage.Upload(target, type, out area);
-            Sing("img_url", Appsetting.Imgsvr + area);
-            Sing("img_path", area);
+                UploadImage uploadImage = new UploadImage();
+                string area;
+                uploadImage.Upload(target, type, out area);
+                Sing("img_url", Appsetting.Imgsvr + area);
+                Sing("img_path", area);
+            }
         }
 
 

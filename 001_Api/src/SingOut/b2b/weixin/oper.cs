@@ -107,13 +107,17 @@ namespace Api.SingOut.b2b.weixin
             Sing("is_branch", custinfo.is_branch);
         }
 
+        [MustLogin]
         [NotNull]
         public void save_company(string cus_no, string bank_user, string bank_name, string bank_no, string tax_code, string invoice_title)
         {
+            if (cus_no != SessionHelper.oper_id) RenritroCant();
             bll.SaveCompany(cus_no, bank_user, bank_name, bank_no, tax_code, invoice_title);
         }
+        [MustLogin]
         public void get_company(string cus_no)
         {
+            if (cus_no != SessionHelper.oper_id) RenritroCant();
             string bank_user, bank_name, bank_no, tax_code, invoice_title;
             bll.GetCompany(cus_no, out bank_user, out bank_name, out bank_no, out tax_code, out invoice_title);
 
@@ -190,6 +194,7 @@ namespace Api.SingOut.b2b.weixin
         [NotNull]
         public void get_balance(string cus_no)
         {
+            if (cus_no != SessionHelper.oper_id) RenritroCant();
             decimal balance, credit_amt;
             bll.GetCusBalance(cus_no, out balance, out credit_amt);
             Sing("balance", balance.ToString("F2"));
@@ -203,6 +208,7 @@ namespace Api.SingOut.b2b.weixin
         [NotNull]
         public void get_group_balance(string cus_no)
         {
+            if (cus_no != SessionHelper.oper_id) RenritroCant();
             Sing("datas", bll.GetGroupCusBalance(cus_no));
         }
 
@@ -213,6 +219,7 @@ namespace Api.SingOut.b2b.weixin
         [NotNull]
         public void get_cus_list(string cus_no)
         {
+            if (cus_no != SessionHelper.oper_id) RenritroCant();
             Sing("datas", bll.GetCusList(cus_no));
         }
 

@@ -107,9 +107,11 @@ namespace Api.SingOut.b2b.weixin
         /// 获取客户列表
         /// </summary>
         /// <param name="salesman_id"></param>
+        [MustLogin]
         [NotNull]
         public void get_cus_list(string salesman_id)
         {
+            if (salesman_id != SessionHelper.oper_id) RenritroCant();
             Sing("datas", bll.GetCusList(salesman_id));
         }
 
@@ -125,6 +127,7 @@ namespace Api.SingOut.b2b.weixin
         /// <summary>
         /// 修改密码
         /// </summary>
+        [MustLogin]
         [NotNull]
         public void change_pwd(string vip_pass, string new_vip_pass, string ver_code)
         {
@@ -139,45 +142,55 @@ namespace Api.SingOut.b2b.weixin
         /// <summary>
         /// 获取客户总数量
         /// </summary>
+        [MustLogin]
         [NotNull]
         public void get_cus_sum(string salesman_id)
         {
+            if (salesman_id != SessionHelper.oper_id) RenritroCant();
             Sing("datas", rep.GetCusSum_BySaleMan(salesman_id));
         }
 
         /// <summary>
         /// 客户总采购总金额
         /// </summary>
+        [MustLogin]
         [NotNull]
         public void get_cus_balance(string salesman_id)
         {
+            if (salesman_id != SessionHelper.oper_id) RenritroCant();
             Sing("datas", rep.GetCusBalance_BySaleMan(salesman_id));
         }
 
         /// <summary>
         /// 当月销售额
         /// </summary>
+        [MustLogin]
         [NotNull]
         public void get_cur_order_sum(string salesman_id)
         {
+            if (salesman_id != SessionHelper.oper_id) RenritroCant();
             Sing("datas", rep.GetCurOrderSum_BySaleMan(salesman_id));
         }
 
         /// <summary>
         /// 全部销售额
         /// </summary>
+        [MustLogin]
         [NotNull]
         public void get_all_order_sum(string salesman_id)
         {
+            if (salesman_id != SessionHelper.oper_id) RenritroCant();
             Sing("datas", rep.GetAllOrderSum_BySaleMan(salesman_id));
         }
 
         /// <summary>
         /// 最后下单时间
         /// </summary>
+        [MustLogin]
         [NotNull]
         public void get_last_order_time(string salesman_id)
         {
+            if (salesman_id != SessionHelper.oper_id) RenritroCant();
             Sing("datas", rep.GetLastOrderTime_BySaleMan(salesman_id));
         }
 
@@ -188,6 +201,7 @@ namespace Api.SingOut.b2b.weixin
         /// <param name="end_time"></param>
         /// <param name="supcust_no"></param>
         /// <param name="key"></param>
+        [MustLogin]
         [NotNull]
         public void get_no_stock(DateTime start_time, DateTime end_time, string supcust_no, string key)
         {

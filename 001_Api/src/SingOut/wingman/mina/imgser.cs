@@ -36,17 +36,19 @@ namespace Api.SingOut.wingman.mina
             if (height <= 0) throw new RenritroException("图片指定高度不正确");
 
             var stream = _Context.Request.Files[0].InputStream;
-            var image = Image.FromStream(stream);
-            var bg = new Bitmap(width, height);
-            Graphics graphics = Graphics.FromImage(bg);
-            graphics.InterpolationMode = InterpolationMode.HighQualityBicubic;
-            graphics.DrawImage(image, new Rectangle(0, 0, width, height));
+            using (var image = Image.FromStream(stream))
+            using (var bg = new Bitmap(width, height))
+            using (Graphics graphics = Graphics.FromImage(bg))
+            {
+                graphics.InterpolationMode = InterpolationMode.HighQualityBicubic;
+                graphics.DrawImage(image, new Rectangle(0, 0, width, height));
 
-            UploadImage up = new UploadImage();
+                UploadImage up = new UploadImage();
 
-            up.Upload(bg, img_type, out string img_path);
-            Sing("img_url", Appsetting.Imgsvr + img_path);
-            Sing("img_path", img_path);
+                up.Upload(bg, img_type, out string img_path);
+                Sing("img_url", Appsetting.Imgsvr + img_path);
+                Sing("img_path", img_path);
+            }
         }
     }
 }
