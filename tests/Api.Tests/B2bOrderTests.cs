@@ -173,6 +173,21 @@ namespace Api.Tests
             Assert.Matches("^[0-9]{6}$", (string)p[1]);
         }
 
+        [Fact]
+        public void Recently_bought_classes_come_from_the_ten_newest_orders()
+        {
+            var c = EmptyCart();
+            Add(c, "C0003", 1);
+            Ok(Create(c, "C0003"));
+            System.Threading.Thread.Sleep(1100); // a later create_time for the ten below
+            for (int i = 0; i < 10; i++)
+            {
+                Add(c, "C0001", 1);
+                Ok(Create(c, "C0001"));
+            }
+            Assert.Equal(new[] { "C1" }, Col(Datas(c.Get("b2b/mina/goods_cls", "get_recently_cls", new { cus_no = "C001" })), "cls_no"));
+        }
+
         // B25 WeChat pay
 
         [Fact]

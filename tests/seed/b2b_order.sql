@@ -15,7 +15,9 @@ INSERT INTO bi_t_supcust_branch_rela (supcust_no, supcust_flag, branch_no, displ
 INSERT INTO tr_address (ads_id, cus_no, company, sname, mobile, address, is_default, create_time) VALUES (3001, 'C001', N'城东饭店', N'王东', '13920000001', N'东街1号后厨', '1', '2026-01-01')
 INSERT INTO tr_address (ads_id, cus_no, company, sname, mobile, address, is_default, create_time) VALUES (3002, 'C002', N'城西食堂', N'李西', '13920000002', N'西街2号仓库', '1', '2026-01-01')
 GO
--- Goods C0001..C0003: level prices in goods_std (level 1 first), C001's own price of C0003.
+-- Goods C0001..C0003 in classes C1, C2: level prices in goods_std (level 1 first), C001's own price of C0003.
+INSERT INTO goods_cls (cls_id, cls_no, cls_name, status, is_show_mall) VALUES ('C1', 'C1', N'丙蔬菜', '1', '1')
+INSERT INTO goods_cls (cls_id, cls_no, cls_name, status, is_show_mall) VALUES ('C2', 'C2', N'丙肉类', '1', '1')
 INSERT INTO goods (goods_id, goods_no, goods_name, cls_id, barcode, unit_no, sale_price, small_img_url, status, is_show_mall) VALUES ('C0001', 'C0001', N'大白菜', 'C1', '6920000000011', N'斤', 5, 'c0001.jpg', '1', '1')
 INSERT INTO goods (goods_id, goods_no, goods_name, cls_id, barcode, unit_no, sale_price, small_img_url, status, is_show_mall) VALUES ('C0002', 'C0002', N'土豆', 'C1', '6920000000028', N'斤', 3, 'c0002.jpg', '1', '1')
 INSERT INTO goods (goods_id, goods_no, goods_name, cls_id, barcode, unit_no, sale_price, small_img_url, status, is_show_mall) VALUES ('C0003', 'C0003', N'牛腱肉', 'C2', '6920000000035', N'斤', 60, 'c0003.jpg', '1', '1')

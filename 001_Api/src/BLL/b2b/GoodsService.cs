@@ -612,7 +612,7 @@ namespace Api.BLL.b2b
                              , (case when isnull(a.small_img_url, '') = '' then '' else '{1}' + a.small_img_url end) as small_img_full_url
                         from goods a with(nolock) 
                         left join (select goods_id, isnull(sum(qty), 0) qty from tr_shopcart with(nolock) where open_id = '{2}' group by goods_id) e on e.goods_id = a.goods_id
-                        where a.goods_id in (select distinct goods_id from (select top 10 ord_id from tr_order with(nolock) where cus_no = '{3}') a inner join tr_order_item b with(nolock) on a.ord_id = b.ord_id)
+                        where a.goods_id in (select distinct goods_id from (select top 10 ord_id from tr_order with(nolock) where cus_no = '{3}' order by create_time desc) a inner join tr_order_item b with(nolock) on a.ord_id = b.ord_id)
                         and a.cls_id in (select cls_id from goods_cls with(nolock) where isnull(is_show_mall, '0') = '1' and cls_no like '{4}%' {5}) 
                         and a.status = '1' and isnull(a.is_show_mall,'0')='1') as m where 1=1) t 
                         WHERE t.rowid > {6} AND t.rowid <= {7}", SafeSql(supcust_no), Appsetting.B2B_Imgsvr, SafeSql(cus_no), SafeSql(cus_no), SafeSql(cls_no), supcust_sql, (page_no - 1) * page_size, page_no * page_size);
@@ -620,7 +620,7 @@ namespace Api.BLL.b2b
 
             var totalSql = @"select count(*) total_count
                 from goods a with(nolock) 
-                where a.goods_id in (select distinct goods_id from (select top 10 ord_id from tr_order with(nolock) where cus_no = '" + SafeSql(cus_no) + @"') a
+                where a.goods_id in (select distinct goods_id from (select top 10 ord_id from tr_order with(nolock) where cus_no = '" + SafeSql(cus_no) + @"' order by create_time desc) a
                                               inner join tr_order_item b with(nolock) on a.ord_id = b.ord_id)
                   and a.cls_id in (select cls_id from goods_cls with(nolock) where isnull(is_show_mall, '0') = '1' and cls_no like '" + SafeSql(cls_no) + @"%' " + supcust_sql + @")
                   and a.status = '1' and isnull(a.is_show_mall, '0') = '1'";
