@@ -123,7 +123,7 @@ namespace Api.SingOut.b2b.weixin
         [NotNull]
         public void add_collect(string goods_id, string open_id, string cus_no)
         {
-            if (cus_no != SessionHelper.oper_id || open_id != SessionHelper.wx_open_id) RenritroCant();
+            if (cus_no != SessionHelper.oper_id) RenritroCant();
             string card_name = bll.AddCollect(goods_id, open_id, cus_no);
 
             Sing("data", card_name);
