@@ -343,6 +343,7 @@ namespace Api.Tests
             // a mobile or card under review blocks; a refused registration (status 2) is replaced
             Error("500", "手机或者身份证已注册", Apply("13910000091", "320102198512124568"));
             Error("500", "手机或者身份证已注册", Apply("13910000133", "11010519850101008X"));
+            Error("500", "手机或者身份证已注册", Apply("13910000093", "110105199003033451")); // the refused mobile, the card under review
             Ok(Apply("13910000092", "320102198512124568"));
             var again = Client.Sql("select status, cus_name from tb_customer where mobile = '13910000092'");
             Assert.Equal(("0", "乙新店0092"), ((string)again.Rows[0]["status"], (string)again.Rows[0]["cus_name"]));

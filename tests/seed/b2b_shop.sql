@@ -21,6 +21,9 @@ INSERT INTO bi_t_people_info (oper_id, oper_name, pwd, mobile, status, is_bind, 
 -- registrations: one under review (blocks its mobile), one refused (status 2, replaced on a new apply)
 INSERT INTO tb_customer (cus_no, cus_name, mobile, cus_idcard, salesman_id, status, create_time) VALUES ('13910000091', N'乙审核中', '13910000091', '110105199003071239', 'BS05', '0', '2026-01-01')
 INSERT INTO tb_customer (cus_no, cus_name, mobile, cus_idcard, salesman_id, status, create_time) VALUES ('13910000092', N'乙已拒绝', '13910000092', '320102198512124568', 'BS05', '2', '2026-01-01')
+-- a refused registration, then one under review with another card
+INSERT INTO tb_customer (cus_no, cus_name, mobile, cus_idcard, salesman_id, status, create_time) VALUES ('13910000093', N'乙又拒绝', '13910000093', '110105199002022347', 'BS05', '2', '2026-01-01')
+INSERT INTO tb_customer (cus_no, cus_name, mobile, cus_idcard, salesman_id, status, create_time) VALUES ('13910000094', N'乙又审核', '13910000094', '110105199003033451', 'BS05', '0', '2026-01-01')
 GO
 
 -- BS01's reports: B001 sold 100 + 50 in the last 30 days (999 before), owes 200 (B002 owes 50);
