@@ -83,14 +83,11 @@ namespace Api.Helper.Vop
 
             // "两" is both a unit and the numeral two, so a phrase opening with "两两" is two of the
             // unit 两 and the rest is the name.
-            if (param.Contains("两两"))
+            if (param.StartsWith("两两"))
             {
-                if (param.IndexOf("两两") == 0)
-                {
-                    num = "2";
-                    name = param.Substring(2, param.Length - 2);
-                    return;
-                }
+                num = "2";
+                name = param.Substring(2, param.Length - 2);
+                return;
             }
 
             //判断是否有单位
