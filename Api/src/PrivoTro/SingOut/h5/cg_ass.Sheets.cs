@@ -42,17 +42,17 @@ namespace PrivoTro.SingOut.h5
         [NotNull]
         public void GetCgOrderDetail(string sheet_no, int page, int size)
         {
-            var list = bll.Get_Cg_Order_Detail(sheet_no);
-            Sing("sheet_no", list.hand.sheet_no);
-            Sing("branch_no", list.hand.branch_no);
-            Sing("oper_name", list.hand.oper_name);
-            Sing("oper_date", list.hand.oper_date.ToString("yyyy-MM-dd"));
-            Sing("sup_no", list.hand.sup_no);
-            Sing("sup_name", list.hand.sup_name);
-            Sing("show_num", list.hand.show_num);
-            Sing("ask_no", list.hand.ask_no);
-            Sing("work_man", list.hand.work_man);
-            var result = ValueHelper.GetPage(list.body, page, size);
+            var model = bll.Get_Cg_Order_Detail(sheet_no);
+            Sing("sheet_no", model.hand.sheet_no);
+            Sing("branch_no", model.hand.branch_no);
+            Sing("oper_name", model.hand.oper_name);
+            Sing("oper_date", model.hand.oper_date.ToString("yyyy-MM-dd"));
+            Sing("sup_no", model.hand.sup_no);
+            Sing("sup_name", model.hand.sup_name);
+            Sing("show_num", model.hand.show_num);
+            Sing("ask_no", model.hand.ask_no);
+            Sing("work_man", model.hand.work_man);
+            var result = ValueHelper.GetPage(model.body, page, size);
             Sing("list", result.Dt);
             Sing("Count", result.Count);
             Sing("Page", result.Page);

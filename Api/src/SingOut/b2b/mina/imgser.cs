@@ -50,14 +50,14 @@ namespace Api.SingOut.b2b.mina
                 throw new Exception("图片指定宽度不正确");
             if (height <= 0)
                 throw new Exception("图片指定高度不正确");
-            Stream sm = this._Context.Request.Files[0].InputStream;
-            using (System.Drawing.Image image2 = System.Drawing.Image.FromStream(sm))
+            Stream stream = this._Context.Request.Files[0].InputStream;
+            using (System.Drawing.Image originalImage = System.Drawing.Image.FromStream(stream))
             using (System.Drawing.Bitmap bitmap = new Bitmap(width, height))
             using (System.Drawing.Graphics graphics = System.Drawing.Graphics.FromImage(bitmap))
             {
                 graphics.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;//设置高质量插值法  
 
-                graphics.DrawImage(image2, new System.Drawing.Rectangle(0, 0, width, height));
+                graphics.DrawImage(originalImage, new System.Drawing.Rectangle(0, 0, width, height));
 
                 UploadImage image = new UploadImage();
                 string img_path;

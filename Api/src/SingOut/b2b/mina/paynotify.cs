@@ -40,8 +40,8 @@ namespace Api.SingOut.b2b.mina
         {
             String rt = this.GetRequestText(this._Context.Request);  //拿到通知中所有的内容
             ReadXML rx = new ReadXML(rt);
-            String result_code = rx.Read("return_code");
-            if (result_code == "FAIL")
+            String return_code = rx.Read("return_code");
+            if (return_code == "FAIL")
             {
             }
             else

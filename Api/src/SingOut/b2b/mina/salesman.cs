@@ -23,8 +23,8 @@ namespace Api.SingOut.b2b.mina
         public void verify_bind(String open_id)
         {
             String login_status, card_id;
-            String create_time;
-            this.bll.VerifyBind(open_id, out login_status, out card_id, out create_time);
+            String vip_pass;
+            this.bll.VerifyBind(open_id, out login_status, out card_id, out vip_pass);
             this.Sing("login_status", login_status);
             this.Sing("card_id", card_id);
         }

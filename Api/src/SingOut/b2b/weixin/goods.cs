@@ -105,7 +105,7 @@ namespace Api.SingOut.b2b.weixin
         public void get_goods_detail(string goods_id)
         {
             Api.Model.b2b.goods m = bll.GetGoodsDetail(goods_id, SessionHelper.oper_id, SessionHelper.supcust_no);
-            OutputModel<Api.Model.b2b.goods>(m);
+            OutputModel(m);
 
             Sing("imgsvr", Appsetting.B2B_Imgsvr);
             Sing("large_img_full_url", m.large_img_url);
@@ -124,9 +124,9 @@ namespace Api.SingOut.b2b.weixin
         public void add_collect(string goods_id, string open_id, string cus_no)
         {
             if (cus_no != SessionHelper.oper_id) RenritroCant();
-            string card_name = bll.AddCollect(goods_id, open_id, cus_no);
+            string data = bll.AddCollect(goods_id, open_id, cus_no);
 
-            Sing("data", card_name);
+            Sing("data", data);
         }
 
         /// <summary>

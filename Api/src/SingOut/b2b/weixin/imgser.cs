@@ -24,9 +24,9 @@ namespace Api.SingOut.b2b.weixin
             var file = _Context.Request.Files[0];
 
             UploadImage uploadImage = new UploadImage();
-            var area = uploadImage.FileSaveAs(file, HttpContext.Current.Server.MapPath("~/From/Image"));
-            Sing("img_url", Appsetting.Imgsvr + area);
-            Sing("img_path", area);
+            var img_path = uploadImage.FileSaveAs(file, HttpContext.Current.Server.MapPath("~/From/Image"));
+            Sing("img_url", Appsetting.Imgsvr + img_path);
+            Sing("img_path", img_path);
         }
 
         /// <summary>
@@ -60,10 +60,10 @@ namespace Api.SingOut.b2b.weixin
                 g.DrawImage(originalImage, new Rectangle(0, 0, targetWidth, targetHeight));
 
                 UploadImage uploadImage = new UploadImage();
-                string area;
-                uploadImage.Upload(target, type, out area);
-                Sing("img_url", Appsetting.Imgsvr + area);
-                Sing("img_path", area);
+                string img_path;
+                uploadImage.Upload(target, type, out img_path);
+                Sing("img_url", Appsetting.Imgsvr + img_path);
+                Sing("img_path", img_path);
             }
         }
 

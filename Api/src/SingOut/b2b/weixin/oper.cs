@@ -28,12 +28,12 @@ namespace Api.SingOut.b2b.weixin
         [NotNull]
         public void verify_bind(string open_id)
         {
-            string login_status, card_id, card_name, cus_level, is_branch, supcust_group;
+            string login_status, card_id, vip_pass, cus_level, is_branch, supcust_group;
             
-            bll.VerifyBind(open_id, out login_status, out card_id, out card_name, out cus_level, out is_branch, out supcust_group);
+            bll.VerifyBind(open_id, out login_status, out card_id, out vip_pass, out cus_level, out is_branch, out supcust_group);
             if (login_status.Equals("1"))
             {
-                card_name = card_name.ToUpper();
+                vip_pass = vip_pass.ToUpper();
 
                 SessionHelper.oper_id = card_id;
                 SessionHelper.supcust_no = card_id;

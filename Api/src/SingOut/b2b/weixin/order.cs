@@ -81,19 +81,19 @@ namespace Api.SingOut.b2b.weixin
         [NotNull]
         public void upd_order(string ord_id, string supcust_no, DateTime use_date1, string sname, string mobile, string json)
         {
-            ReadContextByJson d = new ReadContextByJson(json);
+            ReadContextByJson rj = new ReadContextByJson(json);
             List<tr_order_item> lines = new List<tr_order_item>();
-            if (d.Read("datas") != "")
+            if (rj.Read("datas") != "")
             {
-                foreach (ReadContextByJson g in d.ReadList("datas"))
+                foreach (ReadContextByJson rj_line in rj.ReadList("datas"))
                 {
                     tr_order_item line = new tr_order_item()
                     {
                         ord_id = ord_id,
-                        goods_id = g.Read("goods_id"),
-                        qty = g.Read("qty").ToDecimal(),
-                        price = g.Read("price").ToDecimal(),
-                        remark = g.Read("remark")
+                        goods_id = rj_line.Read("goods_id"),
+                        qty = rj_line.Read("qty").ToDecimal(),
+                        price = rj_line.Read("price").ToDecimal(),
+                        remark = rj_line.Read("remark")
                     };
                     lines.Add(line);
                 }
@@ -129,10 +129,10 @@ namespace Api.SingOut.b2b.weixin
             {
                 throw new RenritroException(RestType.RestError, "已停止下单!<br>下单时间 " + Appsetting.Start_shop_time + "至" + Appsetting.End_shop_time);
             }
-            string outTradeNo, ord_id;
-            bll.CreateWXPay(open_id, out outTradeNo, out ord_id, goods_ids, ads_id, distribution_type, reach_time, cus_remark, cus_no, salesman_id, SessionHelper.oper_id, SessionHelper.wx_open_id, SessionHelper.MerId, SessionHelper.supcust_no,"WX");
+            string task_no, ord_id;
+            bll.CreateWXPay(open_id, out task_no, out ord_id, goods_ids, ads_id, distribution_type, reach_time, cus_remark, cus_no, salesman_id, SessionHelper.oper_id, SessionHelper.wx_open_id, SessionHelper.MerId, SessionHelper.supcust_no,"WX");
 
-            Sing("task_no", outTradeNo);
+            Sing("task_no", task_no);
             Sing("ord_id", ord_id);
 
         }

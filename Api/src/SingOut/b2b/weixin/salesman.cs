@@ -31,8 +31,8 @@ namespace Api.SingOut.b2b.weixin
         /// <param name="open_id"></param>
         public void verify_bind(string open_id)
         {
-            string login_Status = "", sale_id = "", oper_type = "";
-            bll.VerifyBind(open_id, out login_Status, out sale_id, out oper_type);
+            string login_Status = "", sale_id = "", vip_pass = "";
+            bll.VerifyBind(open_id, out login_Status, out sale_id, out vip_pass);
             if (login_Status.Equals("1"))
             {
                 SessionHelper.oper_id = sale_id;

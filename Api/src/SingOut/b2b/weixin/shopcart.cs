@@ -90,8 +90,8 @@ namespace Api.SingOut.b2b.weixin
         [MustLogin]
         public void get_all_list()
         {
-            DataTable list = bll.GetAll(SessionHelper.oper_id, SessionHelper.supcust_no, SessionHelper.cus_level);
-            Sing("datas", list);
+            DataTable dt = bll.GetAll(SessionHelper.oper_id, SessionHelper.supcust_no, SessionHelper.cus_level);
+            Sing("datas", dt);
         }
 
         /// <summary>

@@ -20,17 +20,17 @@ namespace Api.SingOut.wingman.mina
         public void upload_img_with_wh()
         {
             var img_type = _Context.Request.Form["img_type"];
-            var seatle = _Context.Request.Form["img_width"];
-            var seatle1 = _Context.Request.Form["img_height"];
+            var img_width = _Context.Request.Form["img_width"];
+            var img_height = _Context.Request.Form["img_height"];
 
             if (img_type == "") throw new RenritroException();
 
             Sing("img_type", img_type);
-            Sing("img_width", seatle);
-            Sing("img_height", seatle1);
+            Sing("img_width", img_width);
+            Sing("img_height", img_height);
 
-            int width = int.Parse(seatle);
-            int height = int.Parse(seatle1);
+            int width = int.Parse(img_width);
+            int height = int.Parse(img_height);
 
             if (width <= 0) throw new RenritroException("图片指定宽度不正确");
             if (height <= 0) throw new RenritroException("图片指定高度不正确");

@@ -76,7 +76,7 @@ namespace Api.SingOut.wingman.mina
 
             var itemnos = item_no.Split(',');
 
-            var model = itemnos.Select(x => new UpdateItemCertificateMod
+            var list = itemnos.Select(x => new UpdateItemCertificateMod
             {
                 item_no = x,
                 voucher_url1 = voucher_url1,
@@ -85,7 +85,7 @@ namespace Api.SingOut.wingman.mina
                 ms_other = ms_other
             }).ToList();
 
-            bll.UpdateItemCertificate2(model, sheet_nos);
+            bll.UpdateItemCertificate2(list, sheet_nos);
         }
 
         /// <summary>

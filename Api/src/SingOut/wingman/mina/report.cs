@@ -21,9 +21,9 @@ namespace Api.SingOut.wingman.mina
         [NotNull]
         public void GetSaleSummary(string date_time, string datarow)
         {
-            var dt = bll.GetSaleSummary(date_time, datarow, out decimal price);
+            var dt = bll.GetSaleSummary(date_time, datarow, out decimal cost);
             Sing("list", dt);
-            Sing("cost", price.ToString("0.##"));
+            Sing("cost", cost.ToString("0.##"));
         }
 
         /// <summary>
