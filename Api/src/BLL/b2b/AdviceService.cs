@@ -29,12 +29,12 @@ namespace Api.BLL.b2b
         public DataTable GetList(int pageIndex, int pageSize, out int total, string wx_open_id)
         {
             var sql = "select av_id from advice where openid = @openid ";
-            total = Db.ExecuteToTable(sql, new IDbDataParameter[] { new SqlParameter("@openid", (object)wx_open_id ?? "") }).Rows.Count;
+            total = Db.ExecuteToTable(sql, new IDbDataParameter[] { new SqlParameter("@openid", wx_open_id ?? "") }).Rows.Count;
 
             int skip = pageSize * (pageIndex - 1);
             var lstSql = $@"select top {pageSize} * from advice 
             where openid = @openid and av_id not in (select top {skip} av_id from advice where openid = @openid order by av_id) order by av_id";
-            var lstDt = Db.ExecuteToTable(lstSql, new IDbDataParameter[] { new SqlParameter("@openid", (object)wx_open_id ?? "") });
+            var lstDt = Db.ExecuteToTable(lstSql, new IDbDataParameter[] { new SqlParameter("@openid", wx_open_id ?? "") });
 
             return lstDt;
         }

@@ -480,10 +480,10 @@ namespace Api.BLL.b2b
             string mobile = Db.ExecuteScalar(sql, new[] { Param("@cus_no", cus_no) })?.ToString();
             if (!string.IsNullOrWhiteSpace(mobile))
             {
-                string cutSql = @"select 1 
+                string checkSql = @"select 1 
                 from bi_sms_code
                 where moblie=@mobile and sms_code=@sms_code and disable_time>getdate() ";
-                DataTable dt = Db.ExecuteToTable(cutSql, new[] { Param("@mobile", mobile), Param("@sms_code", ver_code) });
+                DataTable dt = Db.ExecuteToTable(checkSql, new[] { Param("@mobile", mobile), Param("@sms_code", ver_code) });
                 return dt.Rows.Count > 0;
             }
             else

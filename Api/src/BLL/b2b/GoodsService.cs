@@ -725,24 +725,24 @@ namespace Api.BLL.b2b
         public DataTable VopGetItems(string vop, string supcust_no, out string qty)
         {
             var Vop = new Helper.Vop.VopHelper(vop);
-            string numblock, sb;
-            Vop.GetNumberBlock(out numblock, out sb);
+            string numblock, name;
+            Vop.GetNumberBlock(out numblock, out name);
             qty = Vop.GetNumber(numblock);
 
             var sql = @"select a.goods_id, a.goods_name, a.unit_no, dbo.FUNC_GET_ITEM_SALE_PRICE('" + SafeSql(supcust_no) + @"',a.goods_id) as price 
-                            from goods as a where a.goods_name = '" + SafeSql(sb) + "'";
+                            from goods as a where a.goods_name = '" + SafeSql(name) + "'";
             var dt = Db.ExecuteToTable(sql);
 
             if (dt.Rows.Count > 0) return dt;
             else
             {
                 string where = "";
-                if (sb.Length > 2)
+                if (name.Length > 2)
                 {
-                    for (int i = 0; i < sb.Length - 1; i += 2)
+                    for (int i = 0; i < name.Length - 1; i += 2)
                     {
-                        if (i == 0) where += " and ( a.goods_name like '%" + SafeSql(sb.Substring(i, 2)) + "%'";
-                        else where += " or a.goods_name like '%" + SafeSql(sb.Substring(i, 2)) + "%'";
+                        if (i == 0) where += " and ( a.goods_name like '%" + SafeSql(name.Substring(i, 2)) + "%'";
+                        else where += " or a.goods_name like '%" + SafeSql(name.Substring(i, 2)) + "%'";
                     }
                 }
                 else
@@ -756,7 +756,7 @@ namespace Api.BLL.b2b
                 }
                 var sql2 = @"select a.goods_id, a.goods_name, a.unit_no, dbo.FUNC_GET_ITEM_SALE_PRICE('" + SafeSql(supcust_no) + @"',a.goods_id) as price 
                                 from goods as a where 1 = 1 " + where;
-                return Db.ExecuteToTable(sql2, new IDbDataParameter[] { new SqlParameter("@name", sb) });
+                return Db.ExecuteToTable(sql2, new IDbDataParameter[] { new SqlParameter("@name", name) });
             }
         }
     }

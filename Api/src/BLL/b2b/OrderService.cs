@@ -112,10 +112,10 @@ namespace Api.BLL.b2b
                 if (mpars != null)
                 {
                     message_sale_demo md = new message_sale_demo();
-                    string srt = Appsetting.Send_url + "/order_detail.html?order_id=" + ord.ord_id;
+                    string url = Appsetting.Send_url + "/order_detail.html?order_id=" + ord.ord_id;
                     string cost = ord.enable_amount.ToString() + "元";
                     string remark = "欢迎你下次购买";
-                    string json_str = md.get_order_success_demo(ord.openid, mpars.template_id.ToString(), srt,
+                    string json_str = md.get_order_success_demo(ord.openid, mpars.template_id.ToString(), url,
                         mpars.title, remark, mch.mc_name, ord.create_time.ToString(),
                         orderItems, cost);
                     MessageService ms = new MessageService();
@@ -184,12 +184,12 @@ namespace Api.BLL.b2b
                 merchant_config mdal = new merchant_config(Db);
                 decimal peisong_amt = Conv.ToDecimal(mdal.SelectValue("peisong_amt"));//配送费起售价
                 decimal take_fee = Conv.ToDecimal(mdal.SelectValue("take_fee"));//外卖配送费
-                decimal f1 = 0;
+                decimal fee = 0;
                 if (amt < peisong_amt)
                 {
-                    f1 = take_fee;
+                    fee = take_fee;
                 }
-                return amt + f1 <= total;
+                return amt + fee <= total;
             }
             else
                 return false;
@@ -308,9 +308,9 @@ namespace Api.BLL.b2b
                             take_fee = wm_fee;
                         }
                     }
-                    decimal f1 = 0;
-                    decimal f2 = 0;
-                    decimal f3 = 0;
+                    decimal wm_fee_bag = 0;
+                    decimal refund_amt = 0;
+                    decimal pay_weixin = 0;
                     #region 插入订单
                     sql = string.Format(@"insert into tr_order (ord_id, status, mc_id, qty, amount, enable_qty, enable_amount, create_time, company, sname,
                       mobile, address, openid, msg_hand, send_status,
@@ -329,7 +329,7 @@ namespace Api.BLL.b2b
                              ord.ord_id, ord.status, ord.mc_id, ord.qty, ord.amount, ord.enable_qty, ord.enable_amount, ord.create_time, SqlText(ord.company), SqlText(ord.sname), SqlText(ord.mobile),
                              SqlText(ord.address), SqlText(ord.openid), SqlText(ord.pay_type), ord.build_status, SqlText(oper_id), ord.card_pay, ord.flow_no,
                              ord.distribution_type, discount_amt,
-                             take_fee, SqlText(cus_remark), f1, f2, f3, SqlText(use_date),
+                             take_fee, SqlText(cus_remark), wm_fee_bag, refund_amt, pay_weixin, SqlText(use_date),
                               SqlText(ord.cus_no), SqlText(ord.salesman_id));
                     Db.ExecuteScalar(sql);
                     #endregion
@@ -393,15 +393,15 @@ namespace Api.BLL.b2b
                     total_amt += new_amount;
                 }
 
-                Decimal take_fee = 0;//外卖配送费
+                Decimal wm_fee = 0;//外卖配送费
 
                 merchant_config mdal = new merchant_config(Db);
                 decimal peisong_amt = Conv.ToDecimal(mdal.SelectValue("peisong_amt"));//配送费起售价
-                take_fee = Conv.ToDecimal(mdal.SelectValue("take_fee"));//外卖配送费
-                decimal f1 = 0;
+                wm_fee = Conv.ToDecimal(mdal.SelectValue("take_fee"));//外卖配送费
+                decimal take_fee = 0;
                 if (total_amt < peisong_amt)
                 {
-                    f1 = take_fee;
+                    take_fee = wm_fee;
                 }
                 #region 插入订单
                 sql = string.Format(@"update tr_order
@@ -415,7 +415,7 @@ namespace Api.BLL.b2b
                     take_fee='{7}'
                 where ord_id = '{8}' ",
                          total_amt, total_qty, total_qty, total_amt,
-                         SqlText(sname), SqlText(mobile), use_date, f1,SqlText(ord_id)
+                         SqlText(sname), SqlText(mobile), use_date, take_fee,SqlText(ord_id)
                          );
                 Db.ExecuteScalar(sql);
                 #endregion
@@ -509,9 +509,9 @@ namespace Api.BLL.b2b
                 string sendMsgStr = "";
                 Decimal take_fee = 0;//外卖配送费
                 Decimal discount_amt = 0;
+                Decimal wm_fee_bag = 0;
                 Decimal refund_amt = 0;
                 Decimal pay_weixin = 0;
-                Decimal amt2 = 0;
                 string loc = "'" + SqlText(goods_ids).Replace(",", "','") + "'";
                 string sql = @"select a.* from tr_shopcart a where a.open_id = '" + SqlText(oper_id) + "' and a.goods_id in (" + loc + ") and isnull(trans_no,1)=1 order by a.row_index";
                 DataTable dt = Db.ExecuteToTable(sql);
@@ -612,7 +612,7 @@ namespace Api.BLL.b2b
                         '{23}', '{24}', '{25}', '{26}', '{27}','{28}')",
                      ord.ord_id, ord.status, ord.mc_id, ord.qty, ord.amount, ord.enable_qty, ord.enable_amount, ord.create_time, SqlText(ord.company), SqlText(ord.sname), SqlText(ord.mobile),
                      SqlText(ord.address), SqlText(ord.openid), SqlText(ord.pay_type), ord.build_status, SqlText(cus_no), ord.card_pay, ord.flow_no, SqlText(ord.distribution_type),
-                     discount_amt, take_fee, SqlText(cus_remark), refund_amt, pay_weixin, amt2, SqlText(reach_time),
+                     discount_amt, take_fee, SqlText(cus_remark), wm_fee_bag, refund_amt, pay_weixin, SqlText(reach_time),
                       SqlText(ord.cus_no), SqlText(ord.salesman_id), SqlText(cmBranch));
 
                     Db.ExecuteScalar(sql2);
@@ -644,21 +644,20 @@ namespace Api.BLL.b2b
                         {
                             merchantDAL mdal = new merchantDAL(Db);
                             Model.b2b.merchant mch = mdal.SelectById(merId);
-                            goodsDAL gdal = new goodsDAL(Db);
                             message_parsDAL pdal = new message_parsDAL(Db);
                             int temp_id = 105;//订单成功
                             Model.b2b.message_pars mpars = pdal.SelectById(merId, temp_id);
                             if (mpars != null)
                             {
                                 message_sale_demo md = new message_sale_demo();
-                                string srt = Appsetting.Send_url + "/order_detail.html?order_id=" + ord.ord_id;
-                                string cost = (ord.amount + take_fee + refund_amt - discount_amt).ToString() + "元";
+                                string url = Appsetting.Send_url + "/order_detail.html?order_id=" + ord.ord_id;
+                                string cost = (ord.amount + take_fee + wm_fee_bag - discount_amt).ToString() + "元";
                                 string remark = "欢迎你下次购买";
-                                string json_str = md.get_order_success_demo(ord.openid, mpars.template_id.ToString(), srt,
+                                string json_str = md.get_order_success_demo(ord.openid, mpars.template_id.ToString(), url,
                                     mpars.title, remark, mch.mc_name, ord.create_time.ToString(),
                                     sendMsgStr, cost);
                                 MessageService ms = new MessageService();
-                                string result = ms.Create(json_str);
+                                ms.Create(json_str);
                             }
                         }
                     }
@@ -735,7 +734,6 @@ namespace Api.BLL.b2b
                 ord.enable_qty = total_qty;
                 ord.enable_amount = total_amt;
 
-                AddressService adsdal = new AddressService(Db);
                 ord.address ="";
                 ord.company ="";
                 ord.mobile ="";
@@ -821,9 +819,9 @@ values ('{0}', '{1}', '{2}', {3}, {4}, {5}, {6}
                 tr_order ord = new tr_order { card_pay = 0, flow_no = "" };//门店付款及单号移除
                 Decimal take_fee = 0;//外卖配送费
                 Decimal discount_amt = 0;
+                Decimal wm_fee_bag = 0;
                 Decimal refund_amt = 0;
                 Decimal pay_weixin = 0;
-                Decimal amt2 = 0;
                 string loc = "'" + SqlText(goods_ids).Replace(",", "','") + "'";
                 string sql = @"select a.* from tr_shopcart a where a.open_id = '" + SqlText(oper_id) + "' and a.goods_id in (" + loc + ") and isnull(trans_no,1)=1 order by a.row_index";
                 DataTable dt = Db.ExecuteToTable(sql);
@@ -897,7 +895,7 @@ values ('{0}', '{1}', '{2}', {3}, {4}, {5}, {6}
                         take_fee = wm_fee;
                     }
                 }
-                amt2 = ord.enable_amount - ord.discount_amt + take_fee;//应付金额
+                pay_weixin = ord.enable_amount - ord.discount_amt + take_fee;//应付金额
 
                 try
                 {
@@ -925,7 +923,7 @@ values ('{0}', '{1}', '{2}', {3}, {4}, {5}, {6}
                         '{23}', '{24}', '{25}', '{26}', '{27}','{28}')",
                      ord.ord_id, ord.status, ord.mc_id, ord.qty, ord.amount, ord.enable_qty, ord.enable_amount, ord.create_time, SqlText(ord.company), SqlText(ord.sname), SqlText(ord.mobile),
                      SqlText(ord.address), SqlText(ord.openid), SqlText(ord.pay_type), ord.build_status, SqlText(cus_no), ord.card_pay, ord.flow_no, SqlText(ord.distribution_type),
-                     discount_amt, take_fee, SqlText(cus_remark), refund_amt, pay_weixin, amt2, SqlText(reach_time),
+                     discount_amt, take_fee, SqlText(cus_remark), wm_fee_bag, refund_amt, pay_weixin, SqlText(reach_time),
                       SqlText(ord.cus_no), SqlText(ord.salesman_id), SqlText(cmBranch));
 
                     Db.ExecuteScalar(sql2);
@@ -950,7 +948,7 @@ values ('{0}', '{1}', '{2}', {3}, {4}, {5}, {6}
 
                 #region 微信支付(批发付款)
                 wxpay_task_no = "";
-                if (amt2 > 0)
+                if (pay_weixin > 0)
                 {
                     #region 微信支付
                     Model.b2b.wxapp2 wxapp = new Model.b2b.wxapp2(Db);
@@ -963,7 +961,7 @@ values ('{0}', '{1}', '{2}', {3}, {4}, {5}, {6}
                         pd_FrpId = "CommonGoods",
                         notify_url = Appsetting.Pay_notify_url,
                         ord_id = ord.ord_id,
-                        total_fee = (amt2 * 100).ToString("0"),
+                        total_fee = (pay_weixin * 100).ToString("0"),
                         trade_type = "JSAPI",
                         open_id = open_id
                     };
@@ -1009,9 +1007,9 @@ values ('{0}', '{1}', '{2}', {3}, {4}, {5}, {6}
                 tr_order ord = new tr_order { card_pay = 0, flow_no = "" };//门店付款及单号移除
                 Decimal take_fee = 0;//外卖配送费
                 Decimal discount_amt = 0;
+                Decimal wm_fee_bag = 0;
                 Decimal refund_amt = 0;
                 Decimal pay_weixin = 0;
-                Decimal amt2 = 0;
                 string loc = "'" + SqlText(goods_ids).Replace(",", "','") + "'";
                 string sql = @"select a.* from tr_shopcart a where a.open_id = '" + SqlText(oper_id) + "' and a.goods_id in (" + loc + ") and isnull(trans_no,1)=1 order by a.row_index";
                 DataTable dt = Db.ExecuteToTable(sql);
@@ -1084,7 +1082,7 @@ values ('{0}', '{1}', '{2}', {3}, {4}, {5}, {6}
                         take_fee = wm_fee;
                     }
                 }
-                amt2 = ord.enable_amount - ord.discount_amt + take_fee;//应付金额
+                pay_weixin = ord.enable_amount - ord.discount_amt + take_fee;//应付金额
 
                 try
                 {
@@ -1112,7 +1110,7 @@ values ('{0}', '{1}', '{2}', {3}, {4}, {5}, {6}
                         '{23}', '{24}', '{25}', '{26}', '{27}','{28}')",
                      ord.ord_id, ord.status, ord.mc_id, ord.qty, ord.amount, ord.enable_qty, ord.enable_amount, ord.create_time, SqlText(ord.company), SqlText(ord.sname), SqlText(ord.mobile),
                      SqlText(ord.address), SqlText(ord.openid), SqlText(ord.pay_type), ord.build_status, SqlText(cus_no), ord.card_pay, ord.flow_no, SqlText(ord.distribution_type),
-                     discount_amt, take_fee, SqlText(cus_remark), refund_amt, pay_weixin, amt2, SqlText(reach_time),
+                     discount_amt, take_fee, SqlText(cus_remark), wm_fee_bag, refund_amt, pay_weixin, SqlText(reach_time),
                       SqlText(ord.cus_no), SqlText(ord.salesman_id), SqlText(cmBranch));
 
                     Db.ExecuteScalar(sql2);
@@ -1135,7 +1133,7 @@ values ('{0}', '{1}', '{2}', {3}, {4}, {5}, {6}
                 }
 
                 #region 微信扫码支付
-                if (amt2 > 0)
+                if (pay_weixin > 0)
                 {
                     sys_acc syszh = new sys_acc(Db);
                     var modelc = syszh.Select();
@@ -1147,13 +1145,13 @@ values ('{0}', '{1}', '{2}', {3}, {4}, {5}, {6}
                     WxpayConfig config = new WxpayConfig(modelc.wx_appid, modelc.wx_secret, modelc.wx_mcid, modelc.wx_paykey);
                     WxpayOrder payOrder = new WxpayOrder(config);
 
-                    bool result = payOrder.Pay4Qrcode(Appsetting.Pay_notify_url, ord_id, amt2, "common goods", Appsetting.Client_ip, out string returnStr, out prepay_id, out qrcode_url);
+                    bool result = payOrder.Pay4Qrcode(Appsetting.Pay_notify_url, ord_id, pay_weixin, "common goods", Appsetting.Client_ip, out string returnStr, out prepay_id, out qrcode_url);
                     if (!result)
                     {
-                        LogHelper.WriteLog("Pay4Qrcode()", "微信预支付失败", modelc.wx_appid, modelc.wx_mcid, Appsetting.Pay_notify_url, ord_id, amt2.ToString(), "common goods",Appsetting.Client_ip, returnStr, prepay_id, qrcode_url);
+                        LogHelper.WriteLog("Pay4Qrcode()", "微信预支付失败", modelc.wx_appid, modelc.wx_mcid, Appsetting.Pay_notify_url, ord_id, pay_weixin.ToString(), "common goods",Appsetting.Client_ip, returnStr, prepay_id, qrcode_url);
                         throw new RenritroException("微信预付账单生成失败:" + returnStr);
                     }
-                    amt = amt2;
+                    amt = pay_weixin;
                 }
                 #endregion
             }
@@ -1232,22 +1230,22 @@ values ('{0}', '{1}', '{2}', {3}, {4}, {5}, {6}
         /// </summary>
         public DataTable GetOrderListAir(int day_num, string keyword, string oper_id)
         {
-            string land = "";
+            string filter = "";
             day_num = 0 - day_num;
             DateTime dt = DateTime.Now;
             dt = dt.AddDays(day_num);
             string date1 = dt.ToString("yyyy-MM-dd");
-            land += " and convert(varchar(10),a.create_time,120) >= '" + date1 + "' ";
+            filter += " and convert(varchar(10),a.create_time,120) >= '" + date1 + "' ";
 
             if (!string.IsNullOrEmpty(keyword))
             {
-                land += " and exists(select 1 from tr_order_item i with(nolock)" +
+                filter += " and exists(select 1 from tr_order_item i with(nolock)" +
                    $" inner join goods g with(nolock) on g.goods_id=i.goods_id where i.enable = '1' and i.ord_id = a.ord_id and(i.ord_id like '%{SqlText(keyword)}%' or g.goods_name like '%{SqlText(keyword)}%')) ";
             }
             string sql = $@"select top 300 a.ord_id,a.sname,a.address,a.reach_time,a.create_time,a.enable_amount,
             (case when a.status='0' then '待审' when a.status='1' then '已审' else '拒绝' end) status 
             from tr_order a with(nolock) 
-            where (a.is_refund!=1 or a.is_refund is null) and a.cus_no='{SqlText(oper_id)}' and a.build_status='1' and a.send_status = '0' " + land + @" 
+            where (a.is_refund!=1 or a.is_refund is null) and a.cus_no='{SqlText(oper_id)}' and a.build_status='1' and a.send_status = '0' " + filter + @" 
             order by a.create_time desc ";
 
             return Db.ExecuteToTable(sql);
@@ -1261,17 +1259,17 @@ values ('{0}', '{1}', '{2}', {3}, {4}, {5}, {6}
             DateTime dt = DateTime.Now;
             dt = dt.AddDays(day_num);
             string date1 = dt.ToString("yyyy-MM-dd");
-            string land = "";
+            string filter = "";
             if (!string.IsNullOrEmpty(keyword))
             {
 
-                land += " and exists(select 1 from tr_order_item i with(nolock)" +
+                filter += " and exists(select 1 from tr_order_item i with(nolock)" +
                     $" inner join goods g with(nolock) on g.goods_id = i.goods_id where i.enable = '1' and i.ord_id = a.ord_id and(i.ord_id like '%{SqlText(keyword)}%' or g.goods_name like '%{SqlText(keyword)}%')) ";
             }
             string sql = $@"select top 300 a.ord_id,a.sname,a.address,a.create_time,a.enable_amount,(case when a.status = '2' then '拒绝' else '已送出' end) status
                             from tr_order a with(nolock) 
                             where (a.is_refund!=1 or a.is_refund is null) and a.cus_no = '{ SqlText(oper_id)}'
-                            and a.build_status = '1' and a.send_status = '1' and convert(varchar(10), a.create_time, 120) >= '{date1}'  " + land + @" 
+                            and a.build_status = '1' and a.send_status = '1' and convert(varchar(10), a.create_time, 120) >= '{date1}'  " + filter + @" 
                             order by a.create_time desc ";
             return Db.ExecuteToTable(sql);
         }
@@ -1333,7 +1331,7 @@ values ('{0}', '{1}', '{2}', {3}, {4}, {5}, {6}
                 throw new RenritroException("不存在单据");
             }
 
-            tr_order o = new tr_order
+            ord = new tr_order
             {
                 ord_id = order.ord_id,
                 create_time = order.create_time,
@@ -1352,7 +1350,6 @@ values ('{0}', '{1}', '{2}', {3}, {4}, {5}, {6}
                 cus_no = order.cus_no,
                 reach_time = order.reach_time
             };
-            ord = o;
             sql = @"select a.*, b.goods_no, b.goods_name, b.unit_no, b.small_img_url,
                             (case when isnull(b.small_img_url, '') = '' then '' else '" + Appsetting.Imgsvr + @"' + b.small_img_url end) as small_img_full_url
                             from tr_order_item a with(nolock) 
@@ -1547,7 +1544,7 @@ values ('{0}', '{1}', '{2}', {3}, {4}, {5}, {6}
             try
             {
                 decimal balance = GetBalance(cus_no);
-                Model.b2b.rp_t_supcust_fy_master apart = new Model.b2b.rp_t_supcust_fy_master
+                Model.b2b.rp_t_supcust_fy_master master = new Model.b2b.rp_t_supcust_fy_master
                 {
                     sheet_no = GetNewOrderCode(),
                     supcust_no = cus_no,
@@ -1575,14 +1572,14 @@ values ('{0}', '{1}', '{2}', {3}, {4}, {5}, {6}
                     pay_way = "",
                     pay_name = ""
                 };
-                Db.Insert(apart);
+                Db.Insert(master);
 
                 //FY-记录这笔业务流水的明细情况rp_t_supcust_fy_detail;
                 string sql = "select isnull(max(flow_id),0)+1 as flow_id from rp_t_supcust_fy_detail ";
                 int.TryParse(Db.ExecuteScalar(sql)?.ToString(), out int flow_id);
-                Model.b2b.rp_t_supcust_fy_detail fymaster = new Model.b2b.rp_t_supcust_fy_detail()
+                Model.b2b.rp_t_supcust_fy_detail detail = new Model.b2b.rp_t_supcust_fy_detail()
                 {
-                    sheet_no = apart.sheet_no,//使用的是收款的凭单号
+                    sheet_no = master.sheet_no,//使用的是收款的凭单号
                     flow_id = flow_id,
                     kk_cash = amount,
                     other1 = "",
@@ -1592,13 +1589,13 @@ values ('{0}', '{1}', '{2}', {3}, {4}, {5}, {6}
                     num2 = 0,
                     num3 = 0
                 };
-                Db.Insert(fymaster);
+                Db.Insert(detail);
 
-                apart.approve_flag = "1";
-                apart.approve_man = "1001";
-                apart.approve_date = DateTime.Now;
+                master.approve_flag = "1";
+                master.approve_man = "1001";
+                master.approve_date = DateTime.Now;
 
-                Db.Update(apart, "sheet_no", "approve_flag,approve_man,approve_date");
+                Db.Update(master, "sheet_no", "approve_flag,approve_man,approve_date");
 
 
             }
@@ -1673,12 +1670,12 @@ values ('{0}', '{1}', '{2}', {3}, {4}, {5}, {6}
                     if (mpars != null)
                     {
                         message_sale_demo md = new message_sale_demo();
-                        string srt = Appsetting.Send_url + "/order_detail.html?order_id=" + ord.ord_id;
+                        string url = Appsetting.Send_url + "/order_detail.html?order_id=" + ord.ord_id;
                         string title = mpars.title;
                         string json_str = md.get_mall_order_accept_demo(ord.openid, mpars.template_id.ToString(),
-                                    srt, title, ord_str, ord.ord_id, ord.enable_amount.ToString(), GetPayType(ord.pay_type), DateTime.Now.ToString("yyyy-MM-dd"));
+                                    url, title, ord_str, ord.ord_id, ord.enable_amount.ToString(), GetPayType(ord.pay_type), DateTime.Now.ToString("yyyy-MM-dd"));
                         MessageService ms = new MessageService();
-                        string result = ms.Create(json_str);
+                        ms.Create(json_str);
                     }
                 }
             }

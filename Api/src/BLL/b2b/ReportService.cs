@@ -51,9 +51,9 @@ namespace Api.BLL.b2b
             where 1 = 1
               and convert(varchar(10), oper_date, 120) >= '{DateTime.Now.AddDays(-30):yyyy-MM-dd}'
             group by cust_no";
-            DataTable dt_suy = Db.ExecuteToTable(sql);
+            DataTable dt_sum = Db.ExecuteToTable(sql);
             Dictionary<string, DataRow> dic_sum = new Dictionary<string, DataRow>();
-            foreach (DataRow dr_c in dt_suy.Rows)
+            foreach (DataRow dr_c in dt_sum.Rows)
             {
                 // cust_no is unique after the group by, so Add cannot hit a duplicate key.
                 dic_sum.Add(dr_c["cust_no"].ToString(), dr_c);

@@ -20,7 +20,7 @@ namespace Api.BLL.b2b
         /// 会员开通成功
         /// </summary>
         /// <param name="openid"></param>
-        public void SenDbecomeVip(string openid,string header, string footer, string card_number, string address, string vip_name, string vip_phone, string exp_date, int merId) {
+        public void SendBecomeVip(string openid,string header, string footer, string card_number, string address, string vip_name, string vip_phone, string exp_date, int merId) {
             message_parsDAL bll = new message_parsDAL(Db);
             // Template type 101 is membership opened. Nothing is sent when this merchant has no
             // template for the type.
@@ -76,7 +76,7 @@ namespace Api.BLL.b2b
                 string _url = "";
                 string _wx_code = msg_demo.get_recharge_success_demo(openid, models.template_id.ToString(), _url, head_str, foot_str, price, time, total_price);
                 MessageService msbll = new MessageService();
-                string resultMsg = msbll.Create(_wx_code);
+                msbll.Create(_wx_code);
 
 
             }

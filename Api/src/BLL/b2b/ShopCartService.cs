@@ -17,11 +17,11 @@ namespace Api.BLL.b2b
     public class ShopCartService
     {
         private readonly DBContext Db;
-        private readonly GoodsService goo;
+        private readonly GoodsService goodsService;
         public ShopCartService(DBContext _Db)
         {
             this.Db = _Db;
-            this.goo = new GoodsService(_Db);
+            this.goodsService = new GoodsService(_Db);
         }
 
         private static IDbDataParameter Param(string name, object value)
@@ -208,7 +208,7 @@ namespace Api.BLL.b2b
             {
                 Db.BeginTran();
 
-                decimal price = Conv.ToDecimal(goo.GetPriceOne(prices, cus_level));
+                decimal price = Conv.ToDecimal(goodsService.GetPriceOne(prices, cus_level));
                 //判断商品是否已经加入购物车，如果加入购物车直接修改
                 if (dt1.Rows.Count == 0)
                 {

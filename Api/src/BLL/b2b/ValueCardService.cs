@@ -30,8 +30,8 @@ namespace Api.BLL.b2b
             var y = DateTime.Now.Year.ToString().Substring(2);//年后两位
             var d = DateTime.Now.DayOfYear.ToString().PadLeft(3, '0');//当年中的第几天（如：4月11日：101）
             var t = Math.Floor(DateTime.Now.TimeOfDay.TotalMinutes).ToString().PadLeft(5, '0');//当天的第几分钟
-            Random ad = new Random();
-            var w = ad.Next(1, 999999).ToString().PadLeft(6, '0');//随机六位数
+            Random rm = new Random();
+            var w = rm.Next(1, 999999).ToString().PadLeft(6, '0');//随机六位数
             var no = y + d + t + w;
             return no;
         }

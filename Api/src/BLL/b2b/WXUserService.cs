@@ -128,8 +128,8 @@ namespace Api.BLL.b2b
             {
                 reply = client.DownloadString(url);
             }
-            JObject reqJson = JObject.Parse(reply);
-            if (reqJson.TryGetValue("openid", out JToken openid)) return openid.ToString();
+            JObject replyJson = JObject.Parse(reply);
+            if (replyJson.TryGetValue("openid", out JToken openid)) return openid.ToString();
             throw new RenritroException(RestType.RestSysError, "微信用户信息获取失败");
         }
     }

@@ -106,13 +106,13 @@ namespace Api.BLL.wingman
             // for one item.
             string json = JsonConvert.SerializeObject(new { List });
             string url = Appsetting.Fuhe + "/api?t=Uploadfuhedetails";
-            string strison = RenritroRequest.Post(url, json).Replace("\\", "");
-            JObject strjson = JObject.Parse(strison);
-            string datas = (strjson["datas"] ?? "").ToString();
+            string strjson = RenritroRequest.Post(url, json).Replace("\\", "");
+            JObject strJson = JObject.Parse(strjson);
+            string datas = (strJson["datas"] ?? "").ToString();
             // Any datas value other than "1", including a missing one, counts as rejection; errMsg
             // must be present or indexing it fails before the exception is built.
             if (datas != "1")
-                throw new RenritroException(RestType.RestCant, strjson["errMsg"].ToString());
+                throw new RenritroException(RestType.RestCant, strJson["errMsg"].ToString());
         }
 
         public DataTable GetBasketType()
@@ -136,22 +136,22 @@ namespace Api.BLL.wingman
             List<Basket> List = new List<Basket>() { param };
             string json = JsonConvert.SerializeObject(new { List });
             string url = Appsetting.Fuhe + "/api?t=UploaDbasketdetails";
-            string strison = RenritroRequest.Post(url, json).Replace("\\", "");
-            JObject strjson = JObject.Parse(strison);
-            string datas = (strjson["datas"] ?? "").ToString();
+            string strjson = RenritroRequest.Post(url, json).Replace("\\", "");
+            JObject strJson = JObject.Parse(strjson);
+            string datas = (strJson["datas"] ?? "").ToString();
             if (datas != "1")
-                throw new RenritroException(RestType.RestCant, strjson["errMsg"].ToString());
+                throw new RenritroException(RestType.RestCant, strJson["errMsg"].ToString());
         }
          public void UploadBasketdetails(Basket param)
         {
             List<Basket> List = new List<Basket>() { param };
             string json = JsonConvert.SerializeObject(new { List });
             string url = Appsetting.Fuhe + "/api?t=UploadBasketdetails";
-            string strison = RenritroRequest.Post(url, json).Replace("\\", "");
-            JObject strjson = JObject.Parse(strison);
-            string datas = (strjson["datas"] ?? "").ToString();
+            string strjson = RenritroRequest.Post(url, json).Replace("\\", "");
+            JObject strJson = JObject.Parse(strjson);
+            string datas = (strJson["datas"] ?? "").ToString();
             if (datas != "1")
-                throw new RenritroException(RestType.RestCant, strjson["errMsg"].ToString());
+                throw new RenritroException(RestType.RestCant, strJson["errMsg"].ToString());
         }
     }
 }

@@ -38,13 +38,13 @@ namespace Api.BLL.wingman
             Stream resStream = response.GetResponseStream();
             StreamReader sr = new StreamReader(resStream ?? throw new InvalidOperationException(),
                 System.Text.Encoding.UTF8);
-            string stb = sr.ReadToEnd();
+            string reply = sr.ReadToEnd();
             sr.Close();
             resStream.Close();
-            JObject reqJson = JObject.Parse(stb);
+            JObject replyJson = JObject.Parse(reply);
 
             // A reply without openid, such as an error body, becomes a system error.
-            if (reqJson.TryGetValue("openid", out JToken openid)) return openid.ToString();
+            if (replyJson.TryGetValue("openid", out JToken openid)) return openid.ToString();
             throw new RenritroException(RestType.RestSysError, "微信用户信息获取失败");
         }
 

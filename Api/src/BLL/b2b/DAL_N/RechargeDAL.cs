@@ -127,19 +127,19 @@ namespace Api.BLL.b2b.DAL_N
         {
             // The row stays locked until the transaction ends, so two confirmations don't read the same value.
             string sql = "select sheet_value from sys_t_sheet_no with(updlock) where sheet_id='HM'";
-            object objec = Db.ExecuteScalar(sql);
+            object index_obj = Db.ExecuteScalar(sql);
             // With no HM row, an empty sheet number is returned and the counter is left untouched.
-            if (objec == null || objec == DBNull.Value) return "";
-            int iResult = 0;
-            int.TryParse(objec.ToString(), out iResult);
-            iResult++;
-            if (iResult > 9999)
-                iResult = 1;
+            if (index_obj == null || index_obj == DBNull.Value) return "";
+            int index = 0;
+            int.TryParse(index_obj.ToString(), out index);
+            index++;
+            if (index > 9999)
+                index = 1;
             // The counter is not reset per day, so numbers depend only on the running value and
             // the current date.
-            sql = "update sys_t_sheet_no set sheet_value=" + iResult + " where sheet_id='HM'";  //单据前缀改为"HM"
+            sql = "update sys_t_sheet_no set sheet_value=" + index + " where sheet_id='HM'";  //单据前缀改为"HM"
             Db.ExecuteScalar(sql);
-            return "HM" + "00" + DateTime.Now.ToString("yyMMdd") + iResult.ToString().PadLeft(4, '0');
+            return "HM" + "00" + DateTime.Now.ToString("yyMMdd") + index.ToString().PadLeft(4, '0');
         }
 
         /// <summary>
@@ -149,7 +149,6 @@ namespace Api.BLL.b2b.DAL_N
 		/// <returns></returns>
 		private decimal GetBalance(string cus_no)
         {
-            decimal oRetVal = 0;
             // Sums the open signed amounts of the customer's unsettled entries, and fully settled
             // rows are filtered out.
             string sSql = @"select isnull(sum(a.pay_type * a.sheet_amount - a.pay_type * a.paid_amount - a.pay_type * a.free_money), 0) as sum_money

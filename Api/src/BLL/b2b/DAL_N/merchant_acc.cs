@@ -25,7 +25,7 @@ namespace Api.BLL.b2b.DAL_N
             string strSql = "select * from merchant";
             // The model type is written in full because the bare name merchant_acc would resolve
             // to this class itself.
-            Model.b2b.merchant_acc model = Db.ExecuteToModel<Model.b2b.merchant_acc>(strSql, (IDbDataParameter[])null);
+            Model.b2b.merchant_acc model = Db.ExecuteToModel<Model.b2b.merchant_acc>(strSql);
             // No row raises RenritroException instead of returning null.
             if (model == null)
             {
