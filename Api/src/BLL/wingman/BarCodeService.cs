@@ -88,7 +88,7 @@ namespace Api.BLL.wingman
             // when it finds nothing.
             if (barcodescanInfo == null) throw new RenritroException(RestType.RestCant, "条码不存在");
 
-            var carInfo = @"select a.sheet_no,
+            var carSql = @"select a.sheet_no,
                    a.sup_no,
                    b.sup_name,
                    a.order_man,
@@ -108,7 +108,7 @@ namespace Api.BLL.wingman
 
             // Fetched here but applied near the end, and it also decides whether the onward-sale
             // lookup runs.
-            var carTable = Db.ExecuteToTable(carInfo, new[] { Param("@batch_num", batch_num) });
+            var carTable = Db.ExecuteToTable(carSql, new[] { Param("@batch_num", batch_num) });
 
             var purchaseSql = @"select a.sheet_no, a.order_man, a.oper_date, a.sup_no,
             b.sup_man, b.sup_name, d.oper_name

@@ -591,7 +591,7 @@ ORDER BY create_time DESC";
             where ph_sheet_no = (SELECT MAX(ph_sheet_no) FROM Dbo.co_t_cg_order_detail)
             group by item_name,item_no ) b on a.item_name = b.item_name and a.item_no = b.item_no
             where a.item_no = @item_no";
-            var dt = Db.ExecuteToModel<GetYCGDetailHand>(sql, new[] { Param("@item_no", item_no) });
+            var hand = Db.ExecuteToModel<GetYCGDetailHand>(sql, new[] { Param("@item_no", item_no) });
             sql =
                 @"select item_no,item_name,unit_no,sup_name,cg_qty,
             price,detail_item_size,create_time from co_t_cg_order_app_detail
@@ -601,7 +601,7 @@ ORDER BY create_time DESC";
 
             return new GetYCGDetailModel
             {
-                hand = dt,
+                hand = hand,
                 list = dtt
             };
         }
@@ -682,7 +682,7 @@ ORDER BY create_time DESC";
         {
             var sql = @"select item_no,item_name,unit_no,price,base_price from bi_t_item_info
             where item_no = @item_no";
-            var dt = Db.ExecuteToModel<ReportListItem>(sql, new[] { Param("@item_no", item_no) });
+            var hand = Db.ExecuteToModel<ReportListItem>(sql, new[] { Param("@item_no", item_no) });
 
             var sql1 = @"select a.Id,a.newprice,b.oper_name,img_url1,img_url2,img_url3,latitude,longitude 
             from sa_t_report_price as a
@@ -693,7 +693,7 @@ ORDER BY create_time DESC";
 
             return new GetReportListMod
             {
-                hand = dt,
+                hand = hand,
                 body = dtt
             };
         }
@@ -777,8 +777,8 @@ ORDER BY create_time DESC";
             left join bi_t_supcust_info as b on a.oper_id = b.supcust_no
             left join bi_t_supcust_info as c on a.sup_no = c.supcust_no
             where a.sheet_no = @sheet_no";
-            var dt = Db.ExecuteToModel<GetCgOrderMainMod>(sql, new[] { Param("@sheet_no", sheet_no) });
-            if (dt == null)
+            var hand = Db.ExecuteToModel<GetCgOrderMainMod>(sql, new[] { Param("@sheet_no", sheet_no) });
+            if (hand == null)
                 throw new RenritroException(RestType.RestError, "数据不存在");
 
             sql =
@@ -790,7 +790,7 @@ ORDER BY create_time DESC";
             var dtt = Db.ExecuteToTable(sql, new[] { Param("@sheet_no", sheet_no) });
             return new CgOrderDetailMod
             {
-                hand = dt,
+                hand = hand,
                 body = dtt
             };
         }
@@ -812,27 +812,27 @@ ORDER BY create_time DESC";
                      inner join bi_t_item_info as b on a.item_no = b.item_no
                      left join ot_safe_account_flow as c on a.item_no = c.item_no and a.sheet_no = c.sheet_no
             where a.sheet_no in ({names})";
-            var dt = Db.ExecuteToList<GetCgOrderDetailRangeMod>(sql, pars.ToArray());
+            var list = Db.ExecuteToList<GetCgOrderDetailRangeMod>(sql, pars.ToArray());
 
-            var dtran = dt.GroupBy(x => new
+            var dtran = list.GroupBy(x => new
             {
-                f1 = x.item_no,
-                f2 = x.item_name,
-                f3 = x.voucher_url1,
-                f4 = x.voucher_url2,
-                f5 = x.voucher_no,
-                f6 = x.ms_other
+                x.item_no,
+                x.item_name,
+                x.voucher_url1,
+                x.voucher_url2,
+                x.voucher_no,
+                x.ms_other
             }).Select(x =>
             {
                 GetCgOrderDetailRangeMod M = new GetCgOrderDetailRangeMod();
-                M.item_no = x.Key.f1;
-                M.item_name = x.Key.f2;
-                M.voucher_url1 = x.Key.f3;
-                M.voucher_url2 = x.Key.f4;
-                M.voucher_no = x.Key.f5;
-                M.ms_other = x.Key.f6;
+                M.item_no = x.Key.item_no;
+                M.item_name = x.Key.item_name;
+                M.voucher_url1 = x.Key.voucher_url1;
+                M.voucher_url2 = x.Key.voucher_url2;
+                M.voucher_no = x.Key.voucher_no;
+                M.ms_other = x.Key.ms_other;
                 M.order_qnty = x.Sum(l => l.order_qnty);
-                M.sheet_no = IsNullRange(x.Key.f3, x.Key.f4, x.Key.f5, x.Key.f6)
+                M.sheet_no = IsNullRange(x.Key.voucher_url1, x.Key.voucher_url2, x.Key.voucher_no, x.Key.ms_other)
                     ? ""
                     : string.Join(",", x.Select(l => l.sheet_no));
                 return M;
@@ -842,9 +842,9 @@ ORDER BY create_time DESC";
         
         public static bool IsNullRange(params string[] value)
         {
-            foreach (var file in value)
+            foreach (var s in value)
             {
-                if (!string.IsNullOrWhiteSpace(file))
+                if (!string.IsNullOrWhiteSpace(s))
                     return false;
             }
 
@@ -885,16 +885,16 @@ ORDER BY create_time DESC";
         public void AddOrder(AddOrderModel model, string supcust_no)
         {
             Db.BeginTran();
-            var list = model.itemlist.GroupBy(x => x.branch_no).ToList();
+            var branches = model.itemlist.GroupBy(x => x.branch_no).ToList();
 
             var commands = new List<KeyValuePair<string, IDbDataParameter[]>>();
 
-            foreach (var v in list)
+            foreach (var branch in branches)
             {
                 string sheet_no = GetNewOrderCode("SS");
                 string sheet_no_p = GetNewOrderCode("PO");
 
-                object temp =
+                object ph_sheet_no =
                     Db.ExecuteScalar(@"SELECT TOP 1 sheet_no FROM Dbo.ic_t_pspc_main ORDER BY oper_date DESC") ?? "";
 
                 commands.Add(new KeyValuePair<string, IDbDataParameter[]>(
@@ -908,15 +908,15 @@ ORDER BY create_time DESC";
                     {
                         Param("@sheet_no", sheet_no), Param("@sup_no", model.cust_no), Param("@oper_id", model.oper_id),
                         Param("@oper_date", DateTime.Now), Param("@valid_date", DateTime.Now),
-                        Param("@total_amount", v.Sum(x => x.sale_price * x.sale_qnty)), Param("@branch_no", v.Key),
+                        Param("@total_amount", branch.Sum(x => x.sale_price * x.sale_qnty)), Param("@branch_no", branch.Key),
                         Param("@approve_man", model.oper_id), Param("@approve_date", DateTime.Now),
-                        Param("@ph_sheet_no", temp)
+                        Param("@ph_sheet_no", ph_sheet_no)
                     }));
 
-                var list1 = v.ToList();
-                if (list1.Count() == 0) throw new RenritroException("sale_item空");
+                var items = branch.ToList();
+                if (items.Count() == 0) throw new RenritroException("sale_item空");
 
-                for (int i = 0; i < list1.Count(); i++)
+                for (int i = 0; i < items.Count(); i++)
                 {
                     commands.Add(new KeyValuePair<string, IDbDataParameter[]>(
                         @"insert into co_t_order_child (sheet_no,item_no,unit_no,unit_factor,
@@ -926,10 +926,10 @@ ORDER BY create_time DESC";
                         @sub_amount);",
                         new[]
                         {
-                            Param("@sheet_no", sheet_no), Param("@item_no", list1[i].item_no),
-                            Param("@unit_no", list1[i].unit_no), Param("@unit_factor", list1[i].unit_factor),
-                            Param("@in_price", list1[i].sale_price), Param("@order_qnty", list1[i].sale_qnty),
-                            Param("@sub_amount", list1[i].sale_price * list1[i].sale_qnty)
+                            Param("@sheet_no", sheet_no), Param("@item_no", items[i].item_no),
+                            Param("@unit_no", items[i].unit_no), Param("@unit_factor", items[i].unit_factor),
+                            Param("@in_price", items[i].sale_price), Param("@order_qnty", items[i].sale_qnty),
+                            Param("@sub_amount", items[i].sale_price * items[i].sale_qnty)
                         }));
                 }
 
@@ -942,14 +942,14 @@ ORDER BY create_time DESC";
                     @approve_date,'','0','加单',@ph_sheet_no);",
                     new[]
                     {
-                        Param("@sheet_no", sheet_no_p), Param("@p_sheet_no", temp), Param("@sup_no", supcust_no),
+                        Param("@sheet_no", sheet_no_p), Param("@p_sheet_no", ph_sheet_no), Param("@sup_no", supcust_no),
                         Param("@oper_id", model.oper_id), Param("@oper_date", DateTime.Now),
-                        Param("@valid_date", DateTime.Now), Param("@total_amount", v.Sum(x => x.sale_price * x.sale_qnty)),
-                        Param("@branch_no", v.Key), Param("@approve_man", model.oper_id),
-                        Param("@approve_date", DateTime.Now), Param("@ph_sheet_no", temp)
+                        Param("@valid_date", DateTime.Now), Param("@total_amount", branch.Sum(x => x.sale_price * x.sale_qnty)),
+                        Param("@branch_no", branch.Key), Param("@approve_man", model.oper_id),
+                        Param("@approve_date", DateTime.Now), Param("@ph_sheet_no", ph_sheet_no)
                     }));
 
-                for (int i = 0; i < list1.Count(); i++)
+                for (int i = 0; i < items.Count(); i++)
                 {
                     commands.Add(new KeyValuePair<string, IDbDataParameter[]>(
                         @"insert into co_t_order_child (sheet_no,item_no,unit_no,unit_factor,
@@ -959,10 +959,10 @@ ORDER BY create_time DESC";
                         @sub_amount,@sheet_sort);",
                         new[]
                         {
-                            Param("@sheet_no", sheet_no_p), Param("@item_no", list1[i].item_no),
-                            Param("@unit_no", list1[i].unit_no), Param("@unit_factor", list1[i].unit_factor),
-                            Param("@in_price", list1[i].sale_price), Param("@order_qnty", list1[i].sale_qnty),
-                            Param("@sub_amount", list1[i].sale_price * list1[i].sale_qnty),
+                            Param("@sheet_no", sheet_no_p), Param("@item_no", items[i].item_no),
+                            Param("@unit_no", items[i].unit_no), Param("@unit_factor", items[i].unit_factor),
+                            Param("@in_price", items[i].sale_price), Param("@order_qnty", items[i].sale_qnty),
+                            Param("@sub_amount", items[i].sale_price * items[i].sale_qnty),
                             Param("@sheet_sort", i + 1)
                         }));
                 }
@@ -1028,7 +1028,6 @@ ORDER BY create_time DESC";
             if (dt1.Rows.Count == 1)
             {
                 var dr = dt1.Rows[0];
-                decimal zero = 0;
 
                 int flow = GetFlow("ot_weighing");
                 var ord = new ot_weighing
@@ -1045,8 +1044,8 @@ ORDER BY create_time DESC";
                     bala_flag = dr["bala_flag"].ToString(),
                     need_qty = Conv.ToDecimal(dr["need_qty"]),
                     sup_no = dr["sup_no"].ToString(),
-                    qty = zero,
-                    weight = zero,
+                    qty = 0,
+                    weight = 0,
                     oper_date = System.DateTime.Now,
                     oper_id = oper_id,
                     jh = "",
@@ -1081,8 +1080,8 @@ ORDER BY create_time DESC";
         {
             string sql = @"select * from sa_t_mobile_oper
             where oper_id = @oper_id or login_no = @oper_id";
-            var dt= Db.ExecuteToModel<sa_t_mobile_oper>(sql, new[] { Param("@oper_id", oper_id) });
-            if (dt == null || (dt.oper_pwd ?? "") != oldpass)
+            var oper = Db.ExecuteToModel<sa_t_mobile_oper>(sql, new[] { Param("@oper_id", oper_id) });
+            if (oper == null || (oper.oper_pwd ?? "") != oldpass)
             {
                 throw new RenritroException("旧密码有误");
             }

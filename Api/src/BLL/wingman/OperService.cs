@@ -50,8 +50,7 @@ namespace Api.BLL.wingman
                 new SqlParameter("@oper_id", oper.oper_id ?? "")
             })?.ToString();
 
-            TokenHelper.Sup_Coordinate_AddToken(oper.oper_id, supcust_no, out string token);
-            ctoken = token;
+            TokenHelper.Sup_Coordinate_AddToken(oper.oper_id, supcust_no, out ctoken);
 
             return new LoginUser_Info
             {
@@ -134,11 +133,11 @@ namespace Api.BLL.wingman
         {
             string sql = $@"select * from v_customer 
             where cus_no=@cus_no ";
-            var dr = Db.ExecuteToModel<v_customer>(sql, new IDbDataParameter[]
+            var cus = Db.ExecuteToModel<v_customer>(sql, new IDbDataParameter[]
             {
                 new SqlParameter("@cus_no", cus_no ?? "")
             });
-            if ((dr.cus_pwd ?? "") != vip_pass)
+            if ((cus.cus_pwd ?? "") != vip_pass)
             {
                 throw new RenritroException(RestType.RestError, "原密码有误");
             }
@@ -147,7 +146,7 @@ namespace Api.BLL.wingman
             Db.ExecuteScalar(update_sql, new IDbDataParameter[]
             {
                 new SqlParameter("@cus_pwd", new_vip_pass ?? ""),
-                new SqlParameter("@cus_no", dr.cus_no ?? "")
+                new SqlParameter("@cus_no", cus.cus_no ?? "")
             });
         }
     }

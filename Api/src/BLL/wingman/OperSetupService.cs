@@ -36,30 +36,30 @@ namespace Api.BLL.wingman
         {
 
             string isUpdateSql = $@"select * from sa_t_oper_setup where oper_id=@oper_id";
-            var dr = Db.ExecuteToModel<sa_t_oper_setup>(isUpdateSql, new IDbDataParameter[]
+            var m = Db.ExecuteToModel<sa_t_oper_setup>(isUpdateSql, new IDbDataParameter[]
             {
-                new SqlParameter("@oper_id", (object)param.oper_id ?? "")
+                new SqlParameter("@oper_id", param.oper_id ?? "")
             });
-            if (string.IsNullOrWhiteSpace(dr?.oper_id))
+            if (string.IsNullOrWhiteSpace(m?.oper_id))
             {
                 string sql = $@"insert into sa_t_oper_setup(oper_id,bqsize)
                   values(@oper_id,@bqsize)";
                 Db.ExecuteToTable(sql, new IDbDataParameter[]
                 {
-                    new SqlParameter("@oper_id", (object)param.oper_id ?? ""),
-                    new SqlParameter("@bqsize", (object)param.bqSize ?? "")
+                    new SqlParameter("@oper_id", param.oper_id ?? ""),
+                    new SqlParameter("@bqsize", param.bqSize ?? "")
                 });
             }
             else
             {
-                if (dr.bqSize != param.bqSize)
+                if (m.bqSize != param.bqSize)
                 {
                     //编辑
                     string updatesql = $@"update sa_t_oper_setup set bqsize = @bqsize where oper_id = @oper_id";
                     Db.ExecuteToTable(updatesql, new IDbDataParameter[]
                     {
-                        new SqlParameter("@bqsize", (object)param.bqSize ?? ""),
-                        new SqlParameter("@oper_id", (object)param.oper_id ?? "")
+                        new SqlParameter("@bqsize", param.bqSize ?? ""),
+                        new SqlParameter("@oper_id", param.oper_id ?? "")
                     });
                 }
             }

@@ -32,14 +32,14 @@ namespace Api.BLL.wingman
                , @status, @oper_id, @oper_date)";
             Db.ExecuteToTable(sql, new IDbDataParameter[]
             {
-                new SqlParameter("@trans_no", (object)dto.trans_no ?? ""),
-                new SqlParameter("@item_no", (object)dto.item_no ?? ""),
-                new SqlParameter("@barcode", (object)dto.barcode ?? ""),
-                new SqlParameter("@item_name", (object)dto.item_name ?? ""),
-                new SqlParameter("@ex_reason", (object)dto.ex_reason ?? ""),
-                new SqlParameter("@img_url", (object)dto.img_url ?? ""),
-                new SqlParameter("@status", (object)dto.status ?? ""),
-                new SqlParameter("@oper_id", (object)dto.oper_id ?? ""),
+                new SqlParameter("@trans_no", dto.trans_no ?? ""),
+                new SqlParameter("@item_no", dto.item_no ?? ""),
+                new SqlParameter("@barcode", dto.barcode ?? ""),
+                new SqlParameter("@item_name", dto.item_name ?? ""),
+                new SqlParameter("@ex_reason", dto.ex_reason ?? ""),
+                new SqlParameter("@img_url", dto.img_url ?? ""),
+                new SqlParameter("@status", dto.status ?? ""),
+                new SqlParameter("@oper_id", dto.oper_id ?? ""),
                 new SqlParameter("@oper_date", (object)dto.oper_date ?? "")
             });
 
@@ -59,9 +59,9 @@ namespace Api.BLL.wingman
                    , @bad_qty, @bad_rate)";
             Db.ExecuteToTable(sql, new IDbDataParameter[]
             {
-                new SqlParameter("@flow_id", (object)dto.flow_id ?? ""),
+                new SqlParameter("@flow_id", dto.flow_id ?? ""),
                 new SqlParameter("@cg_qty", (object)dto.cg_qty ?? DBNull.Value),
-                new SqlParameter("@qc_unit", (object)dto.qc_unit ?? ""),
+                new SqlParameter("@qc_unit", dto.qc_unit ?? ""),
                 new SqlParameter("@qc_qty", (object)dto.qc_qty ?? DBNull.Value),
                 new SqlParameter("@qc_rate", (object)dto.qc_rate ?? DBNull.Value),
                 new SqlParameter("@error_qty", (object)dto.error_qty ?? DBNull.Value),
@@ -90,7 +90,7 @@ namespace Api.BLL.wingman
             DataTable dt1 = Db.ExecuteToTable(sql, new IDbDataParameter[]
             {
                 new SqlParameter("@oper_date", (object)dto.oper_date ?? ""),
-                new SqlParameter("@oper_id", (object)dto.oper_id ?? "")
+                new SqlParameter("@oper_id", dto.oper_id ?? "")
             });
             return dt1.FirstOrDefault("flow_id");
         }

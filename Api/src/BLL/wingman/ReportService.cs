@@ -120,13 +120,13 @@ namespace Api.BLL.wingman
             if (!Enum.TryParse(date_time, out DateFilter dateFilter))
                 throw new RenritroException("时间类型不存在");
 
-            string sql_detail = $@"select isnull(sum(sale_money), 0) AS cost_money,
+            string sql_count = $@"select isnull(sum(sale_money), 0) AS cost_money,
                 (select isnull(sum(sheet_amount) - sum(paid_amount), 0) from rp_t_accout_payrec_flow
                 where supcust_flag = 'C' and {sqlHelper.DateFilter(dateFilter, "oper_date")}) AS should_amount
                 from sm_t_salesheet a 
                 left join sm_t_salesheet_detail b on a.sheet_no = b.sheet_no 
                 where approve_flag = '1' and {sqlHelper.DateFilter(dateFilter, "a.oper_date")}";
-            DataTable dt_detail = Db.ExecuteToTable(sql_detail);
+            DataTable dt_count = Db.ExecuteToTable(sql_count);
 
             string sql2 = $@"select al.sup_name,
                                        al.cust_no,
@@ -145,18 +145,18 @@ namespace Api.BLL.wingman
             group by al.sup_name, al.cust_no
             order by cost_price_detail desc";
 
-            DataTable dt_power = Db.ExecuteToTable(sql2);
+            DataTable dt_detail = Db.ExecuteToTable(sql2);
             //数据处理
-            if (dt_detail.Rows.Count > 0)
+            if (dt_count.Rows.Count > 0)
             {
-                cost_money = (decimal)dt_detail.Rows[0]["cost_money"];
-                should_amount = (decimal)dt_detail.Rows[0]["should_amount"];
-                return dt_power;
+                cost_money = (decimal)dt_count.Rows[0]["cost_money"];
+                should_amount = (decimal)dt_count.Rows[0]["should_amount"];
+                return dt_detail;
 
 
             }
             else
-                return dt_power;
+                return dt_detail;
         }
         /// <summary>
         /// 根据关键字搜索
@@ -208,7 +208,7 @@ namespace Api.BLL.wingman
                              left join bi_t_supcust_info c on a.supcust_no = c.supcust_no
                     where c.supcust_flag = 'S' and (c.sup_name like '%' + @key + '%' or c.supcust_no like '%' + @key + '%')
                     order by sub_amount_detail desc,should_amount_detail desc";
-            DataTable dt_power = Db.ExecuteToTable(sql2, new IDbDataParameter[]
+            DataTable dt_detail = Db.ExecuteToTable(sql2, new IDbDataParameter[]
             {
                 new SqlParameter("@datarow", SqlDbType.Int) { Value = datarow ?? "" },
                 new SqlParameter("@key", key ?? "")
@@ -221,7 +221,7 @@ namespace Api.BLL.wingman
 
 
             }
-            return dt_power;
+            return dt_detail;
 
 
         }
@@ -254,9 +254,9 @@ namespace Api.BLL.wingman
         /// </summary>
         public DataTable GetStockList(string item_clsno, string datarow, string key)
         {
-            string item = "";
+            string cls_filter = "";
             if (!string.IsNullOrWhiteSpace(item_clsno))
-                item = $"and a.item_clsno like @item_clsno + '%'";
+                cls_filter = $"and a.item_clsno like @item_clsno + '%'";
             string sql = $@"SELECT top(@datarow) a.item_subno,
                                    a.item_name,
                                    a.unit_no,
@@ -265,7 +265,7 @@ namespace Api.BLL.wingman
                                    ISNULL(b.stock_qty, 0)), 0))                                    stock_amt
                             FROM bi_t_item_info a
                                      LEFT JOIN ic_t_branch_stock b ON a.item_no = b.item_no
-                            WHERE a.display_flag <> '0' {item} and a.item_name like '%' + @key + '%'
+                            WHERE a.display_flag <> '0' {cls_filter} and a.item_name like '%' + @key + '%'
                             GROUP BY a.item_subno, a.item_name, a.unit_no
                             order by stock_qty desc,stock_amt desc";
             return Db.ExecuteToTable(sql, new IDbDataParameter[]

@@ -49,7 +49,7 @@ namespace Api.BLL.wingman
                     sql = @"update sa_t_oper_setup set bqsize = @bqsize where oper_id = @oper_id";
                     Db.ExecuteToTable(sql, new IDbDataParameter[]
                     {
-                        new SqlParameter("@bqsize", (object)param.bqSize ?? ""),
+                        new SqlParameter("@bqsize", param.bqSize ?? ""),
                         new SqlParameter("@oper_id", param.oper_id ?? "")
                     });
                 }
@@ -61,7 +61,7 @@ namespace Api.BLL.wingman
                 Db.ExecuteToTable(sql, new IDbDataParameter[]
                 {
                     new SqlParameter("@oper_id", param.oper_id ?? ""),
-                    new SqlParameter("@bqsize", (object)param.bqSize ?? "")
+                    new SqlParameter("@bqsize", param.bqSize ?? "")
                 });
             }
         }

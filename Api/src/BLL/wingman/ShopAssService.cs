@@ -205,8 +205,8 @@ namespace Api.BLL.wingman
         public void Check(co_t_store_accept_diff diff)
         {
             //根据条码查询供应商
-            var sup_no = ItemNo(diff.barcode);
-            foreach (DataRow dr in sup_no.Rows)
+            var dt = ItemNo(diff.barcode);
+            foreach (DataRow dr in dt.Rows)
             {
                 diff.sup_no = dr["sup_no"].ToString();
             }
@@ -297,7 +297,7 @@ namespace Api.BLL.wingman
                         // 新增
                         decimal.TryParse(Db.ExecuteScalar("select max(flow_id) from sm_t_salesheet_recpay_detail")
                             ?.ToString(), out var flowId);
-                        flowId = flowId + decimal.One;
+                        flowId += 1;
                         var sm_t_salesheet_recpay_detail = new sm_t_salesheet_recpay_detail()
                         {
                             flow_id = flowId,
