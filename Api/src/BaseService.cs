@@ -48,10 +48,10 @@ namespace Api
                 var path = context.Request.PathInfo.Split('/').Where(x => !string.IsNullOrWhiteSpace(x)).ToList();
                 string Route = GetType().Namespace + ".SingOut." + string.Join(".", path);
                 _Exp._Route = Route;
-                string method = context.Request.QueryString["t"];
-                _Exp._Method = method;
-                if (string.IsNullOrWhiteSpace(method)) throw new RenritroException(RestType.RestNoFound, "接口不存在");
-                MethodInfo Method = GetType().GetMethod(method);
+                string methodName = context.Request.QueryString["t"];
+                _Exp._Method = methodName;
+                if (string.IsNullOrWhiteSpace(methodName)) throw new RenritroException(RestType.RestNoFound, "接口不存在");
+                MethodInfo Method = GetType().GetMethod(methodName);
                 if (Method == null) throw new RenritroException(RestType.RestNoFound, "接口不存在");
                 ParameterInfo[] Pars = Method.GetParameters();
                 if (Pars.Length != 0)
@@ -251,10 +251,10 @@ namespace Api
         {
             if (method.GetCustomAttributes(typeof(MustLoginAttribute), true).Any() || GetType().GetCustomAttributes(typeof(MustLoginAttribute), true).Any())
             {
-                string token = HttpContext.Current.Request.Headers["token"]?.ToString() ?? "";
+                string token = HttpContext.Current.Request.Headers["token"] ?? "";
                 if (string.IsNullOrWhiteSpace(token))
                 {
-                    string ctoken = HttpContext.Current.Request.Headers["ctoken"]?.ToString() ?? "";
+                    string ctoken = HttpContext.Current.Request.Headers["ctoken"] ?? "";
                     if (!string.IsNullOrWhiteSpace(ctoken)) {
                         PrivoTro.Model.h5.Token_Info model = TokenHelper.Sup_Coordinate_VerToken(ctoken);
                         _Oper = new LoginUser_Info()
@@ -273,10 +273,10 @@ namespace Api
                 }
 
             }
-            object[] Thes = Check.CheckParameters(method.GetParameters(), pairs, method.GetCustomAttribute(typeof(NotNullAttribute)) != null);
+            object[] args = Check.CheckParameters(method.GetParameters(), pairs, method.GetCustomAttribute(typeof(NotNullAttribute)) != null);
             try
             {
-                method.Invoke(this, Thes);
+                method.Invoke(this, args);
             }
             catch (TargetInvocationException ex)
             {

@@ -368,23 +368,23 @@ namespace Db
         }
 
         /// <summary>
-        /// insert_fields：不插入的字段 为空则插入全部
+        /// skip_fields：不插入的字段 为空则插入全部
         /// </summary>
         /// <typeparam name="T"></typeparam>
         /// <param name="model"></param>
-        public void Insert<T>(T model, string insert_fields = "")
+        public void Insert<T>(T model, string skip_fields = "")
             where T : class
         {
             List<string> list = new List<string>();
-            if (!string.IsNullOrWhiteSpace(insert_fields))
+            if (!string.IsNullOrWhiteSpace(skip_fields))
             {
-                if (!insert_fields.Contains(','))
+                if (!skip_fields.Contains(','))
                 {
-                    list.Add(insert_fields.ToLower());
+                    list.Add(skip_fields.ToLower());
                 }
                 else
                 {
-                    foreach (var item in insert_fields.Split(','))
+                    foreach (var item in skip_fields.Split(','))
                     {
                         list.Add(item.ToLower());
                     }

@@ -16,8 +16,7 @@ namespace Api.Helper
         /// </summary>
         public static string RestValue(RestType key)
         {
-            int in_key = (int)key;
-            return in_key.ToString();
+            return ((int)key).ToString();
         }
 
         /// <summary>

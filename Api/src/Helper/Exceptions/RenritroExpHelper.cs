@@ -1,7 +1,6 @@
 using System;
 using Api.Helper.Attributes;
 using Newtonsoft.Json;
-using Formatting = System.Xml.Formatting;
 
 namespace Api.Helper.Exceptions
 {

@@ -55,12 +55,12 @@ namespace Api.Helper.Vop
     /// <summary>
     /// 位置与值
     /// </summary>
-    public class w<T1, T2>
+    public class IndexValue<T1, T2>
     {
         public T1 index { get; set; }
         public T2 value { get; set; }
 
-        public w(T1 _index, T2 _value)
+        public IndexValue(T1 _index, T2 _value)
         {
             index = _index;
             value = _value;

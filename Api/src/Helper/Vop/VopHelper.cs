@@ -115,7 +115,7 @@ namespace Api.Helper.Vop
                 if (unit.Any(x => x == "两"))
                 {
                     unit = unit.Where(x => param.Substring(1, param.Length - 2).Contains(x)).ToList();
-                    var all = unit.Select(x => new w<int, string>(param.IndexOf(x, 1),
+                    var all = unit.Select(x => new IndexValue<int, string>(param.IndexOf(x, 1),
                         x)).OrderBy(x => x.index).ToList();
 
                     num = param.Substring(0, all[0].index);
@@ -125,9 +125,9 @@ namespace Api.Helper.Vop
                 {
                     // Units are ordered by first position, so the earliest unit in the phrase
                     // decides the split.
-                    var all2 = unit.Select(x => new w<int, string>(param.IndexOf(x), x)).OrderBy(x => x.index).ToList();
-                    num = param.Substring(0, param.IndexOf(all2[0].value));
-                    name = param.Substring(all2[0].index + all2[0].value.Length);
+                    var all = unit.Select(x => new IndexValue<int, string>(param.IndexOf(x), x)).OrderBy(x => x.index).ToList();
+                    num = param.Substring(0, param.IndexOf(all[0].value));
+                    name = param.Substring(all[0].index + all[0].value.Length);
                 }
 
                 // The single-unit split below is never reached once several units matched.
@@ -150,9 +150,8 @@ namespace Api.Helper.Vop
         /// <returns></returns>
         public bool IsNumber(string text)
         {
-            int a;
             // Accepts only text that fits in an Int32; decimals and Chinese numerals return false.
-            return int.TryParse(text, out a);
+            return int.TryParse(text, out _);
         }
 
         /// <summary>
@@ -175,7 +174,7 @@ namespace Api.Helper.Vop
                 {
                     num += digit.ToString();
                 }
-                if (decimal.TryParse(digit.ToString(), out var dig))
+                if (decimal.TryParse(digit.ToString(), out _))
                 {
                     num += digit.ToString();
                 }
